@@ -1,0 +1,47 @@
+using System;
+using EvlaLin.Parameter;
+
+namespace ImageProcessing.MorphFilter
+{
+    public partial class MultiErodeBinaryMainlyBlack : ImageFilterBase
+    {
+        int numberOfTimes;
+        readonly short[,] kernel;
+        readonly int kernelRow;
+        readonly int kernelCol;
+        static readonly short[,] DefaultKernel = new short[,] { { 1, 1, 1 }, { 1, 1, 1 }, { 1, 1, 1 } };
+        public MultiErodeBinaryMainlyBlack(int aNumberOfTimes) : this(DefaultKernel, aNumberOfTimes)
+        {
+
+        }
+
+        /// <summary>
+        /// Kernel sides must be odd and between 3 and 25. An even or out-of-range side throws
+        /// ArgumentException before any state beyond the pass count is set.
+        /// </summary>
+        public MultiErodeBinaryMainlyBlack(short[,] aKernel, int aNumberOfTimes)
+        {
+            numberOfTimes = aNumberOfTimes;
+
+            kernelRow = aKernel.GetLength(0);
+            kernelCol = aKernel.GetLength(1);
+
+            if (kernelRow < 3 || kernelRow > 25 || kernelRow % 2 == 0 ||
+               kernelCol < 3 || kernelCol > 25 || kernelCol % 2 == 0)
+                // Mask sizes : 3, 5, 7, 9, 11, 13, 15, 17, 19, 21, 23, 25.
+                throw new ArgumentException();
+
+            this.kernel = aKernel;
+        }
+
+        /// <summary>
+        /// This is the number of erosion passes. Changing it affects only later applications of the
+        /// filter.
+        /// </summary>
+        public int NumberOfTimes
+        {
+            get { return numberOfTimes; }
+            set { numberOfTimes = value; }
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+namespace RapidGui.Menu
+{
+    public class RapidMenu
+    {
+        public void Add(ToolStripItem aMenuItem)
+        {
+            _menuItemList.Add(aMenuItem);
+        }
+
+        /// <summary>
+        /// Copies the other menu's item references, not the items, so both menus share the same
+        /// instances.
+        /// </summary>
+        public void Add(RapidMenu aMenu)
+        {
+            _menuItemList.AddRange(aMenu._menuItemList);
+        }
+
+        public void Remove(ToolStripItem aMenuItem)
+        {
+            if (_menuItemList.Contains(aMenuItem))
+                _menuItemList.Remove(aMenuItem);
+        }
+
+        public MenuStrip GetMenuStrip()
+        {
+            var ret = new MenuStrip();
+            // Adding a ToolStripItem to a strip moves it from any previous owner, so one item can
+            // appear in only one strip at a time.
+            for (int i = 0; i < _menuItemList.Count; i++)
+            {
+                var itm = _menuItemList[i];
+                ret.Items.Add(itm);
+            }
+            return ret;
+        }
+
+        public void Show()
+        {
+            var men = GetMenuStrip();
+            men.Show();
+        }
+        protected readonly List<ToolStripItem> _menuItemList = new List<ToolStripItem>();
+    }
+}
