@@ -35,7 +35,7 @@ namespace EvlaLin
     public const string DURATION_FORMAT_MINUTES = "hh\\:mm\\:ss\\:fff";
 
     [Flags]
-    public enum EventTypes : short
+    public enum EventTypes : int
     {
       Unknown = 1,
       Debug = 2,
@@ -50,6 +50,14 @@ namespace EvlaLin
       RedirectedFromConsol = 1024,
       Rx = 2048,
       Tx = 4096,
+      Normal = 8192,
+      Trace = 16384,
+      Important = 32768,
+      Critical = 65536,
+      TraceListener = 131072,
+      Status1 = 262144,
+      Status2 = 524288,
+      Status3 = 1048576,
     }
 
     /// <summary>
@@ -558,7 +566,7 @@ namespace EvlaLin
       ThreadPool.GetAvailableThreads(out pWorkerThreads, out pCompletionPortThreads);
       Debug("Available worker threads: " + pWorkerThreads + " Available completion port threads: " + pCompletionPortThreads);
 
-      Process current = Process.GetCurrentProcess();
+      System.Diagnostics.Process current = System.Diagnostics.Process.GetCurrentProcess();
 
       string processName = current.ProcessName;
       int threadCount = current.Threads.Count;
@@ -574,12 +582,12 @@ namespace EvlaLin
         ",Privileged time: " + current.PrivilegedProcessorTime + ",Start time: " + current.StartTime +
         ",Exit time: " + exitTime);
 
-      Debug("Working Memory: " + current.WorkingSet64.GetNiceByteString() +
-        ", Paged: " + current.PagedMemorySize64.GetNiceByteString() +
-        ", Private: " + current.PrivateMemorySize64.GetNiceByteString() +
-        ", Virtual: " + current.VirtualMemorySize64.GetNiceByteString() +
-        ", Peak working: " + current.PeakWorkingSet64.GetNiceByteString() +
-        ", Peak virtual: " + current.PeakVirtualMemorySize64.GetNiceByteString());
+      Debug("Working Memory: " + RapidNiceUnits.GetNiceByteString(current.WorkingSet64) +
+        ", Paged: " + RapidNiceUnits.GetNiceByteString(current.PagedMemorySize64) +
+        ", Private: " + RapidNiceUnits.GetNiceByteString(current.PrivateMemorySize64) +
+        ", Virtual: " + RapidNiceUnits.GetNiceByteString(current.VirtualMemorySize64) +
+        ", Peak working: " + RapidNiceUnits.GetNiceByteString(current.PeakWorkingSet64) +
+        ", Peak virtual: " + RapidNiceUnits.GetNiceByteString(current.PeakVirtualMemorySize64));
     }
 
     //////////////////////////////////////////////////////////////////////

@@ -14,7 +14,7 @@ namespace RapidGui
 
         public static void ShowArrayF(ArrayF arrayF, string aTitle)
         {
-            if (arrayF != null)
+            if (!ArrayF.IsNull(arrayF))
             {
                 RapidFormImageTabbed theForm = FormHelper.StartForm(aTitle);
                 // The tab, image and zoom are set through Async.UI on the form, so they run on its

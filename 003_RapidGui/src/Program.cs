@@ -34,7 +34,7 @@ namespace RapidGui
                     // created, so they come before Application.Run.
                     Application.EnableVisualStyles();
                     Application.SetCompatibleTextRenderingDefault(false);
-                    Application.Run(new RapidFormImageEditor(true, false));
+                    Application.Run(new RapidFormImage(true, false));
                     break;
                 case StartUps.DeformationForm:
                     RapidMessenger.Debug("Starting: DeformationForm");

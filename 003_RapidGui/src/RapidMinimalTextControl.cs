@@ -45,7 +45,15 @@ namespace RapidGui
             { RapidMessenger.EventTypes.Debug, Color.DarkCyan },
             { RapidMessenger.EventTypes.Status1, Color.Orange },
             { RapidMessenger.EventTypes.Status2, Color.Black },
-            { RapidMessenger.EventTypes.Status3, Color.Blue }
+            { RapidMessenger.EventTypes.Status3, Color.Blue },
+            { RapidMessenger.EventTypes.Info, Color.Black },
+            { RapidMessenger.EventTypes.Event, Color.DarkGreen },
+            { RapidMessenger.EventTypes.UserInfo, Color.DarkBlue },
+            { RapidMessenger.EventTypes.Exception, Color.DarkRed },
+            { RapidMessenger.EventTypes.RedirectedFromConsol, Color.Gray },
+            { RapidMessenger.EventTypes.Rx, Color.DarkMagenta },
+            { RapidMessenger.EventTypes.Tx, Color.Purple },
+            { RapidMessenger.EventTypes.Unknown, Color.DimGray }
         };
         /// <summary>
         /// The brushes are static and shared by all instances, so they are never disposed per
@@ -65,7 +73,15 @@ namespace RapidGui
             { RapidMessenger.EventTypes.Debug, new SolidBrush(FontColors[RapidMessenger.EventTypes.Debug]) },
             { RapidMessenger.EventTypes.Status1, new SolidBrush(FontColors[RapidMessenger.EventTypes.Status1]) },
             { RapidMessenger.EventTypes.Status2, new SolidBrush(FontColors[RapidMessenger.EventTypes.Status2]) },
-            { RapidMessenger.EventTypes.Status3, new SolidBrush(FontColors[RapidMessenger.EventTypes.Status3]) }
+            { RapidMessenger.EventTypes.Status3, new SolidBrush(FontColors[RapidMessenger.EventTypes.Status3]) },
+            { RapidMessenger.EventTypes.Info, new SolidBrush(FontColors[RapidMessenger.EventTypes.Info]) },
+            { RapidMessenger.EventTypes.Event, new SolidBrush(FontColors[RapidMessenger.EventTypes.Event]) },
+            { RapidMessenger.EventTypes.UserInfo, new SolidBrush(FontColors[RapidMessenger.EventTypes.UserInfo]) },
+            { RapidMessenger.EventTypes.Exception, new SolidBrush(FontColors[RapidMessenger.EventTypes.Exception]) },
+            { RapidMessenger.EventTypes.RedirectedFromConsol, new SolidBrush(FontColors[RapidMessenger.EventTypes.RedirectedFromConsol]) },
+            { RapidMessenger.EventTypes.Rx, new SolidBrush(FontColors[RapidMessenger.EventTypes.Rx]) },
+            { RapidMessenger.EventTypes.Tx, new SolidBrush(FontColors[RapidMessenger.EventTypes.Tx]) },
+            { RapidMessenger.EventTypes.Unknown, new SolidBrush(FontColors[RapidMessenger.EventTypes.Unknown]) }
         };
         private const int kcstrMaxDefault = 100;
         private Timer _updateTimer;

@@ -51,7 +51,7 @@ namespace ImageProcessing.ColorFilter
             // check pixel format
             if (srcImg.PixelFormat != PixelFormat.Format8bppIndexed)
             {
-                RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.ERROR, "srcImg.PixelFormat != PixelFormat.Format8bppIndexed, srcImg.PixelFormat: " + srcImg.PixelFormat);
+                RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.Error, "srcImg.PixelFormat != PixelFormat.Format8bppIndexed, srcImg.PixelFormat: " + srcImg.PixelFormat);
                 // Unlike the gray threshold filter, a wrong format throws instead of returning
                 // null.
                 throw new ArgumentException();

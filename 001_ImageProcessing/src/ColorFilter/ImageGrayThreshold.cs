@@ -28,7 +28,7 @@ namespace ImageProcessing.ColorFilter
             {
                 // Any other pixel format is reported as an error and gives null instead of an
                 // image.
-                RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.ERROR, "srcImg.PixelFormat != PixelFormat.Format8bppRgb srcImg.PixelFormat: " + srcImg.PixelFormat);
+                RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.Error, "srcImg.PixelFormat != PixelFormat.Format8bppRgb srcImg.PixelFormat: " + srcImg.PixelFormat);
                 return null;
             }
 

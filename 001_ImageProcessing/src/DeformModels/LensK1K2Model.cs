@@ -75,9 +75,9 @@ namespace ImageProcessing.DeformModels
             {
                 Name = nameof(LensK1K2Model),
                 Parameters = new List<ParameterSaveBase>() {
-                        new ParameterSaveDouble { DoubleDisplayDecimalPlaces = displayDecimalPlaces, Value = aLensModelParamters.K1, ValueMin = valueMin, ValueMax = valueMax, PropertyName = nameof(LensK1K2Model.K1), DisplayName = "k1" },
-                        new ParameterSaveDouble { DoubleDisplayDecimalPlaces = displayDecimalPlaces, Value = aLensModelParamters.K2, ValueMin = valueMin, ValueMax = valueMax, PropertyName = nameof(LensK1K2Model.K2), DisplayName = "k2" },
-                        new ParameterSaveDouble { DoubleDisplayDecimalPlaces = displayDecimalPlaces, Value = aLensModelParamters.K3, ValueMin = valueMin, ValueMax = valueMax, PropertyName = nameof(LensK1K2Model.K3), DisplayName = "k3" },
+                        new ParameterSaveDouble { DoubleDisplayDecimalPlaces = displayDecimalPlaces, Value = aLensModelParamters.K1, ValueMin = valueMin, ValueMax = valueMax, PropertyName = nameof(LensK1K2Model.K1), DisplayName = "k1", IsSettable = true },
+                        new ParameterSaveDouble { DoubleDisplayDecimalPlaces = displayDecimalPlaces, Value = aLensModelParamters.K2, ValueMin = valueMin, ValueMax = valueMax, PropertyName = nameof(LensK1K2Model.K2), DisplayName = "k2", IsSettable = true },
+                        new ParameterSaveDouble { DoubleDisplayDecimalPlaces = displayDecimalPlaces, Value = aLensModelParamters.K3, ValueMin = valueMin, ValueMax = valueMax, PropertyName = nameof(LensK1K2Model.K3), DisplayName = "k3", IsSettable = true },
                 }
             };
             return list;

@@ -1,5 +1,6 @@
 using System;
 using EvlaLin.Parameter;
+using System.Drawing;
 using System.Drawing.Imaging;
 using EvlaLin.ImageProcessing;
 
@@ -42,6 +43,19 @@ namespace ImageProcessing.MorphFilter
         {
             get { return numberOfTimes; }
             set { numberOfTimes = value; }
+        }
+
+        /// <summary>
+        /// This runs NumberOfTimes single DilateBinary passes, each on the result of the one
+        /// before. As with MultiErodeBinary, zero passes give a new black image.
+        /// </summary>
+        public override Bitmap Apply(Bitmap srcImg)
+        {
+            var dilate = new DilateBinary(kernel);
+            Bitmap image = numberOfTimes > 0 ? srcImg : ImageTools.CreateGrayscaleImage(srcImg.Width, srcImg.Height);
+            for (int iter = 0; iter < numberOfTimes; iter++)
+                image = dilate.Apply(image);
+            return image;
         }
     }
 }

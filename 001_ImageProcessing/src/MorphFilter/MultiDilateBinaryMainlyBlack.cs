@@ -1,5 +1,6 @@
 using System;
 using EvlaLin.Parameter;
+using System.Drawing;
 using System.Drawing.Imaging;
 using EvlaLin.ImageProcessing;
 
@@ -44,6 +45,14 @@ namespace ImageProcessing.MorphFilter
         {
             get { return numberOfTimes; }
             set { numberOfTimes = value; }
+        }
+
+        /// <summary>
+        /// Gives the same result as MultiDilateBinary with this kernel and pass count.
+        /// </summary>
+        public override Bitmap Apply(Bitmap srcImg)
+        {
+            return new MultiDilateBinary(kernel, numberOfTimes).Apply(srcImg);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using EvlaLin.Parameter;
+using System.Drawing;
 
 namespace ImageProcessing.MorphFilter
 {
@@ -42,6 +43,14 @@ namespace ImageProcessing.MorphFilter
         {
             get { return numberOfTimes; }
             set { numberOfTimes = value; }
+        }
+
+        /// <summary>
+        /// Gives the same result as MultiErodeBinary with this kernel and pass count.
+        /// </summary>
+        public override Bitmap Apply(Bitmap srcImg)
+        {
+            return new MultiErodeBinary(kernel, numberOfTimes).Apply(srcImg);
         }
     }
 }

@@ -181,7 +181,7 @@ namespace EvlaLin.Charts
             // Each point is added in order, and an empty array leaves the series without new
             // points.
             foreach (var data in dataPoints)
-                ser.Points.AddXY(data.Y, data.X);
+                ser.Points.AddXY(data.X, data.Y);
         }
 
         /// <summary>

@@ -83,8 +83,8 @@ namespace EvlaLin.DataLabel
         }
         public bool IsAssignEditable
         {
-            get { return isAssignTextEditable; }
-            set { isAssignTextEditable = value; }
+            get { return isAssignCheckedEditable; }
+            set { isAssignCheckedEditable = value; }
         }
 
         public bool IsSelected

@@ -180,7 +180,7 @@ namespace EvlaLin.Geometry
             List<Polygon> polys = new List<Polygon>();
 
             Vector2 mainDir = aMainDirection.Normalized();
-            Vector2 perpMainDir = aMainDirection.PerpendicularLeft;
+            Vector2 perpMainDir = mainDir.PerpendicularLeft;
 
             Vector2[] polyPoints = aPolygon.Points;
 
@@ -558,8 +558,13 @@ namespace EvlaLin.Geometry
         }
         #endregion
 
+        /// <summary>
+        /// Scales every point in place, each axis by its own factor, about the origin.
+        /// </summary>
         public void Scale(Vector2d aVector2d)
         {
+            for (int i = 0; i < Points.Length; ++i)
+                Points[i] = Points[i].Mult(aVector2d);
         }
 
         public Vector2d[] Points
@@ -741,7 +746,7 @@ namespace EvlaLin.Geometry
             List<PolygonD> polys = new List<PolygonD>();
 
             Vector2d mainDir = aMainDirection.Normalized();
-            Vector2d perpMainDir = aMainDirection.PerpendicularLeft;
+            Vector2d perpMainDir = mainDir.PerpendicularLeft;
 
             Vector2d[] polyPoints = aPolygon.Points;
 

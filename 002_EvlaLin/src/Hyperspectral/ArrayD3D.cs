@@ -59,9 +59,8 @@ namespace EvlaLin.Hyperspectral
         public override string ToString()
         {
             string str = "";
-            // The byte size shown is Length times the size of a float (4 bytes), not of the stored
-            // doubles (8 bytes), so it reads half the memory actually held.
-            str += (_data == null) ? "NULL" : string.Format(" {0} x {1} x {2} size: {3} ({4})", _width, _height, _depth, _length, RapidNiceUnits.GetNiceByteString((long)(_length * Marshal.SizeOf(typeof(float)))));
+            // The byte size shown is Length times the 8-byte size of a stored double.
+            str += (_data == null) ? "NULL" : string.Format(" {0} x {1} x {2} size: {3} ({4})", _width, _height, _depth, _length, RapidNiceUnits.GetNiceByteString((long)(_length * Marshal.SizeOf(typeof(double)))));
             return str;
         }
 

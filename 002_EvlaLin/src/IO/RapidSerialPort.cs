@@ -602,7 +602,7 @@ namespace EvlaLin.IO
                     _theSerialPort.Close();
                     RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.Debug, "Closed serial port: " + ToString());
                 }
-                LoggerClose();
+                LogDataNow = false;
             }
             catch (Exception ex)
             {
@@ -901,7 +901,10 @@ namespace EvlaLin.IO
             _bytesSent += strData.Length;
             if (_logData && LogTx)
             {
-                _theDataLogger.LogMessage("TX: " + strData);
+                if (LogDataInRawFormat)
+                    _theRawDataLogger.Write("TX: " + strData + _theSerialPort.NewLine);
+                else
+                    _theDataLogger.LogMessage("TX: " + strData);
             }
         }
 

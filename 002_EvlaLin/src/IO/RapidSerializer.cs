@@ -44,12 +44,10 @@ namespace EvlaLin.IO
             lock (theObject)
             {
                 XmlSerializer mySerializer = new XmlSerializer(theObject.GetType());
+                xmlFileName = GetFileName(xmlFileName, compressed);
 
                 if (compressed)
                 {
-                    // The extension is forced to .xml first, so "Settings" becomes
-                    // "Settings.xml.zip".
-                    xmlFileName = GetFileName(xmlFileName) + ".zip";
                     using (GZipStream zip = new GZipStream(File.Create(xmlFileName),
                             CompressionLevel.Fastest))
                     {
@@ -59,7 +57,6 @@ namespace EvlaLin.IO
                 }
                 else
                 {
-                    xmlFileName = GetFileName(xmlFileName);
                     using (StreamWriter myWriter = new StreamWriter(xmlFileName, false))
                     {
                         mySerializer.Serialize(myWriter, theObject);
@@ -77,7 +74,7 @@ namespace EvlaLin.IO
         /// </summary>
         public static Object LoadFromXmlIfExists(String xmlFileName, Object theObject, bool compressed = false, string aFolder = "")
         {
-            xmlFileName = GetFileName(xmlFileName);
+            xmlFileName = GetFileName(xmlFileName, compressed);
 
             if (!String.IsNullOrEmpty(aFolder))
                 xmlFileName = Path.Combine(aFolder, xmlFileName);
@@ -99,7 +96,7 @@ namespace EvlaLin.IO
             }
 
             // Returns null when the existing file cannot be read.
-            return LoadFromXml(xmlFileName, theObject.GetType());
+            return LoadFromXml(xmlFileName, theObject.GetType(), compressed);
 
         }
         public static Object LoadFromXmlIfExists(Object theObject, bool aCompressed = false, String aFolder = "")
@@ -118,7 +115,7 @@ namespace EvlaLin.IO
 
         public static Object LoadFromXml(string xmlFileName, Type aType, bool compressed = false)
         {
-            xmlFileName = GetFileName(xmlFileName);
+            xmlFileName = GetFileName(xmlFileName, compressed);
 
             try
             {
@@ -156,7 +153,7 @@ namespace EvlaLin.IO
 
         public static T LoadFromXml<T>(string xmlFileName, bool compressed = false)
         {
-            xmlFileName = GetFileName(xmlFileName);
+            xmlFileName = GetFileName(xmlFileName, compressed);
 
             try
             {
@@ -276,6 +273,17 @@ namespace EvlaLin.IO
         private static String GetFileName(String xmlFileName)
         {
             return Path.ChangeExtension(xmlFileName, ".xml");
+        }
+
+        /// <summary>
+        /// A compressed file gets ".zip" after ".xml": "Settings" and "Settings.xml.zip" both
+        /// become "Settings.xml.zip", so saving and loading find the same file.
+        /// </summary>
+        private static String GetFileName(String xmlFileName, bool compressed)
+        {
+            if (compressed && Path.GetExtension(xmlFileName) == ".zip")
+                xmlFileName = Path.ChangeExtension(xmlFileName, null);
+            return GetFileName(xmlFileName) + (compressed ? ".zip" : "");
         }
 
         public static String GetFileName(Type aType)

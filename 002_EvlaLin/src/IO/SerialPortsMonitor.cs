@@ -473,11 +473,12 @@ public class SerialPortsMonitor
                 if (obj != null)
                 {
                     var caption = obj.ToString();
-                    if (caption.Contains(@"(COM"))
+                    if (caption.Contains(@"("))
                     {
-                        // Takes the last "(COM" group and strips brackets; for caption "USB Serial
-                        // Port (COM7)" this yields "COM7".
-                        var port = caption.Substring(caption.LastIndexOf(@"(COM")).Replace("(", string.Empty).Replace(")", string.Empty);
+                        // Takes the last "(" group and strips brackets; for caption "USB Serial
+                        // Port (COM7)" this yields "COM7", for "USB Serial Port (/dev/ttyUSB0)"
+                        // "/dev/ttyUSB0".
+                        var port = caption.Substring(caption.LastIndexOf(@"(")).Replace("(", string.Empty).Replace(")", string.Empty);
                         theList.Add(port);
                     }
                 }

@@ -186,7 +186,7 @@ namespace EvlaLin.Logger
                 DateTime dtPrev = DateTime.Now;
                 DateTime dtCur = DateTime.MinValue;
                 DateTime dtStart = DateTime.Now;
-
+                filePosition = 0;
 
                 while (!cancel)
                 {
@@ -194,6 +194,7 @@ namespace EvlaLin.Logger
                     {
                         // The target is a byte offset and usually lands mid-line.
                         sr.BaseStream.Position = targetFilePosition;
+                        sr.DiscardBufferedData();
                         // Resetting to MinValue makes the first line after a seek play immediately
                         // instead of waiting for the time gap from the old position.
                         dtCur = DateTime.MinValue;
@@ -202,16 +203,15 @@ namespace EvlaLin.Logger
                         // Discards the partial line at the seek offset so the next read starts at
                         // a line boundary; seeking to zero therefore skips the first line of the
                         // file.
-                        sr.ReadLine(); // Read first line except time constant!! If TimePosition is zero than the first line is the oldest!!			
-                        filePosition = sr.BaseStream.Position;
+                        filePosition = targetFilePosition;
+                        ReadLine(sr); // Read first line except time constant!! If TimePosition is zero than the first line is the oldest!!			
                         // The Set in the setter woke the worker only to seek; resetting here keeps
                         // a paused player paused after one more line.
                         if (status == Statuses.Paused) pauseResume.Reset(); // To let it continue to pause;
                         changeFilePosition = false; // reset		
                     }
 
-                    var line = sr.ReadLine();
-                    filePosition = sr.BaseStream.Position;
+                    var line = ReadLine(sr);
 
                     if (line != null)
                     {
@@ -258,7 +258,7 @@ namespace EvlaLin.Logger
                             catch (Exception e)
                             {
                                 RapidMessenger.Exception("RapidLogPlayer: " + fileName + ".", e);
-                                RapidMessenger.Warning("Problems with line: " + RapidExtensions.ShortenMessage(line, 100));
+                                RapidMessenger.Warning("Problems with line: " + RapidMessenger.ShortenMessgae(line, 100));
                             }
                         }
                     }
@@ -275,6 +275,17 @@ namespace EvlaLin.Logger
             status = Statuses.Stopped;
             InvokePlayerEvent(new PlayerEventArgs {TheEventType = PlayerEventArgs.EventTypesPlayer.Stopped});
             RapidMessenger.Debug("RapidLogPlayer: Finished thread: " + fileName + ".");
+        }
+
+        /// <summary>
+        /// Reads one line and adds its bytes and the line end to filePosition; the reader fills its
+        /// buffer in blocks, so its stream's Position is ahead of the line played.
+        /// </summary>
+        private string ReadLine(StreamReader aReader)
+        {
+            var line = aReader.ReadLine();
+            if (line != null) filePosition += aReader.CurrentEncoding.GetByteCount(line) + Environment.NewLine.Length;
+            return line;
         }
 
         /// <summary>

@@ -63,12 +63,10 @@ namespace EvlaLin.Logger {
             OpenLogger();
         }
         private void OpenLogger() {
-            // "{msg}" writes only the message text. With the empty suffix no line ending is added,
-            // so callers must supply their own.
+            // "{msg}" writes only the message text; the formatter's default suffix, the platform
+            // specific newline character sequence, ends each message's line.
             logger = NSpring.Logging.Logger.CreateFileLogger(logFilePath, "{msg}");
             logger.LoggerName = name;
-            // Clear suffix. Default is the platform specific newline character sequence.
-            logger.EventFormatter.Suffix = "";
 
             // Optionally, buffering may be enabled for better performance. 
             // Note that the Flush() and Close() methods must then be called

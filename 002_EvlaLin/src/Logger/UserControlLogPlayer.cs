@@ -75,7 +75,7 @@ namespace EvlaLin.Logger {
         }
 
         private void ContextOpenDataFolder_Click(Object sender, EventArgs e) {
-            Process.Start("explorer.exe", System.IO.Path.GetDirectoryName(theLogPlayer.FilePath));
+            System.Diagnostics.Process.Start("explorer.exe", System.IO.Path.GetDirectoryName(theLogPlayer.FilePath));
         }
 
         void StatusTimer_Tick(object sender, EventArgs e) {

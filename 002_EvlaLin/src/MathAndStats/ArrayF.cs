@@ -1164,7 +1164,7 @@ namespace EvlaLin.MathAndStats
 
             float[] dataF=new float[length];
             // BlockCopy reinterprets the raw bytes as floats in the machine's byte order, the
-            // reverse of how the float data was written.
+            // same order in which ByteArrayHelper wrote them.
             Buffer.BlockCopy(data,0, dataF,0,byteSize);
             arrayF = new ArrayF(width,height,dataF);
          }

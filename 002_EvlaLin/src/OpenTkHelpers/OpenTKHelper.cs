@@ -116,7 +116,7 @@ namespace EvlaLin.OpenTkHelpers
             return new RectangleF(min.ToPointF(), (max - min).ToSizeF());
         }
         
-        public static Vector2d GetCentroid(Vector2d[] somePoints)
+        public static Vector2d GetCentroid(this Vector2d[] somePoints)
         {
             Vector2d centroid = new Vector2d();
 
@@ -127,7 +127,7 @@ namespace EvlaLin.OpenTkHelpers
             return centroid;
         }
 
-        public static Vector2 GetCentroid(Vector2[] somePoints)
+        public static Vector2 GetCentroid(this Vector2[] somePoints)
         {
             Vector2 centroid = new Vector2();
 

@@ -373,7 +373,7 @@ namespace EvlaLin.Parameter
 			if (aValue != _valueInt64)
 			{
 				_valueInt64 = aValue;
-				SendPropertyChangedEvent("valueInt64", aSource);
+				SendPropertyChangedEvent("ValueInt64", aSource);
 			}
 			else
 			{
@@ -436,7 +436,7 @@ namespace EvlaLin.Parameter
 				if (_valueInt64 != value)
 				{
 					_valueInt64 = value;
-					SendPropertyChangedEvent("valueInt64");
+					SendPropertyChangedEvent("ValueInt64");
 				}
 			}
 		}

@@ -280,7 +280,7 @@ namespace EvlaLin.Parameter
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			this.Controls.Add(this.groupBoxParameters);
-			this.Name = "UserControlCameraParameters";
+			base.Name = "UserControlCameraParameters";
 			this.Size = new System.Drawing.Size(253, 241);
 			this.groupBoxParameters.ResumeLayout(false);
 			this.ResumeLayout(false);

@@ -217,7 +217,7 @@ namespace EvlaLin.PointCloud
                     break;
             }
 
-            if (rasterMatrix != null)
+            if (!ArrayF.IsNull(rasterMatrix))
                 result = ArrayF.GetBitmapScaled(rasterMatrix);
 
             return result;

@@ -4,6 +4,53 @@ using System;
 namespace EvlaLin.Settings
 {
     /// <summary>
+    ///     Represents a closed range from <see cref="LowerBound" /> to <see cref="UpperBound" />;
+    ///     both bounds are inclusive.
+    /// </summary>
+    /// <typeparam name="T">The type of the bounds.</typeparam>
+    public class Range<T>
+        where T : IComparable<T>
+    {
+        private readonly T lowerBound;
+        private readonly T upperBound;
+
+        /// <summary>
+        ///     Creates a new range given the specified bounds.
+        /// </summary>
+        /// <param name="lowerBound">The lowest value in the range.</param>
+        /// <param name="upperBound">The highest value in the range.</param>
+        public Range(T lowerBound, T upperBound)
+        {
+            this.lowerBound = lowerBound;
+            this.upperBound = upperBound;
+        }
+
+        /// <summary>
+        ///     The lowest value in the range.
+        /// </summary>
+        public T LowerBound
+        {
+            get { return lowerBound; }
+        }
+
+        /// <summary>
+        ///     The highest value in the range.
+        /// </summary>
+        public T UpperBound
+        {
+            get { return upperBound; }
+        }
+
+        /// <summary>
+        ///     Reads "[lower - upper]", as RapidParameter.ToString shows it.
+        /// </summary>
+        public override string ToString()
+        {
+            return "[" + lowerBound + " - " + upperBound + "]";
+        }
+    }
+
+    /// <summary>
     ///     Represents a range from <typename name="TKey" /> to <typename name="TKey" />
     ///     with Value <typename name="TValue" />.
     /// </summary>

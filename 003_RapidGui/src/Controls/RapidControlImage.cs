@@ -121,7 +121,7 @@ namespace RapidGui.Controls
 
 			// The range is stored even when there is no grid yet, so the next ImageF assignment
 			// picks it up.
-			if (_imageF != null)
+			if (!ArrayF.IsNull(_imageF))
 				Image = ArrayF.GetBitmapScaled(_imageF, _scaleMin, _scaleMax);
 		}
 
@@ -132,7 +132,7 @@ namespace RapidGui.Controls
 			{
 				_scaled = !value;
 
-				if (_imageF != null)
+				if (!ArrayF.IsNull(_imageF))
 					Image = _scaled ? ArrayF.GetBitmapScaled(_imageF, _scaleMin, _scaleMax) : ArrayF.GetBitmapScaled(_imageF);
 			}
 		}
@@ -210,7 +210,7 @@ namespace RapidGui.Controls
 			// read while that point lies inside the image rectangle. Outside it the args carry a
 			// null PixelInfo.
 			if (_image != null && _imageRect.Contains(_currentMouseImageLocation))
-				if (_imageF == null)
+				if (ArrayF.IsNull(_imageF))
 					pixelInfo = new HelperClasses.PixelInfo(_currentMouseImageLocation, _image.GetPixel(_currentMouseImageLocation.X, _currentMouseImageLocation.Y));
 				else
 					pixelInfo = new HelperClasses.PixelInfo(_currentMouseImageLocation, _image.GetPixel(_currentMouseImageLocation.X, _currentMouseImageLocation.Y), _imageF[_currentMouseImageLocation.X, _currentMouseImageLocation.Y]);
@@ -252,7 +252,7 @@ namespace RapidGui.Controls
 				if (menuItemSpacer1 != null)
 					_rapidImageControlContextMenu.Remove(menuItemSpacer1);
 
-				if (_imageF != null)
+				if (!ArrayF.IsNull(_imageF))
 				{
 					menuItemSaveArrayF = RapidMenuCommenItems.MenuItemExportImageFData(this);
 
@@ -351,17 +351,15 @@ namespace RapidGui.Controls
 
 		private void DrawBitmap(Graphics aGraphics)
 		{
-			// The destination is a parallelogram starting at the origin and sized to ImageRect.
+			// The destination is a rectangle starting at the origin and sized to ImageRect.
 			// The source rectangle is ImageRect itself, so the -0.5 offset on the source keeps
-			// each pixel centred on its integer coordinate.
+			// each pixel centred on its integer coordinate. A destination rectangle rather than
+			// destination points, because Mono's GDI+ draws points-placed images without the
+			// world transform, so the view would not scale.
 			aGraphics.PageUnit = GraphicsUnit.Pixel;
-			var p0 = new PointF(0, 0);
-			var p1 = new PointF(_imageRect.Width, 0);
-			var p2 = new PointF(0, _imageRect.Height);
+			var destRect = new Rectangle(0, 0, (int)_imageRect.Width, (int)_imageRect.Height);
 
-			PointF[] destPoints = { p0, p1, p2 };
-
-			aGraphics.DrawImage(_image, destPoints, _imageRect, GraphicsUnit.Pixel, _theImageAttributes.ImageAttrib);
+			aGraphics.DrawImage(_image, destRect, _imageRect.X, _imageRect.Y, _imageRect.Width, _imageRect.Height, GraphicsUnit.Pixel, _theImageAttributes.ImageAttrib);
 		}
 
 		private void DrawOverlays(Graphics aGraphics)

@@ -96,7 +96,7 @@ namespace RapidGui.Controls
             set
             {
                 // A null ArrayF is ignored, and the current image stays.
-                if (value != null)
+                if (!ArrayF.IsNull(value))
                 {
                     // With FixSize the inner control keeps its size instead of taking the array's
                     // size.
@@ -338,7 +338,7 @@ namespace RapidGui.Controls
                     // this control's client coordinates.
                     ScrollTo(_theControlImage.CurrentMouseImageLocation, mouseLocation.Value, aZoomValue);
                 }
-                RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.Message, "Zoom set to: " + aZoomValue.ToString("F2"));
+                RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.UserInfo, "Zoom set to: " + aZoomValue.ToString("F2"));
                 InvokeZoomChangedEvent(new EventArgs());
             }
             else if (!_theControlImage.ImageRect.IsEmpty)
@@ -350,7 +350,7 @@ namespace RapidGui.Controls
                 {
                     ScrollTo(_theControlImage.CurrentMouseImageLocation, mouseLocation.Value, aZoomValue);
                 }
-                RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.Message, "Zoom set to: " + aZoomValue.ToString("F2"));
+                RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.UserInfo, "Zoom set to: " + aZoomValue.ToString("F2"));
                 InvokeZoomChangedEvent(new EventArgs());
             }
             // Without a cursor anchor, the earlier scroll fraction is reapplied to the new
@@ -425,7 +425,9 @@ namespace RapidGui.Controls
             {
                 DecreaseZoom(e.Location);
             }
-            ((HandledMouseEventArgs)e).Handled = true;
+            // Windows hands the wheel a HandledMouseEventArgs; Mono a plain MouseEventArgs.
+            if (e is HandledMouseEventArgs handledArgs)
+                handledArgs.Handled = true;
         }
 
         #region Panning

@@ -233,8 +233,9 @@ namespace RapidGui.Controls
 			// Equal limits would give a zero width and a zero scale, so the division in Reset
 			// would throw. Example: 5..5 becomes 5..5.0001, which is one tick of 0.0001.
 			if (aMin == aMax) aMax += 0.0001M;
-			aMin = Math.Min(aMin, aMax);
+			var lower = Math.Min(aMin, aMax);
 			aMax = Math.Max(aMin, aMax);
+			aMin = lower;
 			aValueLower = Math.Max(aMin, aValueLower);
 			aValueUpper = Math.Min(aMax, aValueUpper);
 			_min = aMin;

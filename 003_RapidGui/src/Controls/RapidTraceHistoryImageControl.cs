@@ -9,7 +9,6 @@ using CodeToast;
 using EvlaLin;
 using EvlaLin.ImageProcessing;
 using EvlaLin.Interfaces;
-using EvlaLin.Locking;
 using EvlaLin.MathAndStats;
 using RapidGui.Menu;
 using GraphicsUnit = System.Drawing.GraphicsUnit;

@@ -55,7 +55,7 @@ namespace RapidGui.Controls
         private readonly object _overlaysLock = new object();
         private RapidMenuContext _rapidImageControlContextMenu;
         private int _updateInterval = 100;
-        private RapidColorPaletts.PaletteKeys _thePallet = RapidColorPaletts.PaletteKeys.Grayscale;
+        private RapidColorPaletts.PaletteKeys _thePallet = RapidColorPaletts.PaletteKeys.Gray;
         private IContainer components = null;
 
         #region Scaling
@@ -76,7 +76,7 @@ namespace RapidGui.Controls
         /// create a new control and set parameters
         /// </summary>
         /// <param name="visibleTraceBuffer"></param>
-        public RapidTraceHistoryImageControlHq(int visibleTraceBuffer) : this() => _visibleTraceBuffer = visibleTraceBuffer;
+        public RapidTraceHistoryImageControlHq(int visibleTraceBuffer) : this() => Reset(visibleTraceBuffer, _traceLength);
 
         /// <summary>
         /// create a new control and set parameters
@@ -756,9 +756,10 @@ namespace RapidGui.Controls
         {
             PixelInfo pInfo = null;
             Point imLoc = _theTransform.InvScalePoint(e.Location);
-            // Inverse-scaled coordinates start at the window's left edge. The offset turns X into
-            // a bitmap column so it can index _imageF.
-            imLoc.Offset(_currentTraceIdx-_tracesVisible,0);
+            // Inverse-scaled coordinates start at the window's left edge, which shows column
+            // _currentTraceIdx - _tracesVisible + 1. The offset turns X into that bitmap column so
+            // it can index _imageF.
+            imLoc.Offset(_currentTraceIdx - _tracesVisible + 1, 0);
             _currentMouseImageLocation = imLoc;
             // The check against the window keeps both indices inside the buffer before _imageF is
             // read.

@@ -68,11 +68,12 @@ namespace RapidGui.Forms
             theControlImageProcessManager.AddProcessor(
                 new ImageProcessorDeform(new LensAbcModel()));
 
-            // Only the parameters of the processor that is current at this point are hooked. Each
-            // change restarts processing on the current bitmap.
-            foreach (var parameter in theImageProcessorManager.CurrentImageProcessor.ParameterList.Parameters)
-                parameter.PropertyChanged += 
-                    Parameter_PropertyChanged;
+            // The parameters of every processor are hooked, so a change to the shown model's
+            // parameters restarts processing on the current bitmap.
+            foreach (var processor in theImageProcessorManager.Processors)
+                foreach (var parameter in processor.ParameterList.Parameters)
+                    parameter.PropertyChanged += 
+                        Parameter_PropertyChanged;
 
             srcImageControl.Resize += SrcImageControl_Resize;
             dstImageControl.Resize += DstImageControl_Resize;
@@ -103,22 +104,20 @@ namespace RapidGui.Forms
         {
             switch (args.TheEventType)
             {
-                case ImageProcessorEventArgs.EventTypesProcessor.ImageParamChanged:
+                case ImageProcessorEventArgs.EventTypesProcessor.BitmapLoaded:
                     // Control updates are routed through Async.UI with this form rather than made
                     // directly inside the processor event handler.
                     Async.UI(() => { ImageLoaded(theImageProcessorManager.CurrentBitmap); }, this);
                     break;
-                case ImageProcessorEventArgs.EventTypesProcessor.CompletedFilter:
+                case ImageProcessorEventArgs.EventTypesProcessor.ProcessFilesFinished:
                     break;
-                case ImageProcessorEventArgs.EventTypesProcessor.ResultChanged:
+                case ImageProcessorEventArgs.EventTypesProcessor.ProcessingFinished:
                     Async.UI(() => { UpdateResult(theImageProcessorManager.CurrentResult); }, this);
                     break;
-                case ImageProcessorEventArgs.EventTypesProcessor.CanceledFilter:
-                    break;
-                case ImageProcessorEventArgs.EventTypesProcessor.UserTrigger:
+                case ImageProcessorEventArgs.EventTypesProcessor.ManagerProcessorSelected:
                     theImageProcessorManager.StartProcessing(theImageProcessorManager.CurrentBitmap);
                     break;
-                case ImageProcessorEventArgs.EventTypesProcessor.FilterStarted:
+                case ImageProcessorEventArgs.EventTypesProcessor.ProcessingStarted:
                     break;
             }
         }

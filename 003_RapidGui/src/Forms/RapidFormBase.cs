@@ -48,7 +48,7 @@ namespace RapidGui.Forms
                 }
                 else
                 {
-                    _messageForm = new RapidFormMessage();
+                    _messageForm = new RapidFormMinimalMessage();
                 }
                 _messageForm.Show();
                 FormPlacer.PlaceOnSecondScreenIfPossible(_messageForm, FormPlacer.Locations.Below, true, false);

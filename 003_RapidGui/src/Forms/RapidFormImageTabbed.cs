@@ -55,8 +55,8 @@ namespace RapidGui.Forms
 
 
             // Appending "" turns a null association result into an empty log message.
-            RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.LOG, ProcessHelper.GetAssociationDetails(".jpg") + "");
-            RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.LOG, ProcessHelper.GetAssociationDetails(".txt") + "");
+            RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.Debug, ProcessHelper.GetAssociationDetails(".jpg") + "");
+            RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.Debug, ProcessHelper.GetAssociationDetails(".txt") + "");
 
             imageInfoStatusLabel = new ToolStripStatusLabel { BorderSides = ToolStripStatusLabelBorderSides.All };
             statusStrip1.Items.Add(imageInfoStatusLabel);

@@ -92,12 +92,6 @@ namespace RapidGui.Menu
         }
 
         /// <summary>
-        /// Shared by every menu built here, so building a second menu replaces it and the palette
-        /// handlers then toggle checks on the newest submenu only.
-        /// </summary>
-        static RapidMenuItem menuItemColorPalettes;
-
-        /// <summary>
         /// Palettes only apply to indexed images, so the submenu is disabled for any other pixel
         /// format; with no image the previous state stays.
         /// </summary>
@@ -105,7 +99,7 @@ namespace RapidGui.Menu
         {
             IImageOwner imgsharer = GetImageOwner(sender);
             if (imgsharer?.Image != null)
-                menuItemColorPalettes.DropDown.Enabled = imgsharer.Image.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed;
+                ((RapidMenuItem)sender).DropDown.Enabled = imgsharer.Image.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed;
         }
 
         /// <summary>
@@ -114,7 +108,8 @@ namespace RapidGui.Menu
         /// </summary>
         private static RapidMenuItem MenuItemColorPalettes(object owner)
         {
-            menuItemColorPalettes = new RapidMenuItem("Change Color Palettes", null, owner, Keys.None);
+            // Each menu gets its own submenu; the handlers find it through the item's Owner.
+            var menuItemColorPalettes = new RapidMenuItem("Change Color Palettes", null, owner, Keys.None);
             menuItemColorPalettes.DropDownOpening += MenuItemColorPalettes_DropDownOpening;
             foreach (ColorPalette cp in RapidColorPaletts.GetColorPalettes())
             {
@@ -143,7 +138,7 @@ namespace RapidGui.Menu
 
                     // Clears every check before marking the chosen one, so exactly one palette
                     // shows as active.
-                    foreach (RapidMenuItem tempitem in menuItemColorPalettes.DropDownItems)
+                    foreach (RapidMenuItem tempitem in menu.Owner.Items)
                         tempitem.Checked = false;
                     menu.Checked = true;
                 }
@@ -166,7 +161,7 @@ namespace RapidGui.Menu
                     ImageTools.SetPalette(imageOwner.Image, cp.Key);
                     imageOwner.Redraw();
 
-                    foreach (RapidMenuItem tempitem in menuItemColorPalettes.DropDownItems)
+                    foreach (RapidMenuItem tempitem in menu.Owner.Items)
                         tempitem.Checked = false;
                     menu.Checked = true;
                 }
@@ -265,7 +260,7 @@ namespace RapidGui.Menu
         private static void EventHandlerExportArrayFData(object sender, EventArgs e)
         {
             ArrayF imageF = GetImageOwner(sender).ImageF;
-            if (imageF != null)
+            if (!ArrayF.IsNull(imageF))
             {
                 string fileName = string.Empty;
                 // The file dialog runs on its own STA thread because common dialogs need a
@@ -449,7 +444,7 @@ namespace RapidGui.Menu
             newForm.Image = null;
             newForm.ImageF = null;
             // Float data takes priority; the bitmap is used only when there is no ImageF.
-            if (imgsharer.ImageF != null)
+            if (!ArrayF.IsNull(imgsharer.ImageF))
                 newForm.ImageF = imgsharer.ImageF;
             else if (imgsharer.Image != null)
                 newForm.Image = imgsharer.Image;

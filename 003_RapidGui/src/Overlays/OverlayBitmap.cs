@@ -26,18 +26,13 @@ namespace RapidGui.Overlays {
         }
 
         public override void Draw(Graphics aGraphics, TransFormation2D aTransFormation2D) {
-            var _imageSize = (SizeF)_theBitmap.Size;
-            PointF p0 = new PointF(0f, 0f);
-            PointF p1 = new PointF(_imageSize.Width, 0f);
-            PointF p2 = new PointF(0f, _imageSize.Height);
-            PointF[] pnts = new PointF[3] { p0, p1, p2 };
-
-            // Appends the overlay's transform, so the three destination points are in
-            // overlay-local coordinates starting at the origin.
+            // Appends the overlay's transform, so the destination rectangle is in overlay-local
+            // coordinates starting at the origin. (A rectangle, not destination points: Mono's
+            // GDI+ draws points-placed images without the world transform.)
             aGraphics.MultiplyTransform(Transform.TheMatrix);
             // Source rectangle shifted by half a pixel so that pixel centres map to integer
             // coordinates.
-            aGraphics.DrawImage(_theBitmap, pnts, new RectangleF(new PointF(-0.5f, -0.5f), _theBitmap.Size),
+            aGraphics.DrawImage(_theBitmap, new Rectangle(Point.Empty, _theBitmap.Size), -0.5f, -0.5f, _theBitmap.Width, _theBitmap.Height,
                 GraphicsUnit.Pixel, _theImageAttributes.ImageAttrib);
         }
     }

@@ -120,15 +120,13 @@ namespace EvlaLin.ImageProcessing.Processors
 		}
 		void SetSelectedProcessor()
 		{
-			// Row 3 is only replaced when the processor has settings; otherwise the panel already
-			// there stays.
+			// Row 3 is the percent-sized row that takes the remaining height; the old panel is
+			// removed, and a new one is placed only when the processor has settings.
+			tableLayoutPanel1.Controls.Remove(tableLayoutPanel1.GetControlFromPosition(0, 3));
 			if (theImageProcessorManager.CurrentImageProcessor.ParameterList.Parameters.Count > 0)
 			{
 				EvlaLin.Parameter.UserControlParameters ucp = new EvlaLin.Parameter.UserControlParameters((EvlaLin.Parameter.IParametersOwner)theImageProcessorManager.CurrentImageProcessor);
 				ucp.Dock = DockStyle.Fill;
-				// Row 3 is the percent-sized row that takes the remaining height; the old panel is
-				// removed before the new one is placed.
-				tableLayoutPanel1.Controls.Remove(tableLayoutPanel1.GetControlFromPosition(0, 3));
 				tableLayoutPanel1.Controls.Add(ucp, 0, 3);
 				tableLayoutPanel1.SetColumnSpan(ucp, 2);
 			}

@@ -67,10 +67,25 @@ namespace EvlaLin.Parameter.SaveObjects
 			this.type = RapidParameter.Types.Enum;
 		}
 		/// <summary>
-		/// Held as the base Enum type, so the XML serializer needs the concrete enum type to
-		/// round-trip it.
+		/// Held as the base Enum type, which the XML serializer refuses, so it is saved through
+		/// ValueText instead.
 		/// </summary>
+		[XmlIgnore]
 		public Enum Value { get; set; }
+
+		/// <summary>
+		/// Value as "assembly qualified enum type|member", so it reads back as the same enum type.
+		/// </summary>
+		[XmlElement("Value")]
+		public string ValueText
+		{
+			get { return Value == null ? null : Value.GetType().AssemblyQualifiedName + "|" + Value; }
+			set
+			{
+				string[] parts = value.Split('|');
+				Value = (Enum)Enum.Parse(System.Type.GetType(parts[0], true), parts[1]);
+			}
+		}
 	}
 
 	public class ParameterSaveInt32 : ParameterSaveBase

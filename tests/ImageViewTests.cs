@@ -1,0 +1,151 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using EvlaLin.ImageProcessing;
+using EvlaLin.ImageProcessing.RapidColor;
+using EvlaLin.MathAndStats;
+using RapidGui.Controls;
+using RapidGui.Forms;
+using RapidGui.HelperClasses;
+using RapidGui.Overlays;
+using Xunit;
+
+[Collection("WinForms")]
+public class ImageViewTests
+{
+    class WheelZoom : RapidControlImageZoom
+    {
+        // Under Mono the wheel comes as a plain MouseEventArgs, as here.
+        public void Wheel(int aDelta, Point anAt) => OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, anAt.X, anAt.Y, aDelta));
+    }
+
+    static void MouseMove(Control aControl, Point anAt) =>
+        typeof(Control).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(aControl, new object[] { new MouseEventArgs(MouseButtons.None, 0, anAt.X, anAt.Y, 0) });
+
+    static ToolStripMenuItem Item(RapidControlImage aView, string aText) =>
+        aView.RapidImageControlContextMenu.GetMenuStrip().Items.OfType<ToolStripMenuItem>().First(i => i.Text == aText);
+
+    // Answers the next file dialog (Mono's own) with aFileName, from another thread.
+    static void AnswerFileDialog(string aFileName) => new Thread(() =>
+    {
+        for (int i = 0; i < 500; i++, Thread.Sleep(20))
+        {
+            var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm" && f.Visible);
+            if (dialog == null) continue;
+            dialog.Invoke((MethodInvoker)(() =>
+            {
+                var all = dialog.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.Cast<Control>())).ToList();
+                all.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = aFileName;
+                all.OfType<Button>().First(b => b.Text.Contains("Save") || b.Text.Contains("Open")).PerformClick();
+            }));
+            return;
+        }
+    }) { IsBackground = true }.Start();
+
+    [Fact]
+    public void WheelZoomKeepsThePointUnderTheCursorAndFitShowsAllWithPixelInfo()
+    {
+        using (var form = new Form { ClientSize = new Size(120, 120) })
+        {
+            var zoom = new WheelZoom();
+            form.Controls.Add(zoom);
+            form.Show();
+            var image = new Bitmap(200, 200, PixelFormat.Format24bppRgb);
+            image.SetPixel(50, 50, Color.FromArgb(10, 20, 30));
+            zoom.Image = image;
+            var view = zoom.BaseControlImage;
+            PixelInfo info = null;
+            zoom.MouseMoveEvents += (s, a) => info = a.ThePixelInfo;
+
+            MouseMove(view, new Point(50, 50));
+            Assert.Equal(new Point(50, 50), info.Location);
+            Assert.Equal(Color.FromArgb(10, 20, 30).ToArgb(), info.Color.ToArgb());
+
+            zoom.Wheel(120, new Point(50, 50));
+            Assert.Equal(1.25, zoom.CurrentZoom);
+            Assert.Equal(1.25f, view.Transformation.Scale, 2);
+            // Image pixel 50 is still under the cursor, within one shown pixel.
+            Assert.InRange(view.Left + view.Transformation.ScalePoint(new Point(50, 50)).X - 50, -1.25f, 1.25f);
+
+            MouseMove(view, new Point(view.Width + 5, 10));
+            Assert.Null(info);
+
+            Item(view, "Fit Zoom").PerformClick();
+            Application.DoEvents();
+            Assert.True(view.Right <= zoom.ClientSize.Width && view.Bottom <= zoom.ClientSize.Height);
+            Assert.Equal((float)zoom.CurrentZoom, view.Transformation.Scale, 2);
+        }
+    }
+
+    [Fact]
+    public void SaveAndLoadRoundTripAnImageThroughAFile()
+    {
+        var file = Path.Combine(Path.GetTempPath(), "view_" + Guid.NewGuid().ToString("N") + ".png");
+        var view = new RapidControlImage { Image = new Bitmap(6, 4, PixelFormat.Format24bppRgb) };
+        view.Image.SetPixel(5, 3, Color.Red);
+        AnswerFileDialog(file);
+        Item(view, "Save").PerformClick();
+        Assert.Equal(ImageFormat.Png.Guid, Image.FromFile(file).RawFormat.Guid);
+
+        var other = new RapidControlImage();
+        AnswerFileDialog(file);
+        Item(other, "Load").PerformClick();
+        Assert.Equal(new Size(6, 4), other.Image.Size);
+        Assert.Equal(Color.Red.ToArgb(), other.Image.GetPixel(5, 3).ToArgb());
+    }
+
+    [Fact]
+    public void OpenInNewFormCarriesTheImageAndOverlays()
+    {
+        var view = new RapidControlImage { Image = new Bitmap(30, 20, PixelFormat.Format24bppRgb) };
+        view.Image.SetPixel(3, 2, Color.Blue);
+        view.AddOverlay(new OverlayCircle(new PointF(5, 5), 2));
+        Item(view, "Open in new Form").PerformClick();
+        var opened = Application.OpenForms.OfType<RapidFormImage>().Last();
+        try
+        {
+            Assert.Equal(Color.Blue.ToArgb(), opened.Image.GetPixel(3, 2).ToArgb());
+            Assert.Equal(view.Overlays, opened.Overlays);
+        }
+        finally { opened.Close(); }
+    }
+
+    [Fact]
+    public void PaletteItemSetsThePaletteAndItsCheckMarkInTheClickedMenuOnly()
+    {
+        var view = new RapidControlImage { Image = ImageTools.CreateGrayscaleImage(4, 4) };
+        var laterView = new RapidControlImage();
+        var palettes = Item(view, "Change Color Palettes");
+        var jet = palettes.DropDownItems.OfType<ToolStripMenuItem>().First(i => i.Text == "Jet");
+        jet.PerformClick();
+        Assert.Equal(RapidColorPaletts.JetPalette[200].ToArgb(), view.Image.Palette.Entries[200].ToArgb());
+        Assert.Equal(new[] { jet }, palettes.DropDownItems.OfType<ToolStripMenuItem>().Where(i => i.Checked));
+        Assert.True(((ToolStripMenuItem)Item(laterView, "Change Color Palettes").DropDownItems[0]).Checked);
+    }
+
+    [Fact]
+    public void DisplayOptionsRescaleTheImageFAndTheSliderKeepsLowerAtOrBelowUpper()
+    {
+        var view = new RapidControlImage { ImageF = new ArrayF(2, 1, new float[] { 500, 1000 }) };
+        var options = new UserControlDisplayProperties();
+        options.SetImageControl(view);
+        var autoScale = (CheckBox)options.Controls.Find("checkBoxAutoScale", true)[0];
+        Assert.True(autoScale.Checked);
+        Assert.Equal(new[] { 0, 255 }, new[] { view.Image.GetPixel(0, 0).R, view.Image.GetPixel(1, 0).R }.Select(v => (int)v));
+
+        autoScale.Checked = false; // the slider's 0..4095
+        Assert.Equal(1000 * 255 / 4095, view.Image.GetPixel(1, 0).R);
+
+        var slider = options.Controls[0].Controls.OfType<RapidRangeTrackBar>().Single();
+        ((NumericUpDown)slider.Controls.Find("numericUpDownValueUpper", true)[0]).Value = 2000;
+        ((NumericUpDown)slider.Controls.Find("numericUpDownValueLower", true)[0]).Value = 3000;
+        Assert.Equal(2000m, slider.ValueLower);
+        Assert.Equal(2000m, slider.ValueUpper);
+    }
+}
