@@ -16,23 +16,27 @@ using Xunit;
 [Collection("WinForms")]
 public class DeformTests
 {
-    // The form with a 120 x 100 image opened, each pixel coloured (x, y, 7); its manager and its
-    // source and result views.
+    // The form with a 60 x 50 image and a 120 x 100 one opened, each pixel coloured (x, y, 7);
+    // its manager and its source and result views.
     static (DeformationForm, ImageProcessorManager, RapidControlImageZoom, RapidControlImageZoom) OpenForm()
     {
         var form = new DeformationForm();
         var all = form.Controls.Cast<Control>().SelectMany(Tree).ToList();
         var images = all.OfType<SplitContainer>().Single(s => s.Panel1.Controls.OfType<RapidControlImageZoom>().Any());
         var manager = all.OfType<UserControlImageProcessManager>().Single().TheImageProcessorManager;
-        var file = Path.Combine(Path.GetTempPath(), "deform_test.png");
-        using (var image = new Bitmap(120, 100, PixelFormat.Format24bppRgb))
+        var files = new[] { new Size(60, 50), new Size(120, 100) }.Select(size =>
         {
-            for (int y = 0; y < 100; y++)
-                for (int x = 0; x < 120; x++)
-                    image.SetPixel(x, y, Color.FromArgb(x, y, 7));
-            image.Save(file, ImageFormat.Png);
-        }
-        manager.SetFileNames(new[] { file });
+            var file = Path.Combine(Path.GetTempPath(), "deform_test_" + size.Width + ".png");
+            using (var image = new Bitmap(size.Width, size.Height, PixelFormat.Format24bppRgb))
+            {
+                for (int y = 0; y < size.Height; y++)
+                    for (int x = 0; x < size.Width; x++)
+                        image.SetPixel(x, y, Color.FromArgb(x, y, 7));
+                image.Save(file, ImageFormat.Png);
+            }
+            return file;
+        }).ToArray();
+        manager.SetFileNames(files);
         return (form, manager, (RapidControlImageZoom)images.Panel1.Controls[0], (RapidControlImageZoom)images.Panel2.Controls[0]);
     }
 
@@ -51,7 +55,7 @@ public class DeformTests
         var (form, manager, srcView, dstView) = OpenForm();
         using (form)
         {
-            Assert.Equal(new Size(120, 100), srcView.Image.Size);
+            Assert.Equal(new Size(60, 50), srcView.Image.Size);
             // Perspective, bilinear (fixed 200 x 300 target), k1k2 lens, abc lens.
             var sizes = new[] { new Size(120, 100), new Size(200, 300), new Size(120, 100), new Size(120, 100) };
             for (int i = 0; i < 4; i++)
@@ -59,6 +63,8 @@ public class DeformTests
                 manager.SetCurrentProcessor(i);
                 manager.ProcessFiles();
                 Assert.Equal(sizes[i], dstView.Image.Size);
+                // Fitted, not shown 1:1 as a new image of the size shown before would be.
+                Assert.NotEqual(sizes[i], dstView.TheControlImage.Size);
                 // Pixel (100, 80) lies inside both corner quads; it takes the source pixel Trans
                 // maps it to, which the colour (x, y, 7) names.
                 var model = ((ImageProcessorDeform)manager.CurrentImageProcessor).TheDeformModel;

@@ -57,7 +57,7 @@ public class ImageViewTests
             form.Controls.Add(zoom);
             form.Show();
             var image = new Bitmap(200, 200, PixelFormat.Format24bppRgb);
-            image.SetPixel(50, 50, Color.FromArgb(10, 20, 30));
+            using (var g = Graphics.FromImage(image)) g.FillRectangle(Brushes.Red, 49, 49, 3, 3);
             zoom.Image = image;
             var view = zoom.BaseControlImage;
             PixelInfo info = null;
@@ -65,13 +65,14 @@ public class ImageViewTests
 
             MouseMove(view, new Point(50, 50));
             Assert.Equal(new Point(50, 50), info.Location);
-            Assert.Equal(Color.FromArgb(10, 20, 30).ToArgb(), info.Color.ToArgb());
+            Assert.Equal(Color.Red.ToArgb(), info.Color.ToArgb());
 
             zoom.Wheel(120, new Point(50, 50));
             Assert.Equal(1.25, zoom.CurrentZoom);
             Assert.Equal(1.25f, view.Transformation.Scale, 2);
-            // Image pixel 50 is still under the cursor, within one shown pixel.
-            Assert.InRange(view.Left + view.Transformation.ScalePoint(new Point(50, 50)).X - 50, -1.25f, 1.25f);
+            // Image pixel 50 is still shown under the cursor.
+            var shown = view.ControlToImage().GetPixel(50 - view.Left, 50 - view.Top);
+            Assert.True(shown.R > 200 && shown.G < 50, shown.ToString());
 
             MouseMove(view, new Point(view.Width + 5, 10));
             Assert.Null(info);

@@ -32,6 +32,9 @@ public class LogPlayerTests
         return text.IndexOf('\n', text.IndexOf("] " + aText)) + 1;
     }
 
+    /// <summary>The next played line, failing after 5 s instead of hanging.</summary>
+    static string Next(BlockingCollection<string> aPlayed) => aPlayed.Take(new CancellationTokenSource(5000).Token);
+
     static void WaitStopped(RapidLogPlayer aPlayer)
     {
         Assert.True(SpinWait.SpinUntil(() => aPlayer.Status == RapidLogPlayer.Statuses.Stopped, 10000));
@@ -60,7 +63,7 @@ public class LogPlayerTests
         RapidLogPlayer player = null;
         player = new RapidLogPlayer(path, (t, s) => { if (s == "line 2") player.Pause(); played.Add(s); }) { RealTime = false };
         player.Start();
-        while (played.Take() != "line 2") { }
+        while (Next(played) != "line 2") { }
         Thread.Sleep(100);
 
         Assert.Empty(played);
@@ -79,10 +82,10 @@ public class LogPlayerTests
         RapidLogPlayer player = null;
         player = new RapidLogPlayer(path, (t, s) => { if (s == "line 0") player.Pause(); played.Add(s); }) { RealTime = false };
         player.Start();
-        while (played.Take() != "line 0") { }
+        while (Next(played) != "line 0") { }
 
         player.FilePosition = EndOfLine(path, "line 9") - 3;
-        Assert.Equal("line 10", played.Take());
+        Assert.Equal("line 10", Next(played));
         Assert.Equal(EndOfLine(path, "line 10"), player.FilePosition);
         player.Resume();
         WaitStopped(player);
@@ -132,7 +135,7 @@ public class LogPlayerFormTests
             var trackBar = TrackBarTests.Find<TrackBar>(control);
             ((CheckBox)control.Controls.Find("checkBoxRealTime", true)[0]).Checked = false;
             button.PerformClick();
-            Assert.True(WaitFor(() => played.Contains("line 0")));
+            Assert.True(WaitFor(() => button.Text == "Pause" && played.Contains("line 0")));
             button.PerformClick();
             Assert.True(WaitFor(() => button.Text == "Resume"));
 

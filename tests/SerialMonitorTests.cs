@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -24,22 +23,27 @@ namespace Tests
             {
                 try
                 {
-                    device.LinkAs(link);
-                    Assert.True(SpinWait.SpinUntil(() => events.Any(a => a.TheComPortInfo.Name == link), 6000));
-                    Assert.Equal(SerialPortsMonitorEventArgs.EventTypes.ComPortAdded, events.Single().TheEventType);
+                    Assert.Equal(0, PtyDevice.symlink(device.Port, link));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count == 1; }, 6000));
+                    Assert.Equal(SerialPortsMonitorEventArgs.EventTypes.ComPortAdded, events[0].TheEventType);
+                    Assert.Equal(link, events[0].TheComPortInfo.Name);
                     Assert.Contains(link, SerialPortsMonitor.PortNames);
                     Assert.Equal(link, SerialPortsMonitor.GetPortInfo(link.ToUpper()).Name);
                     Assert.Contains(SerialPortsMonitor.FindPortInfosStartsWith("USB Serial"), p => p.Name == link);
                     Assert.Contains(SerialPortsMonitor.FindPortInfosContains(new List<string> { "serial port" }), p => p.Name == link);
 
-                    device.Unlink();
-                    Assert.True(SpinWait.SpinUntil(() => events.Count == 2, 6000));
+                    PtyDevice.unlink(link);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count == 2; }, 6000));
                     Assert.Equal(SerialPortsMonitorEventArgs.EventTypes.ComPortRemoved, events[1].TheEventType);
                     Assert.Equal(link, events[1].TheComPortInfo.Name);
                     Assert.DoesNotContain(link, SerialPortsMonitor.PortNames);
                     Assert.Null(SerialPortsMonitor.GetPortInfo(link));
                 }
-                finally { SerialPortsMonitor.GetInstance().SerialPortsMonitorEvents -= handler; }
+                finally
+                {
+                    PtyDevice.unlink(link);
+                    SerialPortsMonitor.GetInstance().SerialPortsMonitorEvents -= handler;
+                }
             }
         }
     }
@@ -47,33 +51,35 @@ namespace Tests
     [Collection("WinForms")]
     public class SerialControlTests
     {
+        private static T Field<T>(object anObject, string aName) =>
+            (T)anObject.GetType().GetField(aName, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(anObject);
+
         [Fact]
         public void ControlListsPortConnectsAndSendsTypedLine()
         {
             const string link = "/dev/ttyUSB98";
             using (var device = new PtyDevice())
+            using (var form = new Form())
             {
-                device.LinkAs(link);
-                SerialPortsMonitor.Close();
-                using (var form = new Form())
+                try
                 {
+                    Assert.Equal(0, PtyDevice.symlink(device.Port, link));
+                    SerialPortsMonitor.Close();
                     var control = new UserControlSerialPort();
                     form.Controls.Add(control);
                     form.Show();
                     Application.DoEvents();
+                    Assert.Contains(Field<ComboBox>(control, "comboBoxSerialPorts").Items.Cast<ComPortInfo>(), p => p.Name == link);
 
-                    var combo = (ComboBox)typeof(UserControlSerialPort).GetField("comboBoxSerialPorts", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
-                    Assert.Contains(combo.Items.Cast<ComPortInfo>(), p => p.Name == link);
                     control.SetSelectedPort(SerialPortsMonitor.GetPortInfo(link));
-                    control.Connect();
-                    Assert.True(control.TheSerialPort.IsOpen);
-
-                    var box = (TextBox)typeof(UserControlSerialPort).GetField("textBoxStringToSend", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
+                    SerialPortTests.ConnectAndWaitForReading(control.TheSerialPort, control.Connect);
+                    var box = Field<TextBox>(control, "textBoxStringToSend");
                     box.Text = "HELLO";
                     typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyPressEventArgs('\r') });
                     Assert.Equal("HELLO", device.Receive(5));
                     Assert.Equal("", box.Text);
                 }
+                finally { PtyDevice.unlink(link); }
             }
         }
     }

@@ -23,6 +23,8 @@ namespace ImageProcessing.DeformationFilter
         DeformImageProps theDstImageProps;
         IImageFilter theFilter;
         DeformImageProps theSrcImageProps;
+        // True while theDstImageProps was made here from the source size, not set by the caller.
+        bool dstImagePropsFromSrc;
 
 
 
@@ -60,7 +62,7 @@ namespace ImageProcessing.DeformationFilter
         public DeformImageProps TheDstImageProps
         {
             get => theDstImageProps;
-            set => theDstImageProps = value;
+            set { theDstImageProps = value; dstImagePropsFromSrc = false; }
         }
 
         /// <summary>
@@ -89,10 +91,11 @@ namespace ImageProcessing.DeformationFilter
 
                 theSrcImageProps.CropSize = theSrcImageProps.OrigSize;
 
-                // Destination properties are created only if none were set, so a target set by the
-                // caller survives size changes.
-                if (theDstImageProps == null)
+                // Destination properties follow the source size unless the caller set them, so a
+                // target set by the caller survives size changes.
+                if (theDstImageProps == null || dstImagePropsFromSrc)
                 {
+                    dstImagePropsFromSrc = true;
                     theDstImageProps = new DeformImageProps
                     {
                         OrigSize = aBitmap.Size.ToVector2d(),

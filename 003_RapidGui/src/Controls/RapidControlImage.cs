@@ -338,6 +338,9 @@ namespace RapidGui.Controls
 
 			graphics.SmoothingMode = _theSmoothingMode;
 			graphics.Transform = _theTransform.TheMatrix;
+			// Mono's GDI+ applies the paint clip in world units once a transform is set, which cut
+			// overlays off beyond the control's size when zoomed out; the control bounds the drawing.
+			graphics.ResetClip();
 			graphics.InterpolationMode = _theInterpolationMode;
 
 			if (_image != null)

@@ -44,7 +44,7 @@ namespace RapidGui.Controls
             set => ActiveImageOwner.ImageF = value;
         }
 
-        public new Bitmap Image
+        public Bitmap Image
         {
             get => ActiveImageOwner?.Image;
             set => ActiveImageOwner.Image = value;

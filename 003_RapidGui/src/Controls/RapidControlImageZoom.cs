@@ -283,18 +283,15 @@ namespace RapidGui.Controls
                 Rectangle insideViewPort = GetInsideViewPort(false);
                 double zoomFactorX = ((double)insideViewPort.Width / (double)_theControlImage.Image.Width);
                 double zoomFactorY = ((double)insideViewPort.Height / (double)_theControlImage.Image.Height);
-                var tempZoom = _currentZoom;
                 // The smaller factor makes both sides fit. Example: an 800x600 viewport and a
                 // 1600x800 image give 0.5 and 0.75, so 0.5.
                 _currentZoom = Math.Min(zoomFactorX, zoomFactorY);
                 // A fitted factor is usually not in ZoomFactors. The index snaps to the nearest
                 // entry so the next step continues from there. Example: 0.48 snaps to 0.5, and
-                // IncreaseZoom then goes to 0.66.
-                if (_currentZoom != tempZoom)
-                {
-                    _currentZoomIndex = GetClosestIndex(ZoomFactors, _currentZoom);
-                    SetZoom(_currentZoom);
-                }
+                // IncreaseZoom then goes to 0.66. The zoom is set even when the factor is
+                // unchanged, because a new image of the same size is shown 1:1 until then.
+                _currentZoomIndex = GetClosestIndex(ZoomFactors, _currentZoom);
+                SetZoom(_currentZoom);
             }
             else if (!_theControlImage.ImageRect.IsEmpty)
             {

@@ -132,11 +132,11 @@ namespace RapidGui.Controls
             lock (imageLock)
             {
                 aGraphics.PageUnit = GraphicsUnit.Pixel;
-                // The three points are the upper-left, upper-right and lower-left corners of the
-                // destination. The window is drawn at one unit per column and per sample, and
-                // theTransform then scales it.
-                var destPara = new[] { new PointF(0, 0), new PointF(imageRect.Width, 0), new PointF(0, traceLength) };
-                aGraphics.DrawImage(image, destPara, imageRect, GraphicsUnit.Pixel, theImageAttributes.ImageAttrib);
+                // The window is drawn at one unit per column and per sample, and theTransform then
+                // scales it. The rectangle overload is used because Mono's three-point overload
+                // ignores the transform and the source window.
+                var dest = new Rectangle(0, 0, (int)imageRect.Width, traceLength);
+                aGraphics.DrawImage(image, dest, imageRect.X, imageRect.Y, imageRect.Width, imageRect.Height, GraphicsUnit.Pixel, theImageAttributes.ImageAttrib);
             }
         }
 

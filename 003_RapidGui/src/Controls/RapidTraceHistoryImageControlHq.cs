@@ -251,16 +251,13 @@ namespace RapidGui.Controls
             lock (_imageLock)
             {
                 aGraphics.PageUnit = GraphicsUnit.Pixel;
-                PointF min = new PointF(0, 0);
-                PointF max = new PointF(_imageRect.Width, 0);
-                PointF origin = new PointF(0, _traceLength);
-                // The three points are the upper-left, upper-right and lower-left corners of the
-                // destination. The source window is drawn tracesVisible pixels wide and
-                // traceLength tall, before the graphics transform scales it. While the buffer
-                // fills, the image therefore grows from the left at a fixed scale.
-                PointF[] destPara = {min, max, origin};
+                // The source window is drawn tracesVisible pixels wide and traceLength tall,
+                // before the graphics transform scales it. While the buffer fills, the image
+                // therefore grows from the left at a fixed scale. The rectangle overload is used
+                // because Mono's three-point overload ignores the transform and the source window.
+                var dest = new Rectangle(0, 0, (int)_imageRect.Width, _traceLength);
 
-                aGraphics.DrawImage(_image, destPara, _imageRect, 
+                aGraphics.DrawImage(_image, dest, _imageRect.X, _imageRect.Y, _imageRect.Width, _imageRect.Height,
                     GfxUnit, _theImageAttributes.ImageAttrib);
             }
         }

@@ -149,7 +149,8 @@ namespace EvlaLin.ImageProcessing.Processors
 		private void buttonOpen_Click(object sender, System.EventArgs e)
 		{
 			OpenFileDialog d = new OpenFileDialog();
-			d.Filter = "Image Files(*.BMP;*.JPG;*.GIF;*.PNG)|*.BMP;*.JPG;*.GIF;*.PNG|All files (*.*)|*.*" ;
+			// The lower-case patterns are for Mono's dialog, which matches them case-sensitively.
+			d.Filter = "Image Files(*.BMP;*.JPG;*.GIF;*.PNG)|*.BMP;*.JPG;*.GIF;*.PNG;*.bmp;*.jpg;*.gif;*.png|All files (*.*)|*.*" ;
 			d.Multiselect = true;
 			if (DialogResult.OK == d.ShowDialog())
 				theImageProcessorManager.SetFileNames(d.FileNames);
