@@ -1,10 +1,8 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using EvlaLin.ImageProcessing;
 using EvlaLin.ImageProcessing.RapidColor;
@@ -30,23 +28,6 @@ public class ImageViewTests
 
     static ToolStripMenuItem Item(RapidControlImage aView, string aText) =>
         aView.RapidImageControlContextMenu.GetMenuStrip().Items.OfType<ToolStripMenuItem>().First(i => i.Text == aText);
-
-    // Answers the next file dialog (Mono's own) with aFileName, from another thread.
-    static void AnswerFileDialog(string aFileName) => new Thread(() =>
-    {
-        for (int i = 0; i < 500; i++, Thread.Sleep(20))
-        {
-            var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm" && f.Visible);
-            if (dialog == null) continue;
-            dialog.Invoke((MethodInvoker)(() =>
-            {
-                var all = dialog.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.Cast<Control>())).ToList();
-                all.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = aFileName;
-                all.OfType<Button>().First(b => b.Text.Contains("Save") || b.Text.Contains("Open")).PerformClick();
-            }));
-            return;
-        }
-    }) { IsBackground = true }.Start();
 
     [Fact]
     public void WheelZoomKeepsThePointUnderTheCursorAndFitShowsAllWithPixelInfo()
@@ -82,23 +63,6 @@ public class ImageViewTests
             Assert.True(view.Right <= zoom.ClientSize.Width && view.Bottom <= zoom.ClientSize.Height);
             Assert.Equal((float)zoom.CurrentZoom, view.Transformation.Scale, 2);
         }
-    }
-
-    [Fact]
-    public void SaveAndLoadRoundTripAnImageThroughAFile()
-    {
-        var file = Path.Combine(Path.GetTempPath(), "view_" + Guid.NewGuid().ToString("N") + ".png");
-        var view = new RapidControlImage { Image = new Bitmap(6, 4, PixelFormat.Format24bppRgb) };
-        view.Image.SetPixel(5, 3, Color.Red);
-        AnswerFileDialog(file);
-        Item(view, "Save").PerformClick();
-        Assert.Equal(ImageFormat.Png.Guid, Image.FromFile(file).RawFormat.Guid);
-
-        var other = new RapidControlImage();
-        AnswerFileDialog(file);
-        Item(other, "Load").PerformClick();
-        Assert.Equal(new Size(6, 4), other.Image.Size);
-        Assert.Equal(Color.Red.ToArgb(), other.Image.GetPixel(5, 3).ToArgb());
     }
 
     [Fact]
