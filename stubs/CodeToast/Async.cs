@@ -26,12 +26,11 @@ namespace CodeToast
 
         /// <summary>
         /// Runs the delegate on the UI thread of the control: queued with BeginInvoke when async is
-        /// true (once the control has a handle), else with Invoke, which waits; directly when no
-        /// invoke is required.
+        /// true, else with Invoke, which waits; directly when no invoke is required.
         /// </summary>
         public static Async UI(Dlg aDelegate, Control aControl, bool async = false)
         {
-            if (aControl != null && (aControl.InvokeRequired || async && aControl.IsHandleCreated))
+            if (aControl != null && aControl.InvokeRequired)
             {
                 if (async)
                     aControl.BeginInvoke(aDelegate);
