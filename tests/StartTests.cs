@@ -9,17 +9,6 @@ namespace Tests
     [Collection("WinForms")]
     public class StartTests
     {
-        internal static T FindControl<T>(Control aParent) where T : Control
-        {
-            foreach (Control child in aParent.Controls)
-            {
-                if (child is T found) return found;
-                var inner = FindControl<T>(child);
-                if (inner != null) return inner;
-            }
-            return null;
-        }
-
         [Fact]
         public void DeformationFormListsItsFourProcessors()
         {
@@ -27,8 +16,8 @@ namespace Tests
             {
                 form.Show();
                 Application.DoEvents();
-                var manager = FindControl<UserControlImageProcessManager>(form);
-                var combo = FindControl<ComboBox>(manager);
+                var manager = TrackBarTests.Find<UserControlImageProcessManager>(form);
+                var combo = TrackBarTests.Find<ComboBox>(manager);
                 var names = combo.Items.Cast<object>().Select(combo.GetItemText).ToList();
                 Assert.Equal(4, names.Count);
                 Assert.Contains(names, n => n.Contains("Perspective"));

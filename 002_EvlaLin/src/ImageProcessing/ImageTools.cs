@@ -93,8 +93,7 @@ namespace EvlaLin.ImageProcessing
 
         static byte ToByte(float aValue, float aMin, float aMax)
         {
-            var v = (int)((aValue - aMin) * 255 / (aMax - aMin));
-            return v > 255 ? (byte)255 : v < 0 ? (byte)0 : (byte)v;
+            return (byte)((int)((aValue - aMin) * 255 / (aMax - aMin))).Clamp(0, 255);
         }
 
         static unsafe void WriteColumn(Bitmap anImage, int aLength, int aColumn, Func<int, byte> aValueAt)

@@ -89,24 +89,17 @@ namespace EvlaLin.MathAndStats
       /// The comparisons return a 0/1 mask grid; only matches are written, the rest keep the zero
       /// of the new grid.
       /// </summary>
-      public static unsafe ArrayD operator >(ArrayD a, double b)
+      public static ArrayD operator >(ArrayD a, double b)
       {
-         ArrayD arrayD1 = new ArrayD(a._width, a._height);
-         int length = a._length;
-         fixed (double* pDest = arrayD1._data)
-         fixed (double* pSrc1 = a._data)
-         {
-            double* pDestValue = pDest;
-            double* pSrc1Value = pSrc1;
-            for (int ii = 0; ii < length; ii++, pDestValue++, pSrc1Value++)
-               if (*pSrc1Value > b)
-                  *pDestValue = LogicTrue;
-         }
-
-         return arrayD1;
+         return Mask(a, value => value > b);
       }
 
-      public static unsafe ArrayD operator <(ArrayD a, double b)
+      public static ArrayD operator <(ArrayD a, double b)
+      {
+         return Mask(a, value => value < b);
+      }
+
+      private static unsafe ArrayD Mask(ArrayD a, Func<double, bool> aTest)
       {
          ArrayD arrayD1 = new ArrayD(a._width, a._height);
          int length = a._length;
@@ -116,7 +109,7 @@ namespace EvlaLin.MathAndStats
             double* pDestValue = pDest;
             double* pSrc1Value = pSrc1;
             for (int ii = 0; ii < length; ii++, pDestValue++, pSrc1Value++)
-               if (*pSrc1Value < b)
+               if (aTest(*pSrc1Value))
                   *pDestValue = LogicTrue;
          }
 
