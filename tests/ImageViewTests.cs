@@ -1,8 +1,10 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using EvlaLin.ImageProcessing;
 using EvlaLin.ImageProcessing.RapidColor;
@@ -63,6 +65,44 @@ public class ImageViewTests
             Assert.True(view.Right <= zoom.ClientSize.Width && view.Bottom <= zoom.ClientSize.Height);
             Assert.Equal((float)zoom.CurrentZoom, view.Transformation.Scale, 2);
         }
+    }
+
+    // Answers the next file dialog (under Mono a form of its own) with aFile, from another thread,
+    // once the dialog has had time to make the thumbnails of the images in its folder: Mono's
+    // dialog hangs when it is closed while it is still making them.
+    static void AnswerFileDialog(string aFile) => new Thread(() =>
+    {
+        Form dialog = null;
+        while (dialog == null)
+        {
+            Thread.Sleep(100);
+            try { dialog = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.Text == "Save As" || f.Text == "Open"); }
+            catch (InvalidOperationException) { } // the list changed while read
+        }
+        Thread.Sleep(1000);
+        dialog.Invoke((Action)(() =>
+        {
+            var controls = dialog.Controls.OfType<Control>().SelectMany(c => c.Controls.OfType<Control>().Prepend(c)).ToList();
+            controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = aFile;
+            controls.OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open").PerformClick();
+        }));
+    }) { IsBackground = true }.Start();
+
+    [Fact]
+    public void SaveAndLoadRoundTripTheImageThroughAFile()
+    {
+        string file = Path.Combine(Path.GetTempPath(), "proofs-round-trip.png");
+        File.Delete(file);
+        var view = new RapidControlImage { Image = new Bitmap(30, 20, PixelFormat.Format24bppRgb) };
+        view.Image.SetPixel(3, 2, Color.Blue);
+        AnswerFileDialog(file);
+        Item(view, "Save").PerformClick();
+        Assert.True(File.Exists(file));
+        view.Image = new Bitmap(5, 5);
+        AnswerFileDialog(file);
+        Item(view, "Load").PerformClick();
+        Assert.Equal(new Size(30, 20), view.Image.Size);
+        Assert.Equal(Color.Blue.ToArgb(), view.Image.GetPixel(3, 2).ToArgb());
     }
 
     [Fact]
