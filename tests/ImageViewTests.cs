@@ -106,6 +106,20 @@ public class ImageViewTests
     }
 
     [Fact]
+    public void TheContextMenuShowsItsItemsEachTimeItOpens()
+    {
+        var view = new RapidControlImage { Image = new Bitmap(8, 8) };
+        var save = Item(view, "Save");
+        var rightDown = new MouseEventArgs(MouseButtons.Right, 1, 2, 2, 0);
+        for (int i = 0; i < 2; i++)
+        {
+            typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { rightDown });
+            Assert.True(save.Visible);
+            save.GetCurrentParent().Hide();
+        }
+    }
+
+    [Fact]
     public void OpenInNewFormCarriesTheImageAndOverlays()
     {
         var view = new RapidControlImage { Image = new Bitmap(30, 20, PixelFormat.Format24bppRgb) };

@@ -16,6 +16,9 @@ namespace RapidGui.Menu
         protected ContextMenuStrip GetContextMenuStrip()
         {
             var ret = new ContextMenuStrip();
+            // Under Mono an item keeps drawing into its old strip unless it leaves that strip first.
+            foreach (var item in _menuItemList)
+                item.Owner?.Items.Remove(item);
             ret.Items.AddRange(_menuItemList.ToArray());
             return ret;
         }
