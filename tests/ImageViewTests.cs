@@ -24,9 +24,9 @@ public class ImageViewTests
         public void Wheel(int aDelta, Point anAt) => OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, anAt.X, anAt.Y, aDelta));
     }
 
-    static void MouseMove(Control aControl, Point anAt) =>
-        typeof(Control).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance)
-            .Invoke(aControl, new object[] { new MouseEventArgs(MouseButtons.None, 0, anAt.X, anAt.Y, 0) });
+    static void Mouse(string aHandler, Control aControl, Point anAt, MouseButtons aButton = MouseButtons.None) =>
+        typeof(Control).GetMethod(aHandler, BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(aControl, new object[] { new MouseEventArgs(aButton, 0, anAt.X, anAt.Y, 0) });
 
     static ToolStripMenuItem Item(RapidControlImage aView, string aText) =>
         aView.RapidImageControlContextMenu.GetMenuStrip().Items.OfType<ToolStripMenuItem>().First(i => i.Text == aText);
@@ -46,7 +46,7 @@ public class ImageViewTests
             PixelInfo info = null;
             zoom.MouseMoveEvents += (s, a) => info = a.ThePixelInfo;
 
-            MouseMove(view, new Point(50, 50));
+            Mouse("OnMouseMove", view, new Point(50, 50));
             Assert.Equal(new Point(50, 50), info.Location);
             Assert.Equal(Color.Red.ToArgb(), info.Color.ToArgb());
 
@@ -57,7 +57,7 @@ public class ImageViewTests
             var shown = view.ControlToImage().GetPixel(50 - view.Left, 50 - view.Top);
             Assert.True(shown.R > 200 && shown.G < 50, shown.ToString());
 
-            MouseMove(view, new Point(view.Width + 5, 10));
+            Mouse("OnMouseMove", view, new Point(view.Width + 5, 10));
             Assert.Null(info);
 
             Item(view, "Fit Zoom").PerformClick();
@@ -110,10 +110,9 @@ public class ImageViewTests
     {
         var view = new RapidControlImage { Image = new Bitmap(8, 8) };
         var save = Item(view, "Save");
-        var rightDown = new MouseEventArgs(MouseButtons.Right, 1, 2, 2, 0);
         for (int i = 0; i < 2; i++)
         {
-            typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { rightDown });
+            Mouse("OnMouseDown", view, new Point(2, 2), MouseButtons.Right);
             Assert.True(save.Visible);
             save.GetCurrentParent().Hide();
         }
