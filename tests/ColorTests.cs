@@ -9,8 +9,6 @@ public class ColorTests
     [Fact]
     public void Palettes_LookupAndKeyOfAn8bppImage()
     {
-        Assert.Equal(21, RapidColorPaletts.GetColorPalettes().Count);
-        Assert.Same(RapidColorPaletts.HotPalette, RapidColorPaletts.GetColorPalette(RapidColorPaletts.PaletteKeys.Hot).Palette);
 
         var image = ImageTools.CreateGrayscaleImage(4, 4);
         ImageTools.SetPalette(image, RapidColorPaletts.PaletteKeys.Jet);

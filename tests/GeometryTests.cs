@@ -101,5 +101,9 @@ public class GeometryTests
         p.Scale(new Vector2d(2, 3));
         Assert.Equal(new Vector2d(4, 6), p.Points[2]);
         Assert.Equal(new Vector3(1, 1, 7), Polygon.GetClosed3dPath(Square(1, 1, 1), 7)[4]);
+        // Apply turns by the inverse: a quarter turn about Z takes x to -y.
+        Vector3 turned = Quaternion.FromAxisAngle(Vector3.UnitZ, MathHelper.PiOver2).Apply(Vector3.UnitX);
+        Assert.Equal(0f, turned.X, 5);
+        Assert.Equal(-1f, turned.Y, 5);
     }
 }

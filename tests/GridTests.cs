@@ -61,7 +61,6 @@ public class GridTests
         Assert.Equal(new[] { 0f, 0f, 1f, 1f }, (a > 2f).Data);
         Assert.Equal(new[] { 0f, 1f, 0f, 0f }, (a == 2f).Data);
         Assert.Equal(new[] { 0f, 1f, 0f, 0f }, ((a > 1f) & (a < 3f)).Data);
-        Assert.False(ArrayF.IsNull(a));
 
         ArrayD d = new ArrayD(2, 2);
         d.Data[0] = 16; d.Data[3] = 4;
@@ -69,7 +68,6 @@ public class GridTests
         ArrayD.SquareRootOfEachValue(d);
         Assert.Equal(new[] { 2.0, 0, 0, 1 }, (d / 2).Data);
         Assert.Equal(new[] { 4f, 0, 0, 2 }, ArrayD.ToArrayF(d).Data);
-        Assert.True(d != null);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -73,12 +74,14 @@ public class ImageViewTests
     static void AnswerFileDialog(string aFile) => new Thread(() =>
     {
         Form dialog = null;
-        while (dialog == null)
+        var watch = Stopwatch.StartNew();
+        while (dialog == null && watch.ElapsedMilliseconds < 20000)
         {
             Thread.Sleep(100);
             try { dialog = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.Text == "Save As" || f.Text == "Open"); }
             catch (InvalidOperationException) { } // the list changed while read
         }
+        if (dialog == null) return;
         Thread.Sleep(1000);
         dialog.Invoke((Action)(() =>
         {
@@ -91,18 +94,29 @@ public class ImageViewTests
     [Fact]
     public void SaveAndLoadRoundTripTheImageThroughAFile()
     {
-        string file = Path.Combine(Path.GetTempPath(), "proofs-round-trip.png");
-        File.Delete(file);
-        var view = new RapidControlImage { Image = new Bitmap(30, 20, PixelFormat.Format24bppRgb) };
-        view.Image.SetPixel(3, 2, Color.Blue);
-        AnswerFileDialog(file);
-        Item(view, "Save").PerformClick();
+        // The dialogs open in a new empty folder, not in the one Mono's dialog remembers.
+        string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "proofs-" + Guid.NewGuid().ToString("N"))).FullName;
+        typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig").GetMethod("SetValue").Invoke(null, new object[] { "FileDialog", "LastFolder", folder });
+        string file = Path.Combine(folder, "round-trip.png");
+        Bitmap loaded = null;
+        // On a thread of its own, so that a dialog that never comes or never closes fails the test.
+        var run = new Thread(() =>
+        {
+            var view = new RapidControlImage { Image = new Bitmap(30, 20, PixelFormat.Format24bppRgb) };
+            view.Image.SetPixel(3, 2, Color.Blue);
+            AnswerFileDialog(file);
+            Item(view, "Save").PerformClick();
+            view.Image = new Bitmap(5, 5);
+            AnswerFileDialog(file);
+            Item(view, "Load").PerformClick();
+            loaded = view.Image;
+        }) { IsBackground = true };
+        run.Start();
+        Assert.True(run.Join(60000), "the file dialogs did not come and go");
         Assert.True(File.Exists(file));
-        view.Image = new Bitmap(5, 5);
-        AnswerFileDialog(file);
-        Item(view, "Load").PerformClick();
-        Assert.Equal(new Size(30, 20), view.Image.Size);
-        Assert.Equal(Color.Blue.ToArgb(), view.Image.GetPixel(3, 2).ToArgb());
+        Assert.Equal(new Size(30, 20), loaded.Size);
+        Assert.Equal(Color.Blue.ToArgb(), loaded.GetPixel(3, 2).ToArgb());
+        Directory.Delete(folder, true);
     }
 
     [Fact]

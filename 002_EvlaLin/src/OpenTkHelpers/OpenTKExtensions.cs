@@ -200,7 +200,7 @@ namespace EvlaLin.OpenTkHelpers
         {
             var resQuat = new Quaternion {X = vector.X, Y = vector.Y, Z = vector.Z, W = 0};
 
-            var conjug = quat.Inverted();
+            var conjug = Quaternion.Conjugate(quat);
 
             var vec = conjug*resQuat;
             resQuat = vec*quat;
