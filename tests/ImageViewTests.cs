@@ -21,8 +21,13 @@ public class ImageViewTests
 {
     class WheelZoom : RapidControlImageZoom
     {
-        // Under Mono the wheel comes as a plain MouseEventArgs, as here.
-        public void Wheel(int aDelta, Point anAt) => OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, anAt.X, anAt.Y, aDelta));
+        // The cursor at anAt; under Mono the wheel comes as a plain MouseEventArgs in the inner
+        // control's coordinates, as here.
+        public void Wheel(int aDelta, Point anAt)
+        {
+            Cursor.Position = PointToScreen(anAt);
+            OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, anAt.X - BaseControlImage.Left, anAt.Y - BaseControlImage.Top, aDelta));
+        }
     }
 
     static void Mouse(string aHandler, Control aControl, Point anAt, MouseButtons aButton = MouseButtons.None) =>
@@ -65,6 +70,32 @@ public class ImageViewTests
             Application.DoEvents();
             Assert.True(view.Right <= zoom.ClientSize.Width && view.Bottom <= zoom.ClientSize.Height);
             Assert.Equal((float)zoom.CurrentZoom, view.Transformation.Scale, 2);
+        }
+    }
+
+    [Fact]
+    public void PixelInfoNamesOddPixelsAtZoomOneAndTheWheelKeepsThePointOnAScrolledView()
+    {
+        using (var form = new Form { ClientSize = new Size(120, 120) })
+        {
+            var zoom = new WheelZoom();
+            form.Controls.Add(zoom);
+            form.Show();
+            zoom.Image = new Bitmap(48, 36, PixelFormat.Format24bppRgb);
+            var view = zoom.BaseControlImage;
+            PixelInfo info = null;
+            zoom.MouseMoveEvents += (s, a) => info = a.ThePixelInfo;
+            while (zoom.CurrentZoom < 1) zoom.IncreaseZoom();
+            Mouse("OnMouseMove", view, new Point(5, 7));
+            Assert.Equal(new Point(5, 7), info.Location);
+
+            while (zoom.CurrentZoom < 20) zoom.IncreaseZoom();
+            zoom.AutoScrollPosition = new Point(150, 100);
+            Mouse("OnMouseMove", view, new Point(60 - view.Left, 50 - view.Top));
+            Point before = info.Location;
+            zoom.Wheel(-120, new Point(60, 50));
+            Assert.Equal(15, zoom.CurrentZoom);
+            Assert.Equal(before, view.Transformation.InvScalePoint(new Point(60 - view.Left, 50 - view.Top)));
         }
     }
 

@@ -152,11 +152,11 @@ namespace EvlaLin.ImageProcessing
 		}
 		
 		/// <summary>
-		/// Math.Round rounds exact halves to the even integer.
+		/// The pixel that holds the point; a point on a pixel's left or top edge names that pixel.
 		/// </summary>
 		public Point InvScalePoint(Point aPoint)
 		{
-			return new Point((int)System.Math.Round(InvScaleX(aPoint.X)), (int)System.Math.Round(InvScaleY(aPoint.Y)));
+			return new Point((int)System.Math.Floor(InvScaleX(aPoint.X) + 0.5), (int)System.Math.Floor(InvScaleY(aPoint.Y) + 0.5));
 		}
 		
 		public PointF InvScalePointF(Point aPoint)

@@ -413,14 +413,16 @@ namespace RapidGui.Controls
         {
             RapidMessenger.Debug($"MouseWheel: {e} Delta: {e.Delta} Scroll: {e.Delta/120} Loc: {e.Location} Button: {e.Button}");
             // One zoom step per event, whatever the Delta size (120 per notch). A zero Delta
-            // changes nothing.
+            // changes nothing. The zoom keeps the cursor's point in this control's client area;
+            // e.Location can be in the inner control's coordinates, as Mono hands it on.
+            Point location = PointToClient(MousePosition);
             if (e.Delta > 0)
             {
-                IncreaseZoom(e.Location);
+                IncreaseZoom(location);
             }
             else if (e.Delta < 0)
             {
-                DecreaseZoom(e.Location);
+                DecreaseZoom(location);
             }
             // Windows hands the wheel a HandledMouseEventArgs; Mono a plain MouseEventArgs.
             if (e is HandledMouseEventArgs handledArgs)
