@@ -21,12 +21,16 @@ public class TabbedImageTests
     }
 
     [Fact]
-    public void ShowArrayFOpensATabbedWindowAddImageTabAddsATabAndCloseAllStartedFormsClosesIt()
+    public void ShowArrayFFromAWorkerOpensATabbedWindowAddImageTabAddsATabAndCloseAllStartedFormsClosesIt()
     {
-        DebugVisualizers.ShowArrayF(new ArrayF(3, 2, new float[] { 0, 0, 0, 0, 0, 10 }), "grid");
+        var worker = new Thread(() => DebugVisualizers.ShowArrayF(new ArrayF(3, 2, new float[] { 0, 0, 0, 0, 0, 10 }), "grid"));
+        worker.Start();
+        Assert.True(worker.Join(10000));
         var form = FormHelper.StartedForms.OfType<RapidFormImageTabbed>().Last();
         var tabs = (TabControl)form.TheImageControl.Controls[0];
         WaitFor(() => OnFormThread(form, () => form.Image != null));
+        // The grid's view was made on the form's own thread, whose message loop draws it.
+        Assert.False(OnFormThread(form, () => form.BaseControlImage.InvokeRequired));
 
         Assert.Equal(1, OnFormThread(form, () => tabs.TabPages.Count));
         Assert.Equal("grid", OnFormThread(form, () => tabs.SelectedTab.Text));

@@ -102,6 +102,21 @@ public class TrackBarTests
     }
 
     [Fact]
+    public void SetValuesToARangeAboveTheOldOneTakesItWhole()
+    {
+        var range = new RapidRangeTrackBar();
+        range.SetValues(0, 100, 20, 80);
+        range.SetValues(500, 100, 200, 400);
+        Assert.Equal((100m, 500m, 200m, 400m), (range.Min, range.Max, range.ValueLower, range.ValueUpper));
+
+        var bar = new RapidDecimalTrackBar();
+        int changes = 0;
+        bar.ValueChangedEvents += (s, e) => changes++;
+        bar.SetValues(200, 300, 250);
+        Assert.Equal((200m, 300m, 250m, 0), (bar.Min, bar.Max, bar.Value, changes));
+    }
+
+    [Fact]
     public void TrackBarWin_WorksThroughITrackBar()
     {
         ITrackBar bar = new TrackBarWin();

@@ -300,9 +300,12 @@ namespace RapidGui.Controls
             _theTrackBar.LargeChange    = _changeLarge;
             _theTrackBar.SmallChange    = _changeSmall;
             // The number box bounds must be set before its value below, because NumericUpDown
-            // throws when Value falls outside Minimum..Maximum.
+            // throws when Value falls outside Minimum..Maximum. The handler is detached, so that
+            // a box clamped to a new bound does not take that as the value.
+            numericUpDownValue.ValueChanged -= NumericUpDownValueValueChanged;
             numericUpDownValue.Minimum  = _min;
             numericUpDownValue.Maximum  = _max;
+            numericUpDownValue.ValueChanged += NumericUpDownValueValueChanged;
             _theTrackBar.TickDivide     = 1f / (float)_trackBarScale;
             
             SetNumericUpDownValue();

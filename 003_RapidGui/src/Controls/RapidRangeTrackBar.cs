@@ -294,12 +294,17 @@ namespace RapidGui.Controls
 			_theTrackBar.SmallChange = _changeSmall;
 
 			// The box limits must be set before SetNumericUpDownValue, because NumericUpDown
-			// throws when Value is outside Minimum..Maximum.
+			// throws when Value is outside Minimum..Maximum. The handlers are detached, so that a
+			// box clamped to a new limit does not write the values back in between.
+			numericUpDownValueLower.ValueChanged -= NumericUpDownValueLower_ValueChanged;
+			numericUpDownValueUpper.ValueChanged -= NumericUpDownValueUpper_ValueChanged;
 			numericUpDownValueLower.Minimum = _min;
 			numericUpDownValueLower.Maximum = _max;
 
 			numericUpDownValueUpper.Minimum = _min;
 			numericUpDownValueUpper.Maximum = _max;
+			numericUpDownValueLower.ValueChanged += NumericUpDownValueLower_ValueChanged;
+			numericUpDownValueUpper.ValueChanged += NumericUpDownValueUpper_ValueChanged;
 
 			// Ticks per value unit, e.g. 10 at a scale of 0.1.
 			_theTrackBar.TickDivide = 1.0f / (float)_trackBarScale;

@@ -69,9 +69,9 @@ namespace RapidGui.HelperClasses
             thread.SetApartmentState(System.Threading.ApartmentState.STA);
             thread.Start();
 
-            // Busy-waits until the new thread has created the form and its handle; nothing can be
-            // invoked on it before that.
-            while (tempForm == null || !tempForm.IsHandleCreated)
+            // Busy-waits until the new thread has created the form and its handle and owns it;
+            // nothing can be invoked on it before that.
+            while (tempForm == null || !tempForm.InvokeRequired)
                 System.Threading.Thread.Sleep(10);
 
             AddFormToList(tempForm);
@@ -106,7 +106,7 @@ namespace RapidGui.HelperClasses
             thread.SetApartmentState(System.Threading.ApartmentState.STA);
             thread.Start();
 
-            while (aForm == null || !aForm.IsHandleCreated)
+            while (aForm == null || !aForm.InvokeRequired)
                 System.Threading.Thread.Sleep(10);
 
             AddFormToList(aForm);
