@@ -78,14 +78,15 @@ public class DataLabelTests
             var manager = Show(form);
             manager.AddDefaultLabelIfDoesntExit();
             manager.AddLabelIfDoesntExit("Fruit");
+            manager.AddLabelIfDoesntExit("Fixed", anIsAssignCheckedEditable: false);
             RunAndWaitForFilter(() => manager.SetObjects(new[] { record }));
             Assert.Same(record, manager.CurrentObject);
 
-            UserTick(manager.TheLabelAssignTreeView, "Fruit");
+            UserTick(manager.TheLabelAssignTreeView, "Fixed");
             Assert.Equal(new[] { "Unassigned" }, record.Labels);
-            RunAndWaitForFilter(() => UserTick(manager.TheLabelAssignTreeView, "Root"));
-            Assert.Equal(new[] { "Root" }, record.Labels);
-            RunAndWaitForFilter(() => UserTick(manager.TheLabelAssignTreeView, "Root"));
+            RunAndWaitForFilter(() => UserTick(manager.TheLabelAssignTreeView, "Fruit"));
+            Assert.Equal(new[] { "Fruit" }, record.Labels);
+            RunAndWaitForFilter(() => UserTick(manager.TheLabelAssignTreeView, "Fruit"));
             Assert.Equal(new[] { "Unassigned" }, record.Labels);
         }
     }

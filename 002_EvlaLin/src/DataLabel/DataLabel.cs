@@ -83,8 +83,8 @@ namespace EvlaLin.DataLabel
         }
         public bool IsAssignEditable
         {
-            get { return isAssignCheckedEditable; }
-            set { isAssignCheckedEditable = value; }
+            get { return isAssignTextEditable; }
+            set { isAssignTextEditable = value; }
         }
 
         public bool IsSelected

@@ -690,7 +690,7 @@ namespace EvlaLin.DataLabel
 
         /// <summary>
         /// Returns the id of an existing label with the same name under the same parent, or creates
-        /// one. Either way, the label is marked not assign-editable.
+        /// one. Either way, the label's text is marked not editable.
         /// </summary>
         public int AddLabelIfDoesntExit(string aName, int aParentId = RootParentId, bool isAssignTextEditable = true, bool anIsAssignCheckedEditable = true, bool aSaveToFile = true)
         {

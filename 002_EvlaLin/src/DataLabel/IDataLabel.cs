@@ -25,8 +25,8 @@ namespace EvlaLin.DataLabel
         String Name { get; set; }
 
         /// <summary>
-        /// True when we can assign or remove objects from this label
-        /// false when not, for child labels this will be false.
+        /// True when the label's text can be edited in the assign tree
+        /// false when not, as for labels the program finds by name.
         /// </summary>
         bool IsAssignEditable { get; set; }
 
