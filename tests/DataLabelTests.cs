@@ -92,6 +92,20 @@ public class DataLabelTests
     }
 
     [Fact]
+    public void AssignMenuAddsAChildLabel()
+    {
+        using (var form = new Form())
+        {
+            var manager = Show(form);
+            manager.AddLabelIfDoesntExit("Fruit");
+            TreeNode fruit = manager.TheLabelAssignTreeView.Nodes[1];
+            fruit.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Add Child").PerformClick();
+            Assert.Equal("Unknown", fruit.Nodes.Cast<TreeNode>().Single().Text);
+            Assert.Equal("Unknown", manager.TheLabelFilterTreeView.Nodes[1].Nodes.Cast<TreeNode>().Single().Text);
+        }
+    }
+
+    [Fact]
     public void SavedStructureLoadsBackLabelsAndLinks()
     {
         string path = Path.Combine(Path.GetTempPath(), "labels_" + Guid.NewGuid().ToString("N") + ".xml");

@@ -609,6 +609,8 @@ namespace EvlaLin.DataLabel
             // Registered directly, not through AddLabel, because the tree nodes are rearranged by
             // hand below.
             theIdDataLabel.Add(newId, newParent);
+            newParent.TheAssignNode.ContextMenuStrip = GetNodeAssignContextMenu(newParent);
+            newParent.TheFilterNode.ContextMenuStrip = GetNodeFilterContextMenu(newParent);
             aDataLabel.ParentId = newId;
 
             if (parenId == RootParentId)
@@ -657,6 +659,8 @@ namespace EvlaLin.DataLabel
                 parent.TheFilterNode.Expand();
             }
             theIdDataLabel.Add(id, aDataLabel);
+            aDataLabel.TheAssignNode.ContextMenuStrip = GetNodeAssignContextMenu(aDataLabel);
+            aDataLabel.TheFilterNode.ContextMenuStrip = GetNodeFilterContextMenu(aDataLabel);
             if (parentId == RootParentId)
             {
                 theLabelAssignTreeView.Nodes.Add(aDataLabel.TheAssignNode);
