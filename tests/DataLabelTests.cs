@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using EvlaLin.DataLabel;
+using EvlaLin.IO;
 using Xunit;
 
 [Collection("WinForms")]
@@ -103,6 +104,30 @@ public class DataLabelTests
             Assert.Equal("Unknown", fruit.Nodes.Cast<TreeNode>().Single().Text);
             Assert.Equal("Unknown", manager.TheLabelFilterTreeView.Nodes[1].Nodes.Cast<TreeNode>().Single().Text);
         }
+    }
+
+    [Fact]
+    public void RenamedLabelIsSavedUnderItsNewName()
+    {
+        string path = Path.Combine(Path.GetTempPath(), "labels_" + Guid.NewGuid().ToString("N") + ".xml");
+        using (var form = new Form())
+        {
+            var manager = Show(form);
+            manager.AddDefaultLabelIfDoesntExit();
+            IDataLabel edited = null;
+            manager.DataLabelManagerEvents += (s, e) => { if (e.TheEventType == DataLabelManagerEventArgs.EventTypes.LabelEditedFinished) edited = e.TheDataLabel; };
+            TreeView tree = manager.TheLabelAssignTreeView;
+            tree.Nodes[1].BeginEdit();
+            Assert.False(tree.Nodes[1].IsEditing);
+
+            typeof(TreeView).GetMethod("OnAfterLabelEdit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree, new object[] { new NodeLabelEditEventArgs(tree.Nodes[0], "Fruit") });
+            Assert.Equal("Fruit", edited.Name);
+            Assert.Equal("Fruit (0)", manager.TheLabelFilterTreeView.Nodes[0].Text);
+            manager.SaveLabelStructure(path);
+        }
+        var saved = (DataLabelXmlStructure)RapidSerializer.LoadFromXml(path, typeof(DataLabelXmlStructure));
+        Assert.Equal(new[] { "Fruit", "Unassigned" }, saved.DataLabels.Select(l => l.Name));
+        File.Delete(path);
     }
 
     [Fact]

@@ -140,7 +140,7 @@ namespace EvlaLin.DataLabel
 
         /// <summary>
         /// Only the filter node is refreshed; the assign node keeps the text it had when the label
-        /// was built.
+        /// was built or last edited.
         /// </summary>
         public void UpdateCountsAndChecked()
         {

@@ -58,6 +58,8 @@ namespace EvlaLin.DataLabel
 
             theLabelAssignTreeView.AfterCheck += TheLabelAssignTreeView_AfterCheck;
             theLabelAssignTreeView.BeforeCheck += TheLabelAssignTreeView_BeforeCheck;
+            theLabelAssignTreeView.BeforeLabelEdit += TheLabelAssignTreeView_BeforeLabelEdit;
+            theLabelAssignTreeView.AfterLabelEdit += TheLabelAssignTreeView_AfterLabelEdit;
 
             theLabelFilterTreeView = new ExTreeView()
             {
@@ -402,6 +404,25 @@ namespace EvlaLin.DataLabel
                 if (!clickedNode.IsAssignCheckedEditable)
                     e.Cancel = true;
             }
+        }
+
+        private void TheLabelAssignTreeView_BeforeLabelEdit(object sender, NodeLabelEditEventArgs e)
+        {
+            if (!theIdDataLabel[(int)e.Node.Tag].IsAssignTextEditable)
+                e.CancelEdit = true;
+        }
+
+        /// <summary>
+        /// Label is null when the edit was left without a new text.
+        /// </summary>
+        private void TheLabelAssignTreeView_AfterLabelEdit(object sender, NodeLabelEditEventArgs e)
+        {
+            if (e.Label == null)
+                return;
+            DataLabel editedLabel = theIdDataLabel[(int)e.Node.Tag];
+            editedLabel.Name = e.Label;
+            editedLabel.UpdateCountsAndChecked();
+            InvokeDataLabelManagerEvent(new DataLabelManagerEventArgs(DataLabelManagerEventArgs.EventTypes.LabelEditedFinished) { TheDataLabel = editedLabel });
         }
 
         /// <summary>
