@@ -87,6 +87,7 @@ public class DataLabelTests
             Assert.Equal(new[] { "Unassigned" }, record.Labels);
             RunAndWaitForFilter(() => UserTick(manager.TheLabelAssignTreeView, "Fruit"));
             Assert.Equal(new[] { "Fruit" }, record.Labels);
+            Assert.Contains(manager.TheLabelFilterTreeView.Nodes.Cast<TreeNode>(), n => n.Text == "Fruit (1)");
             RunAndWaitForFilter(() => UserTick(manager.TheLabelAssignTreeView, "Fruit"));
             Assert.Equal(new[] { "Unassigned" }, record.Labels);
         }

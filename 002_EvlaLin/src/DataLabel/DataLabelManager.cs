@@ -444,6 +444,7 @@ namespace EvlaLin.DataLabel
                         else
                             ObjectRemoveLabel(currentObject, clickedNode, false);
                         currentObject.UpdateSelected();
+                        FilterLabelsUpdateContAndChecked();
                         InvokeDataLabelManagerEvent(new DataLabelManagerEventArgs(DataLabelManagerEventArgs.EventTypes.ManagerAssigneLabelChanged));
                     }
                 }
