@@ -58,6 +58,8 @@ namespace EvlaLin.DataLabel
 
             theLabelAssignTreeView.AfterCheck += TheLabelAssignTreeView_AfterCheck;
             theLabelAssignTreeView.BeforeCheck += TheLabelAssignTreeView_BeforeCheck;
+            theLabelAssignTreeView.BeforeLabelEdit += TheLabelAssignTreeView_BeforeLabelEdit;
+            theLabelAssignTreeView.AfterLabelEdit += TheLabelAssignTreeView_AfterLabelEdit;
 
             theLabelFilterTreeView = new ExTreeView()
             {
@@ -404,6 +406,25 @@ namespace EvlaLin.DataLabel
             }
         }
 
+        private void TheLabelAssignTreeView_BeforeLabelEdit(object sender, NodeLabelEditEventArgs e)
+        {
+            if (!theIdDataLabel[(int)e.Node.Tag].IsAssignTextEditable)
+                e.CancelEdit = true;
+        }
+
+        /// <summary>
+        /// Label is null when the edit was left without a new text.
+        /// </summary>
+        private void TheLabelAssignTreeView_AfterLabelEdit(object sender, NodeLabelEditEventArgs e)
+        {
+            if (e.Label == null)
+                return;
+            DataLabel editedLabel = theIdDataLabel[(int)e.Node.Tag];
+            editedLabel.Name = e.Label;
+            editedLabel.UpdateCountsAndChecked();
+            InvokeDataLabelManagerEvent(new DataLabelManagerEventArgs(DataLabelManagerEventArgs.EventTypes.LabelEditedFinished) { TheDataLabel = editedLabel });
+        }
+
         /// <summary>
         /// Only user clicks are handled here (Action is not Unknown). The programmatic checks made
         /// by ShowObjectLabels and setCheck must not be read back as new assignments.
@@ -423,6 +444,7 @@ namespace EvlaLin.DataLabel
                         else
                             ObjectRemoveLabel(currentObject, clickedNode, false);
                         currentObject.UpdateSelected();
+                        FilterLabelsUpdateContAndChecked();
                         InvokeDataLabelManagerEvent(new DataLabelManagerEventArgs(DataLabelManagerEventArgs.EventTypes.ManagerAssigneLabelChanged));
                     }
                 }
@@ -609,6 +631,8 @@ namespace EvlaLin.DataLabel
             // Registered directly, not through AddLabel, because the tree nodes are rearranged by
             // hand below.
             theIdDataLabel.Add(newId, newParent);
+            newParent.TheAssignNode.ContextMenuStrip = GetNodeAssignContextMenu(newParent);
+            newParent.TheFilterNode.ContextMenuStrip = GetNodeFilterContextMenu(newParent);
             aDataLabel.ParentId = newId;
 
             if (parenId == RootParentId)
@@ -657,6 +681,8 @@ namespace EvlaLin.DataLabel
                 parent.TheFilterNode.Expand();
             }
             theIdDataLabel.Add(id, aDataLabel);
+            aDataLabel.TheAssignNode.ContextMenuStrip = GetNodeAssignContextMenu(aDataLabel);
+            aDataLabel.TheFilterNode.ContextMenuStrip = GetNodeFilterContextMenu(aDataLabel);
             if (parentId == RootParentId)
             {
                 theLabelAssignTreeView.Nodes.Add(aDataLabel.TheAssignNode);
@@ -690,7 +716,7 @@ namespace EvlaLin.DataLabel
 
         /// <summary>
         /// Returns the id of an existing label with the same name under the same parent, or creates
-        /// one. Either way, the label is marked not assign-editable.
+        /// one. Either way, the label's text is marked not editable.
         /// </summary>
         public int AddLabelIfDoesntExit(string aName, int aParentId = RootParentId, bool isAssignTextEditable = true, bool anIsAssignCheckedEditable = true, bool aSaveToFile = true)
         {
