@@ -844,6 +844,9 @@ namespace EvlaLin.IO
                 {
                     RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.Warning, "To many exceptions (>1000), stopping continuous reading.");
                     _continueReading = false;
+                    // A port that only fails is closed, so the read loop's end raises Disconnected
+                    // and auto-reconnect can open it again.
+                    _theSerialPort.Close();
                 }
             }
 
