@@ -690,13 +690,14 @@ namespace EvlaLin.IO
                         RapidMessenger.Warning(
                             $"RapidSerialPort: timerAutoConnect_Elapsed: GetPortInfo: returned null for {CurrentSerialSettings}");
                     }
+                    if (IsOpen)
+                        _reconnectCount++;
                 }
 
                 // The timer stays enabled until a connect succeeds, so attempts repeat every
                 // second.
                 if (IsOpen)
                 {
-                    _reconnectCount++;
                     RapidMessenger.Debug($"RapidSerialPort: timerAutoConnect_Elapsed: Port Open disabling timer: {this} reconnectCount: {_reconnectCount}");
                     _timerAutoConnect.Enabled = false;
                 }
