@@ -421,6 +421,8 @@ namespace EvlaLin.IO
 
             buttonConnect.Text = "Disconnect";
             _firstTimeConnected = true;
+            if (checkBoxLogToFile.Checked && !_theSerialPort.LogDataNow)
+                _theSerialPort.LogDataNow = true;
         }
         private void Disconnected()
         {
