@@ -411,10 +411,10 @@ public class SerialPortsMonitor
             "SELECT * FROM Win32_PnPEntity WHERE ConfigManagerErrorCode = 0"))
         {
             // Groups.Count is always 2 for this pattern even on a failed match, so ports without a
-            // COM caption yield empty strings.
+            // COM or /dev caption yield empty strings.
             return searcher.Get()
                 .OfType<ManagementBaseObject>()
-                .Select(port => Regex.Match(port["Caption"].ToString(), @"\((COM\d*)\)"))
+                .Select(port => Regex.Match(port["Caption"].ToString(), @"\((COM\d*|/dev/[^)]*)\)"))
                 .Where(match => match.Groups.Count >= 2)
                 .Select(match => match.Groups[1].Value).ToArray();
         }
