@@ -180,6 +180,43 @@ namespace Tests
         }
 
         [Fact]
+        public void RemovedDeviceMadeAgainIsReconnectedAndItsNextLineArrives()
+        {
+            const string link = "/dev/ttyUSB97";
+            var lines = new List<string>();
+            SerialPortsMonitor.Ctx = new SynchronizationContext();
+            RapidSerialPort port = null;
+            try
+            {
+                using (var device = new PtyDevice())
+                {
+                    Assert.Equal(0, PtyDevice.symlink(device.Port, link));
+                    Assert.True(SpinWait.SpinUntil(() => SerialPortsMonitor.GetPortInfo(link) != null, 6000));
+                    port = MakePort(device, lines);
+                    port.CurrentSerialSettings.PortName = link;
+                    ConnectAndWaitForReading(port);
+                    port.AutoReconnect = true;
+                    PtyDevice.unlink(link);
+                }
+                Assert.True(WaitFor(() => !port.IsOpen));
+                using (var device = new PtyDevice())
+                {
+                    Assert.Equal(0, PtyDevice.symlink(device.Port, link));
+                    Assert.True(SpinWait.SpinUntil(() => port.ReconnectCount == 1, 8000));
+                    device.Send("B\n");
+                    Assert.True(WaitFor(() => { lock (lines) return lines.Contains("B"); }));
+                }
+            }
+            finally
+            {
+                PtyDevice.unlink(link);
+                port?.Close();
+                // The next test that links this name needs the monitor to have seen it go.
+                SpinWait.SpinUntil(() => SerialPortsMonitor.GetPortInfo(link) == null, 6000);
+            }
+        }
+
+        [Fact]
         public void DetectValidBaudRateFindsTheRateWithOnlyGpsCharacters()
         {
             using (var device = new PtyDevice())
