@@ -125,9 +125,12 @@ public class ImageViewTests
     [Fact]
     public void SaveAndLoadRoundTripTheImageThroughAFile()
     {
-        // The dialogs open in a new empty folder, not in the one Mono's dialog remembers.
+        // The dialogs open in a new empty folder, not in the one Mono's dialog remembers, which
+        // is put back at the end.
         string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "proofs-" + Guid.NewGuid().ToString("N"))).FullName;
-        typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig").GetMethod("SetValue").Invoke(null, new object[] { "FileDialog", "LastFolder", folder });
+        Type config = typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig");
+        object remembered = config.GetMethod("GetValue").Invoke(null, new object[] { "FileDialog", "LastFolder" });
+        config.GetMethod("SetValue").Invoke(null, new object[] { "FileDialog", "LastFolder", folder });
         string file = Path.Combine(folder, "round-trip.png");
         Bitmap loaded = null;
         // On a thread of its own, so that a dialog that never comes or never closes fails the test.
@@ -143,7 +146,9 @@ public class ImageViewTests
             loaded = view.Image;
         }) { IsBackground = true };
         run.Start();
-        Assert.True(run.Join(60000), "the file dialogs did not come and go");
+        bool done = run.Join(60000);
+        config.GetMethod("SetValue").Invoke(null, new object[] { "FileDialog", "LastFolder", remembered ?? Path.GetTempPath() });
+        Assert.True(done, "the file dialogs did not come and go");
         Assert.True(File.Exists(file));
         Assert.Equal(new Size(30, 20), loaded.Size);
         Assert.Equal(Color.Blue.ToArgb(), loaded.GetPixel(3, 2).ToArgb());
