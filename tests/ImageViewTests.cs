@@ -30,6 +30,15 @@ public class ImageViewTests
         }
     }
 
+    static WheelZoom Shown(Form aForm, Bitmap anImage)
+    {
+        var zoom = new WheelZoom();
+        aForm.Controls.Add(zoom);
+        aForm.Show();
+        zoom.Image = anImage;
+        return zoom;
+    }
+
     static void Mouse(string aHandler, Control aControl, Point anAt, MouseButtons aButton = MouseButtons.None) =>
         typeof(Control).GetMethod(aHandler, BindingFlags.NonPublic | BindingFlags.Instance)
             .Invoke(aControl, new object[] { new MouseEventArgs(aButton, 0, anAt.X, anAt.Y, 0) });
@@ -42,12 +51,9 @@ public class ImageViewTests
     {
         using (var form = new Form { ClientSize = new Size(120, 120) })
         {
-            var zoom = new WheelZoom();
-            form.Controls.Add(zoom);
-            form.Show();
             var image = new Bitmap(200, 200, PixelFormat.Format24bppRgb);
             using (var g = Graphics.FromImage(image)) g.FillRectangle(Brushes.Red, 49, 49, 3, 3);
-            zoom.Image = image;
+            var zoom = Shown(form, image);
             var view = zoom.BaseControlImage;
             PixelInfo info = null;
             zoom.MouseMoveEvents += (s, a) => info = a.ThePixelInfo;
@@ -78,10 +84,7 @@ public class ImageViewTests
     {
         using (var form = new Form { ClientSize = new Size(120, 120) })
         {
-            var zoom = new WheelZoom();
-            form.Controls.Add(zoom);
-            form.Show();
-            zoom.Image = new Bitmap(48, 36, PixelFormat.Format24bppRgb);
+            var zoom = Shown(form, new Bitmap(48, 36, PixelFormat.Format24bppRgb));
             var view = zoom.BaseControlImage;
             PixelInfo info = null;
             zoom.MouseMoveEvents += (s, a) => info = a.ThePixelInfo;
@@ -96,6 +99,22 @@ public class ImageViewTests
             zoom.Wheel(-120, new Point(60, 50));
             Assert.Equal(15, zoom.CurrentZoom);
             Assert.Equal(before, view.Transformation.InvScalePoint(new Point(60 - view.Left, 50 - view.Top)));
+        }
+    }
+
+    [Fact]
+    public void FitAfterZoomingIntoAScrolledViewShowsTheImageAtTheTopLeftWithNoScrollbar()
+    {
+        using (var form = new Form { ClientSize = new Size(120, 120) })
+        {
+            var zoom = Shown(form, new Bitmap(48, 36, PixelFormat.Format24bppRgb));
+            var view = zoom.BaseControlImage;
+            while (zoom.CurrentZoom < 20) zoom.IncreaseZoom();
+            zoom.AutoScrollPosition = new Point(200, 200);
+            zoom.FitZoom();
+            Application.DoEvents();
+            Assert.Equal(Point.Empty, view.Location);
+            Assert.False(zoom.HorizontalScroll.Visible || zoom.VerticalScroll.Visible);
         }
     }
 

@@ -278,8 +278,9 @@ namespace RapidGui.Controls
             if (_theControlImage.Image != null)
             {
                 // Cleared before the client size is read, so no earlier minimum scroll size stays
-                // in force.
+                // in force. The fitted view starts at the top left.
                 AutoScrollMinSize = Size.Empty;
+                AutoScrollPosition = Point.Empty;
                 Rectangle insideViewPort = GetInsideViewPort(false);
                 double zoomFactorX = ((double)insideViewPort.Width / (double)_theControlImage.Image.Width);
                 double zoomFactorY = ((double)insideViewPort.Height / (double)_theControlImage.Image.Height);
@@ -296,6 +297,7 @@ namespace RapidGui.Controls
             else if (!_theControlImage.ImageRect.IsEmpty)
             {
                 AutoScrollMinSize = Size.Empty;
+                AutoScrollPosition = Point.Empty;
                 Rectangle insideViewPort = GetInsideViewPort(false);
                 double zoomFactorX = ((double)insideViewPort.Width / (double)_theControlImage.ImageRect.Width);
                 double zoomFactorY = ((double)insideViewPort.Height / (double)_theControlImage.ImageRect.Height);
