@@ -9,7 +9,6 @@ public class ColorTests
     [Fact]
     public void Palettes_LookupAndKeyOfAn8bppImage()
     {
-
         var image = ImageTools.CreateGrayscaleImage(4, 4);
         ImageTools.SetPalette(image, RapidColorPaletts.PaletteKeys.Jet);
         Assert.Equal(RapidColorPaletts.PaletteKeys.Jet, RapidColorPaletts.GetPalletKey(image).Key);
