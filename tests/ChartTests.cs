@@ -75,6 +75,18 @@ public class ChartTests
     }
 
     [Fact]
+    public void RecalculateAxesScaleWithNoPointsOrAnEmptySeries()
+    {
+        Chart chart = ChartHelpers.CreateChart("t");
+        ChartHelpers.RecalculateAxesScale(chart);
+        Assert.True(double.IsNaN(chart.ChartAreas[0].AxisX.Minimum));
+        ChartHelpers.AddDataToChart(chart, new[] { new Vector2d(2, 5), new Vector2d(4, 1) }, "a");
+        chart.Series.Add("empty");
+        ChartHelpers.RecalculateAxesScale(chart);
+        Assert.Equal(new double[] { 2, 4 }, new[] { chart.ChartAreas[0].AxisX.Minimum, chart.ChartAreas[0].AxisX.Maximum });
+    }
+
+    [Fact]
     public void TimeAxisFormatFollowsTheSpan()
     {
         DateTime start = new DateTime(2024, 1, 1, 12, 0, 0);

@@ -606,6 +606,9 @@ namespace EvlaLin.Charts
                 {
                     var maxp = series.Points.FindMaxByValue("X");
                     var minp = series.Points.FindMinByValue("X");
+                    // A series without points has no max or min and adds nothing to the limits.
+                    if (maxp == null)
+                        continue;
 
                     if (maxPoint == null)
                         maxPoint = maxp;
@@ -622,8 +625,9 @@ namespace EvlaLin.Charts
                 {
                     // The same X limits are applied to every chart area, even though they were
                     // found across all series.
-                    chartArea.AxisX.Minimum = minPoint.XValue;
-                    chartArea.AxisX.Maximum = maxPoint.XValue;
+                    // With no points at all the X limits go back to automatic scaling (NaN).
+                    chartArea.AxisX.Minimum = minPoint == null ? Double.NaN : minPoint.XValue;
+                    chartArea.AxisX.Maximum = maxPoint == null ? Double.NaN : maxPoint.XValue;
                     // NaN returns the Y limits to automatic scaling, so Y fits whatever X range is
                     // shown.
                     chartArea.AxisY.Minimum = Double.NaN;
