@@ -91,6 +91,15 @@ public class GeometryTests
     }
 
     [Fact]
+    public void APointJustBeforeTheTopLeftIsDropped()
+    {
+        var r = new Rasterizer(Rasterizer.RasterTypes.Sum, Vector2d.Zero, new Vector2d(4, 4), 4, 4);
+        r.AddPoint(new Vector3(-0.5f, 3, 0.5f));
+        r.AddPoint(new Vector3(0.5f, 3, -0.5f));
+        Assert.Equal(0f, r.Raster.Sum());
+    }
+
+    [Fact]
     public void HelpersConvertAndTransform()
     {
         Assert.Equal(new PointF(1.5f, 2), new Vector2(1.5f, 2).ToPointF());

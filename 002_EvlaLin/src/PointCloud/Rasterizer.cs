@@ -291,10 +291,9 @@ namespace EvlaLin.PointCloud
         /// <returns>A coordinate into a Raster.</returns>
         public Point CoordinatesToIndex(Vector2d aWorldCoord)
         {
-            // The cast truncates toward zero, so points within one bin width in front of topLeft
-            // map to index 0 and not to -1.
-            int indexX = (int)((aWorldCoord.X - topLeft.X) * scale.X);
-            int indexY = (int)((aWorldCoord.Y - topLeft.Y) * scale.Y);
+            // Floor, so points within one bin width in front of topLeft map to -1 and not to 0.
+            int indexX = (int)Math.Floor((aWorldCoord.X - topLeft.X) * scale.X);
+            int indexY = (int)Math.Floor((aWorldCoord.Y - topLeft.Y) * scale.Y);
 
             return new Point(indexX, indexY);
         }
@@ -411,8 +410,8 @@ namespace EvlaLin.PointCloud
         {
             // X maps to the raster columns and Z to the raster rows; Y is the value written into
             // the bin.
-            int indexX = (int)((x - topLeft.X) * scale.X);
-            int indexZ = (int)((z - topLeft.Y) * scale.Y);
+            int indexX = (int)Math.Floor((x - topLeft.X) * scale.X);
+            int indexZ = (int)Math.Floor((z - topLeft.Y) * scale.Y);
 
             if (cropData)
             {
