@@ -113,6 +113,21 @@ public class ParameterTests
         Assert.True(raised.TryTake(out args, 5000));
         Assert.Equal((Sources.UI, "exposure", "ValueInt64"), (args.Source, args.ParameterName, args.PropertyName));
     }
+
+    [Fact]
+    public void MakingItSettableAlsoRaisesNotBusyRequestingValueChange()
+    {
+        var parameter = new RapidParameter("gain", "Gain", RapidParameter.Types.Double);
+        var raised = new BlockingCollection<string>();
+        parameter.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+
+        parameter.IsSettable = true;
+        var names = new List<string>();
+        while (names.Count < 2 && raised.TryTake(out var name, 5000))
+            names.Add(name);
+        Assert.Contains("NotBusyRequestingValueChange", names);
+        Assert.True(parameter.NotBusyRequestingValueChange);
+    }
 }
 
 [Collection("WinForms")]

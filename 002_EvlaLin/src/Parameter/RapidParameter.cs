@@ -96,6 +96,7 @@ namespace EvlaLin.Parameter
 				{
 					_isSettable = value;
 					SendPropertyChangedEvent(PropertyNameIsSettable);
+					SendPropertyChangedEvent("NotBusyRequestingValueChange");
 				}
 			}
 		}
