@@ -65,7 +65,7 @@ namespace EvlaLin
     /// </summary>
     private const EventTypes allTypes = EventTypes.Unknown | EventTypes.Debug | EventTypes.Event | EventTypes.Info |
       EventTypes.UserInfo | EventTypes.TraceListenerWrite | EventTypes.TraceListenerWriteLine | EventTypes.Warning |
-      EventTypes.Error | EventTypes.Exception | EventTypes.RedirectedFromConsol | EventTypes.Rx;
+      EventTypes.Error | EventTypes.Exception | EventTypes.RedirectedFromConsol | EventTypes.Rx | EventTypes.Tx;
 
     // Specifies format to use when adding datetime to messages.
     public static string DateTimeFormat = DATE_TIME_FORMAT;
@@ -100,8 +100,7 @@ namespace EvlaLin
     public ulong MessageTypeCountWarning;
     private MessageEventHandler _messageEvents;
     /// <summary>
-    /// Both filters start as allTypes. Tx is not part of allTypes, so Tx messages fail the file
-    /// filter.
+    /// Both filters start as allTypes.
     /// </summary>
     private EventTypes _globalFilter = allTypes;
     private EventTypes _logFilter = allTypes;
