@@ -183,6 +183,10 @@ namespace EvlaLin
             {
                 return "∞";
             }
+            // From a minute up the seconds show one decimal; rounding to it first carries 59.95 s
+            // and more into the next minute instead of showing 60.0.
+            if (timeInSec >= 60)
+                timeInSec = Math.Round(timeInSec, 1, MidpointRounding.AwayFromZero);
             // The day form shows no seconds, e.g. 90061 s gives "1d 01:01".
             if (timeInSec >= 24 * 60 * 60)
             {
