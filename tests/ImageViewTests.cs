@@ -175,6 +175,18 @@ public class ImageViewTests
     }
 
     [Fact]
+    public void SaveWithNoImageAsksForNoFile()
+    {
+        var run = new Thread(() => Item(new RapidControlImage(), "Save").PerformClick()) { IsBackground = true };
+        run.Start();
+        bool done = run.Join(5000);
+        // A dialog that came is cancelled, so that it cannot answer or block a later test.
+        foreach (var dialog in done ? new Form[0] : Application.OpenForms.OfType<Form>().Where(f => f.Text == "Save As").ToArray())
+            dialog.Invoke((Action)dialog.Close);
+        Assert.True(done, "Save asked for a file with no image to save");
+    }
+
+    [Fact]
     public void TheContextMenuShowsItsItemsEachTimeItOpens()
     {
         var view = new RapidControlImage { Image = new Bitmap(8, 8) };

@@ -230,8 +230,10 @@ namespace RapidGui.Menu
                 // bitmap is built from it.
                 if ((fileName = ofd.FileName) != "")
                 {
-                    // new Bitmap keeps the file open for the life of the image.
-                    imgsharer.Image = new Bitmap(fileName);
+                    // The owner keeps a copy, so the bitmap read from the file is disposed and the
+                    // file is free again.
+                    using (var aBitmap = new Bitmap(fileName))
+                        imgsharer.Image = aBitmap;
                     EvlaLin.RapidMessenger.Instance.RaiseMessage(EvlaLin.RapidMessenger.EventTypes.Info, "Loaded image from: " + fileName);
                 }
             }
@@ -288,11 +290,12 @@ namespace RapidGui.Menu
         }
 
         /// <summary>
-        /// The image is read before the dialog and is not null-checked, unlike the copy handler.
+        /// The image is read before the dialog; with no image, like the copy handler, nothing is done.
         /// </summary>
         private static void EventHandlerSaveImage(object sender, EventArgs e)
         {
             Bitmap toSaveImage = GetImageOwner(sender).Image;
+            if (toSaveImage == null) return;
             string fileName = string.Empty;
             Thread thread = new Thread(() =>
             {
@@ -307,9 +310,9 @@ namespace RapidGui.Menu
 
             if (!string.IsNullOrEmpty(fileName))
             {
-                // The format follows the extension exactly: ".png" and ".bmp" are case-sensitive
-                // matches, and anything else, including ".PNG" or ".jpg", is written as JPEG.
-                string ext = System.IO.Path.GetExtension(fileName);
+                // The format follows the extension in any case: ".png" and ".bmp" (or ".PNG" and
+                // ".BMP"), and anything else, such as ".jpg", is written as JPEG.
+                string ext = System.IO.Path.GetExtension(fileName).ToLowerInvariant();
                 if (ext == ".png")
                     toSaveImage.Save(fileName, System.Drawing.Imaging.ImageFormat.Png);
                 else if (ext == ".bmp")
