@@ -187,6 +187,21 @@ public class ImageViewTests
     }
 
     [Fact]
+    public void ShowingAMenuWhoseItemsAreOnAFormsStripKeepsThemThere()
+    {
+        using (var form = new Form())
+        {
+            var menu = new RapidGui.Menu.RapidMenu();
+            var load = new ToolStripMenuItem("Load");
+            menu.Add(load);
+            form.Controls.Add(menu.GetMenuStrip());
+            form.Show();
+            menu.Show();
+            Assert.Same(form, load.Owner.FindForm());
+        }
+    }
+
+    [Fact]
     public void TheContextMenuShowsItsItemsEachTimeItOpens()
     {
         var view = new RapidControlImage { Image = new Bitmap(8, 8) };

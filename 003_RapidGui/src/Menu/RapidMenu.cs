@@ -40,7 +40,10 @@ namespace RapidGui.Menu
 
         public void Show()
         {
-            var men = GetMenuStrip();
+            // Items that sit on a form's strip are shown there, as moving them would empty it; else
+            // the new strip gets a form of its own, as a strip with no parent shows nothing.
+            var men = _menuItemList.Count > 0 && _menuItemList[0].Owner?.FindForm() != null ? _menuItemList[0].Owner : GetMenuStrip();
+            (men.FindForm() ?? new Form { Controls = { men } }).Show();
             men.Show();
         }
         protected readonly List<ToolStripItem> _menuItemList = new List<ToolStripItem>();
