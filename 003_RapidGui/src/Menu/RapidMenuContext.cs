@@ -19,8 +19,10 @@ namespace RapidGui.Menu
             // Under Mono an item keeps drawing into its old strip unless it leaves that strip first.
             foreach (var item in _menuItemList)
                 item.Owner?.Items.Remove(item);
+            // The strip built last time no longer holds the items, so it is released.
+            _contextMenuStrip?.Dispose();
             ret.Items.AddRange(_menuItemList.ToArray());
-            return ret;
+            return _contextMenuStrip = ret;
         }
         public void Show(System.Windows.Forms.Form parent, Point whereToShow)
         {
@@ -34,5 +36,6 @@ namespace RapidGui.Menu
             GetContextMenuStrip().Show(whereToShow);
         }
         System.Drawing.Point _mousePosition = System.Drawing.Point.Empty;
+        ContextMenuStrip _contextMenuStrip;
     }
 }
