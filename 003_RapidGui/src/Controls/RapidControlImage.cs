@@ -108,8 +108,9 @@ namespace RapidGui.Controls
 
 				// Converts the value grid to a bitmap using either the fixed range set by
 				// SetImageFScale or automatic scaling. Assigning through Image also resets
-				// ImageRect and refits the view.
-				Image = _scaled ? ArrayF.GetBitmapScaled(_imageF, _scaleMin, _scaleMax) : ArrayF.GetBitmapScaled(_imageF);
+				// ImageRect and refits the view; Image keeps a clone, so the bitmap is disposed.
+				using (var aBitmap = _scaled ? ArrayF.GetBitmapScaled(_imageF, _scaleMin, _scaleMax) : ArrayF.GetBitmapScaled(_imageF))
+					Image = aBitmap;
 			}
 		}
 
@@ -122,7 +123,8 @@ namespace RapidGui.Controls
 			// The range is stored even when there is no grid yet, so the next ImageF assignment
 			// picks it up.
 			if (!ArrayF.IsNull(_imageF))
-				Image = ArrayF.GetBitmapScaled(_imageF, _scaleMin, _scaleMax);
+				using (var aBitmap = ArrayF.GetBitmapScaled(_imageF, _scaleMin, _scaleMax))
+					Image = aBitmap;
 		}
 
 		public bool AutoValueScale
@@ -133,7 +135,8 @@ namespace RapidGui.Controls
 				_scaled = !value;
 
 				if (!ArrayF.IsNull(_imageF))
-					Image = _scaled ? ArrayF.GetBitmapScaled(_imageF, _scaleMin, _scaleMax) : ArrayF.GetBitmapScaled(_imageF);
+					using (var aBitmap = _scaled ? ArrayF.GetBitmapScaled(_imageF, _scaleMin, _scaleMax) : ArrayF.GetBitmapScaled(_imageF))
+						Image = aBitmap;
 			}
 		}
 
@@ -463,6 +466,7 @@ namespace RapidGui.Controls
 			}
 
 			DrawToBitmap(theBitmap, new Rectangle(0, 0, Width, Height));
+			graphics.Dispose();
 			return theBitmap;
 		}
 
