@@ -41,18 +41,22 @@ public class OverlayTests
     }
 
     // overlay, an image point it must cover (if any), a point it must leave alone: mostly where
-    // it would be drawn if it ignored its location
+    // it would be drawn if it ignored its location (or its new radius or points, or its Hide)
     public static IEnumerable<object[]> Overlays() => new[]
     {
         new object[] { new OverlayCircle(new PointF(25, 25), 6), new PointF(31, 25), new PointF(6, 0) },
         new object[] { new OverlayCircle(new PointF(25, 25), 6) { FixedSize = true }, new PointF(28, 25), new PointF(31, 25) },
+        new object[] { new OverlayCircle(new PointF(25, 25), 6) { Radius = 10 }, new PointF(35, 25), new PointF(31, 25) },
         new object[] { new OverlayLine(new PointF(10, 30), new PointF(40, 30)), new PointF(25, 30), new PointF(15, 0) },
         new object[] { new OverlayLines(new[] { new PointF(10, 10), new PointF(10, 40), new PointF(40, 40) }), new PointF(25, 40), new PointF(15, 30) },
+        new object[] { new OverlayLines(new[] { new PointF(10, 10) }), null, new PointF(10, 10) },
         new object[] { OverlayPolygon.FromPolygon(new[] { new Vector2(10, 10), new Vector2(40, 10), new Vector2(40, 40) }), new PointF(25, 25), new PointF(25, 35) },
         new object[] { OverlayPolygon.FromPolygon(new[] { new Vector2d(10, 10), new Vector2d(40, 10), new Vector2d(40, 40) }, true), new PointF(40, 25), new PointF(25, 25) },
+        new object[] { new OverlayPolygon(new[] { new PointF(10, 10), new PointF(40, 10) }) { PathPoints = new[] { new PointF(10, 40), new PointF(40, 40) } }, new PointF(25, 40), new PointF(25, 10) },
         new object[] { Rectangle(), new PointF(30, 35), new PointF(15, 15) },
         new object[] { new OverlayText(new PointF(20, 20), "\u2588\u2588") { FontSize = 10 }, new PointF(27, 27), new PointF(7, 7) },
         new object[] { new OverlayText(new PointF(20, 20), "\u2588\u2588") { FontSize = 10, OutLined = true }, new PointF(23, 26), new PointF(3, 6) },
+        new object[] { new OverlayText(new PointF(20, 20), "\u2588\u2588") { FontSize = 10, Hide = true }, null, new PointF(27, 27) },
         new object[] { new OverlayBitmap(new PointF(20, 20), RedSquare()), new PointF(25, 25), new PointF(5, 5) },
         new object[] { new OverlayBitmap(new PointF(20, 20), RedSquare()) { Alpha = 0 }, null, new PointF(25, 25) },
     };

@@ -26,18 +26,18 @@ namespace RapidGui.Overlays {
         public bool FixedSize {
             get { return _fixedSize; }
             set { _fixedSize = value;
-                // Only rebuilt from the current radius, so a Radius change takes effect here or in
-                // a fixed-size draw, not in a normal draw.
+                // Rebuilt from the current radius, as a Radius change does.
                 _ellipseRec = new RectangleF(-_radius, -_radius, _radius * 2, _radius * 2);
             }
         }
 
         public float Radius {
             get { return _radius; }
-            set { _radius = value; }
+            set { _radius = value; _ellipseRec = new RectangleF(-_radius, -_radius, _radius * 2, _radius * 2); }
         }
 
         public override void Draw(Graphics aGraphics, TransFormation2D aTransFormation2D) {
+            if (_hide) return;
             aGraphics.MultiplyTransform(Transform.TheMatrix);
             if (_fixedSize) {
                 // Converts the screen radius to world units for the current zoom, e.g. radius 1 at

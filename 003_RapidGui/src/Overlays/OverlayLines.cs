@@ -36,9 +36,10 @@ namespace RapidGui.Overlays {
         }
 
         public override void Draw(Graphics aGraphics, TransFormation2D aTransFormation2D) {
+            if (_hide) return;
             aGraphics.MultiplyTransform(Transform.TheMatrix);
-            // DrawLines needs two or more points, so a single-point polyline cannot be drawn.
-            aGraphics.DrawLines(thePen, _points);
+            // DrawLines needs two or more points, so a single-point polyline draws nothing.
+            if (_points.Length > 1) aGraphics.DrawLines(thePen, _points);
         }
 
         public override string ToString() {

@@ -27,12 +27,12 @@ namespace RapidGui.Overlays
         public PointF[] PathPoints
         {
             get => thePath.PathPoints;
-            // Setting the points adds segments to the existing path rather than replacing it, and
-            // an empty array changes nothing.
+            // Setting the points replaces the path's segments, and an empty array changes nothing.
             set
             {
                 PointF[] pathPoints = value;
                 if (pathPoints.Length == 0) return;
+                thePath.Reset();
                 // The location is set to the first point, but this skips the base setter, so
                 // Transform.Offset is not updated here.
                 location = pathPoints[0];
@@ -70,6 +70,7 @@ namespace RapidGui.Overlays
 
         public override void Draw(Graphics aGraphics, TransFormation2D aTransFormation2D)
         {
+            if (_hide) return;
             // The overlay's own transform is multiplied onto the graphics state; the
             // TransFormation2D argument is not used.
             aGraphics.MultiplyTransform(Transform.TheMatrix);

@@ -77,15 +77,17 @@ namespace RapidGui.Overlays {
         }
 
         public override void Draw(Graphics aGraphics, TransFormation2D aTransFormation2D) {
+            if (_hide) return;
             aGraphics.MultiplyTransform(Transform.TheMatrix);
             if (_fixedSize) {
                 // Font size rescaled for the zoom on each draw, e.g. 12 at zoom 2 becomes 6 world
-                // units so it appears as 12; a new font is made each draw.
+                // units so it appears as 12; a new font is made each draw and disposed after it.
                 var fontScaled = (float)aTransFormation2D.InvScaleDistance(_fontSize);
                 var font = new Font(_font.FontFamily, fontScaled, _font.Style);
                 // Outlined mode uses BrushFill and PenOutline instead of the main brush.
                 if (_outLined) DrawOutlineString(aGraphics, _text, font, _penOutline, _brushFill, new PointF(0, 0), _strFormat);
                 else aGraphics.DrawString(_text, font, _brush, new PointF(0, 0), _strFormat);
+                font.Dispose();
             } else {
                 if (_outLined) DrawOutlineString(aGraphics, _text, _font, _penOutline, _brushFill, new PointF(0, 0), _strFormat);
                 else aGraphics.DrawString(_text, _font, _brush, new PointF(0, 0), _strFormat);
