@@ -26,6 +26,7 @@ namespace RapidGui.Overlays {
         }
 
         public override void Draw(Graphics aGraphics, TransFormation2D aTransFormation2D) {
+            if (_hide) return;
             // Appends the overlay's transform, so the destination rectangle is in overlay-local
             // coordinates starting at the origin. (A rectangle, not destination points: Mono's
             // GDI+ draws points-placed images without the world transform.)
