@@ -43,6 +43,16 @@ public class TraceHistoryTests
     }
 
     [Fact]
+    public void Hq_ScaleChangeAfterTheImageWasSetToNull()
+    {
+        var history = new RapidTraceHistoryImageControlHq(10) { Image = null };
+
+        history.SetScaleRange(0, 1000);
+
+        Assert.Null(history.Image);
+    }
+
+    [Fact]
     public void TraceHistory_AddsEachTraceAsTheRightColumnInTheGreyScale()
     {
         var history = new RapidTraceHistoryImageControl(10) { ScaleMin = 0, ScaleMax = 100 };

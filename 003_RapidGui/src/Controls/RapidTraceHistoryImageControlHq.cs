@@ -231,6 +231,9 @@ namespace RapidGui.Controls
             lock (_imageLock)
             {
                 var previousImage = _image;
+                // No bitmap is shown after Image was set to null or the control was disposed, so
+                // there is nothing to rebuild; the range is kept for the next bitmap.
+                if (previousImage == null) return;
                 // The swap happens under _imageLock so that drawing and AddTrace never touch the
                 // old bitmap after it is disposed.
                 _image = ArrayF.ArrayFToBitmapClamp(_imageF, _scaleOffset, _scaleFloatToByte);
@@ -270,7 +273,7 @@ namespace RapidGui.Controls
             _updateTimer.Enabled = false;
             lock (_imageLock)
             {
-                _image.Dispose();
+                _image?.Dispose();
                 _image = null;
             }
         }
