@@ -317,12 +317,6 @@ namespace RapidGui.Controls
             base.OnMouseDown(e);
         }
 
-        protected override void OnHandleDestroyed(EventArgs e)
-        {
-            Close();
-            base.OnHandleDestroyed(e);
-        }
-
         #endregion
 
         #region I.Image Interface stuff
@@ -442,6 +436,7 @@ namespace RapidGui.Controls
             {
                 components.Dispose();
             }
+            if (disposing) Close();
             base.Dispose(disposing);
         }
 

@@ -672,18 +672,6 @@ namespace RapidGui.Controls
         }
 
         /// <summary>
-        /// on control close handle
-        /// </summary>
-        /// <param name="e"></param>
-        protected override void OnHandleDestroyed(EventArgs e)
-        {
-            // This stops the timer and disposes the bitmap. OnPaint skips drawing once _image is
-            // null.
-            Close();
-            base.OnHandleDestroyed(e);
-        }
-
-        /// <summary>
         /// The image to display as ArrayF with float values -look BitmapToArrayF 
         /// it is scaled between BYTE values scaleMin and scaleMax.
         /// ATTENTION: Setting an image does not corrct the geoObject points !!!
@@ -894,6 +882,9 @@ namespace RapidGui.Controls
             {
                 components.Dispose();
             }
+            // This stops the timer and disposes the bitmap here, not when the handle is destroyed,
+            // because a recreated handle goes on showing the same history.
+            if (disposing) Close();
             base.Dispose(disposing);
         }
 
