@@ -117,6 +117,7 @@ namespace RapidGui.Controls
             totalTraceBuffer = this.visibleTraceBuffer * 2;
             lock (imageLock)
             {
+                image?.Dispose();
                 image = ImageTools.CreateGrayscaleImage(totalTraceBuffer, traceLength);
             }
 
@@ -328,7 +329,8 @@ namespace RapidGui.Controls
             {
                 imageF = value;
                 // The displayed bitmap is derived from the array through the Image setter.
-                Image = ArrayF.GetBitmapScaled(imageF);
+                using (var scaledImage = ArrayF.GetBitmapScaled(imageF))
+                    Image = scaledImage;
             }
         }
 
@@ -343,13 +345,19 @@ namespace RapidGui.Controls
             {
                 if (value == null)
                 {
-                    image = null;
+                    lock (imageLock)
+                    {
+                        image?.Dispose();
+                        image = null;
+                    }
                 }
                 else
                 {
                     lock (imageLock)
                     {
+                        var previousImage = image;
                         image = ImageTools.Clone(value, true);
+                        previousImage?.Dispose();
                     }
 
                     if (image != null)

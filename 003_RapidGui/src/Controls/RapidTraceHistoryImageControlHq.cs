@@ -192,6 +192,7 @@ namespace RapidGui.Controls
             _currentTraceBytes = new byte[_traceLength];
             lock (_imageLock)
             {
+                _image?.Dispose();
                 // This bitmap is replaced by UpdateScaleFloatToByte below, which builds a new one
                 // from the new, empty float array. The palette is set here so that rebuild can
                 // copy it.
@@ -684,7 +685,8 @@ namespace RapidGui.Controls
             set
             {
                 _imageF = value;
-                Image = ArrayF.GetBitmapScaled(_imageF);
+                using (var scaledImage = ArrayF.GetBitmapScaled(_imageF))
+                    Image = scaledImage;
             }
             get => _imageF;
         }
@@ -701,12 +703,20 @@ namespace RapidGui.Controls
             set
             {
                 if (value == null)
-                    _image = null;
+                {
+                    lock (_imageLock)
+                    {
+                        _image?.Dispose();
+                        _image = null;
+                    }
+                }
                 else
                 {
                     lock (_imageLock)
                     {
+                        var previousImage = _image;
                         _image = ImageTools.Clone(value, true);
+                        previousImage?.Dispose();
                     }
                     if (_image != null)
                     {
