@@ -9,11 +9,11 @@ public class TraceHistoryTests
 {
     static float[] Trace(float aValue) => Enumerable.Repeat(aValue, 100).ToArray();
 
-    static float ReadoutAt(RapidTraceHistoryImageControlHq aControl, int anX)
+    static float ReadoutAt(RapidTraceHistoryImageControlHq aControl, int anX, int anY = 0)
     {
         float value = float.NaN;
         aControl.MouseMoveEvents += (s, e) => value = e.ThePixelInfo?.Value ?? float.NaN;
-        TrackBarTests.Raise(aControl, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, anX, 0, 0));
+        TrackBarTests.Raise(aControl, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, anX, anY, 0));
         return value;
     }
 
@@ -28,6 +28,16 @@ public class TraceHistoryTests
 
         Assert.Equal(250f, ReadoutAt(history, 239));
         Assert.Equal(131f, ReadoutAt(history, 0));
+    }
+
+    [Fact]
+    public void Hq_ReadoutOverALoadedImageLargerThanTheHistory()
+    {
+        var history = new RapidTraceHistoryImageControlHq(10) { Image = new System.Drawing.Bitmap(64, 480) };
+        history.Transformation.Scale = 1;
+
+        // The history buffer is 20 by 100; row 300 lies only in the loaded image.
+        Assert.Equal(float.NaN, ReadoutAt(history, 5, 300));
     }
 
     [Fact]

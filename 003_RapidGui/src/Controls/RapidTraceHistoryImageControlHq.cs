@@ -760,8 +760,10 @@ namespace RapidGui.Controls
             imLoc.Offset(_currentTraceIdx - _tracesVisible + 1, 0);
             _currentMouseImageLocation = imLoc;
             // The check against the window keeps both indices inside the buffer before _imageF is
-            // read.
-            if (_image != null && _imageRect.Contains(_currentMouseImageLocation))
+            // read. An assigned Image sets a window of its own size, which can be larger than the
+            // buffer, so the buffer's size is checked too.
+            if (_image != null && _imageRect.Contains(_currentMouseImageLocation)
+                && _currentMouseImageLocation.X < _imageF.Width && _currentMouseImageLocation.Y < _imageF.Height)
             {
                 pInfo = new PixelInfo(_currentMouseImageLocation, Color.Black,
                     (float) _imageF[_currentMouseImageLocation.X, _currentMouseImageLocation.Y]);
