@@ -9,11 +9,11 @@ public class TraceHistoryTests
 {
     static float[] Trace(float aValue) => Enumerable.Repeat(aValue, 100).ToArray();
 
-    static float ReadoutAt(RapidTraceHistoryImageControlHq aControl, int anX)
+    static float ReadoutAt(RapidTraceHistoryImageControlHq aControl, int anX, int anY = 0)
     {
         float value = float.NaN;
         aControl.MouseMoveEvents += (s, e) => value = e.ThePixelInfo?.Value ?? float.NaN;
-        TrackBarTests.Raise(aControl, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, anX, 0, 0));
+        TrackBarTests.Raise(aControl, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, anX, anY, 0));
         return value;
     }
 
@@ -31,6 +31,16 @@ public class TraceHistoryTests
     }
 
     [Fact]
+    public void Hq_ReadoutOverALoadedImageLargerThanTheHistory()
+    {
+        var history = new RapidTraceHistoryImageControlHq(10) { Image = new System.Drawing.Bitmap(64, 480) };
+        history.Transformation.Scale = 1;
+
+        // The history buffer is 20 by 100; row 300 lies only in the loaded image.
+        Assert.Equal(float.NaN, ReadoutAt(history, 5, 300));
+    }
+
+    [Fact]
     public void Hq_ScaleChangeRedrawsTheHistory()
     {
         var history = new RapidTraceHistoryImageControlHq(10);
@@ -40,6 +50,16 @@ public class TraceHistoryTests
         history.SetScaleRange(0, 1000);
 
         Assert.Equal(63, history.Image.GetPixel(1, 0).R);
+    }
+
+    [Fact]
+    public void Hq_ScaleChangeAfterTheImageWasSetToNull()
+    {
+        var history = new RapidTraceHistoryImageControlHq(10) { Image = null };
+
+        history.SetScaleRange(0, 1000);
+
+        Assert.Null(history.Image);
     }
 
     [Fact]

@@ -117,6 +117,7 @@ namespace RapidGui.Controls
             totalTraceBuffer = this.visibleTraceBuffer * 2;
             lock (imageLock)
             {
+                image?.Dispose();
                 image = ImageTools.CreateGrayscaleImage(totalTraceBuffer, traceLength);
             }
 
@@ -317,12 +318,6 @@ namespace RapidGui.Controls
             base.OnMouseDown(e);
         }
 
-        protected override void OnHandleDestroyed(EventArgs e)
-        {
-            Close();
-            base.OnHandleDestroyed(e);
-        }
-
         #endregion
 
         #region I.Image Interface stuff
@@ -334,7 +329,8 @@ namespace RapidGui.Controls
             {
                 imageF = value;
                 // The displayed bitmap is derived from the array through the Image setter.
-                Image = ArrayF.GetBitmapScaled(imageF);
+                using (var scaledImage = ArrayF.GetBitmapScaled(imageF))
+                    Image = scaledImage;
             }
         }
 
@@ -349,13 +345,19 @@ namespace RapidGui.Controls
             {
                 if (value == null)
                 {
-                    image = null;
+                    lock (imageLock)
+                    {
+                        image?.Dispose();
+                        image = null;
+                    }
                 }
                 else
                 {
                     lock (imageLock)
                     {
+                        var previousImage = image;
                         image = ImageTools.Clone(value, true);
+                        previousImage?.Dispose();
                     }
 
                     if (image != null)
@@ -442,6 +444,7 @@ namespace RapidGui.Controls
             {
                 components.Dispose();
             }
+            if (disposing) Close();
             base.Dispose(disposing);
         }
 

@@ -192,6 +192,7 @@ namespace RapidGui.Controls
             _currentTraceBytes = new byte[_traceLength];
             lock (_imageLock)
             {
+                _image?.Dispose();
                 // This bitmap is replaced by UpdateScaleFloatToByte below, which builds a new one
                 // from the new, empty float array. The palette is set here so that rebuild can
                 // copy it.
@@ -231,6 +232,9 @@ namespace RapidGui.Controls
             lock (_imageLock)
             {
                 var previousImage = _image;
+                // No bitmap is shown after Image was set to null or the control was disposed, so
+                // there is nothing to rebuild; the range is kept for the next bitmap.
+                if (previousImage == null) return;
                 // The swap happens under _imageLock so that drawing and AddTrace never touch the
                 // old bitmap after it is disposed.
                 _image = ArrayF.ArrayFToBitmapClamp(_imageF, _scaleOffset, _scaleFloatToByte);
@@ -270,7 +274,7 @@ namespace RapidGui.Controls
             _updateTimer.Enabled = false;
             lock (_imageLock)
             {
-                _image.Dispose();
+                _image?.Dispose();
                 _image = null;
             }
         }
@@ -669,18 +673,6 @@ namespace RapidGui.Controls
         }
 
         /// <summary>
-        /// on control close handle
-        /// </summary>
-        /// <param name="e"></param>
-        protected override void OnHandleDestroyed(EventArgs e)
-        {
-            // This stops the timer and disposes the bitmap. OnPaint skips drawing once _image is
-            // null.
-            Close();
-            base.OnHandleDestroyed(e);
-        }
-
-        /// <summary>
         /// The image to display as ArrayF with float values -look BitmapToArrayF 
         /// it is scaled between BYTE values scaleMin and scaleMax.
         /// ATTENTION: Setting an image does not corrct the geoObject points !!!
@@ -693,7 +685,8 @@ namespace RapidGui.Controls
             set
             {
                 _imageF = value;
-                Image = ArrayF.GetBitmapScaled(_imageF);
+                using (var scaledImage = ArrayF.GetBitmapScaled(_imageF))
+                    Image = scaledImage;
             }
             get => _imageF;
         }
@@ -710,12 +703,20 @@ namespace RapidGui.Controls
             set
             {
                 if (value == null)
-                    _image = null;
+                {
+                    lock (_imageLock)
+                    {
+                        _image?.Dispose();
+                        _image = null;
+                    }
+                }
                 else
                 {
                     lock (_imageLock)
                     {
+                        var previousImage = _image;
                         _image = ImageTools.Clone(value, true);
+                        previousImage?.Dispose();
                     }
                     if (_image != null)
                     {
@@ -759,8 +760,10 @@ namespace RapidGui.Controls
             imLoc.Offset(_currentTraceIdx - _tracesVisible + 1, 0);
             _currentMouseImageLocation = imLoc;
             // The check against the window keeps both indices inside the buffer before _imageF is
-            // read.
-            if (_image != null && _imageRect.Contains(_currentMouseImageLocation))
+            // read. An assigned Image sets a window of its own size, which can be larger than the
+            // buffer, so the buffer's size is checked too.
+            if (_image != null && _imageRect.Contains(_currentMouseImageLocation)
+                && _currentMouseImageLocation.X < _imageF.Width && _currentMouseImageLocation.Y < _imageF.Height)
             {
                 pInfo = new PixelInfo(_currentMouseImageLocation, Color.Black,
                     (float) _imageF[_currentMouseImageLocation.X, _currentMouseImageLocation.Y]);
@@ -891,6 +894,9 @@ namespace RapidGui.Controls
             {
                 components.Dispose();
             }
+            // This stops the timer and disposes the bitmap here, not when the handle is destroyed,
+            // because a recreated handle goes on showing the same history.
+            if (disposing) Close();
             base.Dispose(disposing);
         }
 
