@@ -71,6 +71,24 @@ public class DataLabelTests
     }
 
     [Fact]
+    public void EventsInQuickSuccessionLeaveEachRecordFilteredOnce()
+    {
+        using (var form = new Form())
+        {
+            var records = Enumerable.Range(0, 20000).Select(i => new Record("r" + i)).ToArray();
+            var manager = Show(form);
+            manager.AddDefaultLabelIfDoesntExit();
+            RunAndWaitForFilter(() => manager.SetObjects(records));
+            int runs = filterRuns;
+            for (int i = 0; i < 8; i++)
+                manager.InvokeDataLabelManagerEvent(new DataLabelManagerEventArgs(DataLabelManagerEventArgs.EventTypes.ManagerLabelIsSelectedChanged));
+            var watch = Stopwatch.StartNew();
+            while (Volatile.Read(ref filterRuns) < runs + 8 && watch.ElapsedMilliseconds < 10000) Application.DoEvents();
+            Assert.Equal(records.Length, manager.ObjectCountFiltered);
+        }
+    }
+
+    [Fact]
     public void AssignTreeTicksOnlyCheckableLabels()
     {
         using (var form = new Form())

@@ -30,6 +30,8 @@ namespace EvlaLin.DataLabel
         private readonly List<IDataLabelObject> theFilteredObjects = new List<IDataLabelObject>();
         private readonly SortedList<string, IDataLabelObject> theHashObjects = new SortedList<string, IDataLabelObject>();
         private readonly SortedList<string, DataLabelObjectXml> theHashObjectsXml = new SortedList<string, DataLabelObjectXml>();
+        // Guards theObjects and theFilteredObjects, which the filter task rebuilds off the UI thread.
+        private readonly object objectsLock = new object();
 
         public DataLabelManager(string aName)
         {
@@ -87,8 +89,11 @@ namespace EvlaLin.DataLabel
         public void ClearObjects()
         {
             theHashObjects.Clear();
-            theObjects.Clear();
-            theFilteredObjects.Clear();
+            lock (objectsLock)
+            {
+                theObjects.Clear();
+                theFilteredObjects.Clear();
+            }
             // The objects are cleared at once; labels not marked for saving are removed via
             // Async.UI with the assign tree view.
             Async.UI(()=>
@@ -151,14 +156,17 @@ namespace EvlaLin.DataLabel
                 // An out-of-range value keeps the old index but clears the current object. For
                 // example, with 5 filtered records, setting 7 leaves currentObjectIdx unchanged
                 // and currentObject null.
-                if (value >= 0 && value < theFilteredObjects.Count)
+                lock (objectsLock)
                 {
-                    currentObjectIdx = value;
-                    currentObject = theFilteredObjects[currentObjectIdx];
-                }
-                else
-                {
-                    currentObject = null;
+                    if (value >= 0 && value < theFilteredObjects.Count)
+                    {
+                        currentObjectIdx = value;
+                        currentObject = theFilteredObjects[currentObjectIdx];
+                    }
+                    else
+                    {
+                        currentObject = null;
+                    }
                 }
                 // Notifies when the object changes, and also every time the result is null, even
                 // if it was already null. That way the assign tree is cleared again after an
@@ -193,7 +201,7 @@ namespace EvlaLin.DataLabel
                 else
                 {
                     theHashObjects.Add(hash, dominoObject);
-                    theObjects.Add(dominoObject);
+                    lock (objectsLock) theObjects.Add(dominoObject);
 
                     // The default label is added only to newly listed records that end up with no
                     // label at all.
@@ -378,11 +386,14 @@ namespace EvlaLin.DataLabel
         /// </summary>
         private void UpDateFilter()
         {
-            theFilteredObjects.Clear();
-            foreach (IDataLabelObject dominoObject in theObjects)
+            lock (objectsLock)
             {
-                dominoObject.UpdateSelected();
-                if (dominoObject.Selected) theFilteredObjects.Add(dominoObject);
+                theFilteredObjects.Clear();
+                foreach (IDataLabelObject dominoObject in theObjects)
+                {
+                    dominoObject.UpdateSelected();
+                    if (dominoObject.Selected) theFilteredObjects.Add(dominoObject);
+                }
             }
             // Clamp pulls the index back into the filtered range so the current record survives a
             // refilter where possible. For example, with the index at 5 and 3 records left after
