@@ -3,9 +3,11 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using EvlaLin.ImageProcessing.Processors;
+using EvlaLin.Parameter;
 using ImageProcessing.DeformationFilter;
 using ImageProcessing.DeformModels;
 using OpenTK;
@@ -85,6 +87,50 @@ public class DeformTests
             manager.CurrentImageProcessor.ParameterList.GetParameterByName("A").ValueDouble = 0.5;
             WaitFor(() => dstView.Image.GetPixel(10, 10) != before);
             Assert.NotEqual(before, dstView.Image.GetPixel(10, 10));
+        }
+    }
+
+    [Fact]
+    public void LoadingTheNextFileDisposesTheBitmapItReplaces()
+    {
+        var (form, manager, srcView, _) = OpenForm();
+        using (form)
+        {
+            var first = manager.CurrentBitmap;
+            manager.ProcessFiles();
+            Assert.Throws<ArgumentException>(() => first.Width);
+            Assert.Equal(new Size(120, 100), srcView.Image.Size);
+        }
+    }
+
+    [Fact]
+    public void AFileThatCannotBeLoadedEndsTheRunWithTheButtonsFree()
+    {
+        var (form, manager, _, _) = OpenForm();
+        using (form)
+        {
+            var control = Tree(form).OfType<UserControlImageProcessManager>().Single();
+            manager.SetFileNames(new[] { Path.Combine(Path.GetTempPath(), "deform_test_60.png"), Path.Combine(Path.GetTempPath(), "deform_test_missing.png") });
+            // As the Process button does, but on this thread.
+            typeof(UserControlImageProcessManager).GetMethod("BusyProcessing", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { true });
+            typeof(UserControlImageProcessManager).GetMethod("ProcessFiles", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, null);
+            Assert.True(Tree(control).OfType<Button>().All(b => b.Enabled));
+        }
+    }
+
+    [Fact]
+    public void PickingAProcessorWithoutParametersRemovesTheShownParameters()
+    {
+        var (form, manager, _, _) = OpenForm();
+        using (form)
+        {
+            var control = Tree(form).OfType<UserControlImageProcessManager>().Single();
+            control.AddProcessor(new ImageProcessorBase());
+            var combo = Tree(control).OfType<ComboBox>().Single();
+            combo.SelectedIndex = 3;
+            Assert.Single(Tree(control).OfType<UserControlParameters>());
+            combo.SelectedIndex = 4;
+            Assert.Empty(Tree(control).OfType<UserControlParameters>());
         }
     }
 

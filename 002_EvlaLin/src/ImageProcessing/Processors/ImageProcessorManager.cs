@@ -116,13 +116,15 @@ namespace EvlaLin.ImageProcessing.Processors
 
         /// <summary>
         /// The Bitmap constructor throws on a missing or unreadable file, so the exception reaches
-        /// the caller rather than a BitmapLoadedError event.
+        /// the caller rather than a BitmapLoadedError event. The bitmap it replaces is disposed,
+        /// which also frees its file.
         /// </summary>
         public void LoadBitmap(string aFilePath)
         {
             var image = new Bitmap(aFilePath);
             if (image != null)
             {
+                currentBitmap?.Dispose();
                 currentBitmap = image;
                 ImageProcessorEventArgs args = new ImageProcessorEventArgs() { TheEventType = ImageProcessorEventArgs.EventTypesProcessor.BitmapLoaded, TheImageProcessor = currentImageProcessor };
                 InvokeProcessorEvent(args);

@@ -101,11 +101,18 @@ namespace EvlaLin.ImageProcessing.Processors
 
 		/// <summary>
 		/// Runs on a background thread; BusyProcessing is posted back to the UI thread because the
-		/// buttons belong to it.
+		/// buttons belong to it. A file that cannot be loaded ends the run and is reported.
 		/// </summary>
 		private void ProcessFiles()
 		{
-			theImageProcessorManager.ProcessFiles();
+			try
+			{
+				theImageProcessorManager.ProcessFiles();
+			}
+			catch (Exception e)
+			{
+				RapidMessenger.Exception("ProcessFiles", e);
+			}
 			CodeToast.Async.UI(delegate() { BusyProcessing(false); }, this, false);
 		}
 
@@ -168,6 +175,8 @@ namespace EvlaLin.ImageProcessing.Processors
 		{
 			if (disposing && components != null)
 				components.Dispose();
+			if (disposing)
+				theImageProcessorManager.ProcessorEvents -= TheImageProcessorManagerProcessorEvents;
 			base.Dispose(disposing);
 		}
 
