@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using EvlaLin;
+using EvlaLin.IO;
 using EvlaLin.ResultAndError;
 using Microsoft.Win32;
 using Xunit;
@@ -87,5 +88,11 @@ public class LibraryPartsTests
         var versions = new ResultsWithValue<Version>(ProcessOutcome.Succeeded, new Version(1, 0)) + new ResultsWithValue<Version>(ProcessOutcome.Succeeded, new Version(2, 0));
         Assert.Null(versions.Value);
         Assert.Equal(ErrorCategory.InvalidInput, versions.Errors.Single().Category);
+    }
+
+    [Fact]
+    public void Utf8XmlStringStartsWithTheDeclaration()
+    {
+        Assert.StartsWith("<?xml version=\"1.0\" encoding=\"utf-8\"?>", RapidSerializer.SerializeObjectToXmlUTF8(new List<int> { 1 }), StringComparison.Ordinal);
     }
 }

@@ -208,7 +208,8 @@ namespace EvlaLin.IO
             string ret;
 
             using (MemoryStream ms = new MemoryStream()) 
-            using (var xTW = new XmlTextWriter(ms, Encoding.UTF8) { Formatting = Formatting.Indented })
+            // UTF8Encoding(false) writes no byte order mark, which would decode as a leading \uFEFF.
+            using (var xTW = new XmlTextWriter(ms, new UTF8Encoding(false)) { Formatting = Formatting.Indented })
             {
 
                 XmlSerializer serializer = new XmlSerializer(theObject.GetType());
