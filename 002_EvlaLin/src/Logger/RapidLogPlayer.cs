@@ -192,6 +192,9 @@ namespace EvlaLin.Logger
                 {
                     if (changeFilePosition)
                     {
+                        // Reset before the target is read, so a request set during this seek is
+                        // taken on the next pass instead of being lost.
+                        changeFilePosition = false;
                         // The target is a byte offset and usually lands mid-line.
                         sr.BaseStream.Position = targetFilePosition;
                         sr.DiscardBufferedData();
@@ -208,7 +211,6 @@ namespace EvlaLin.Logger
                         // The Set in the setter woke the worker only to seek; resetting here keeps
                         // a paused player paused after one more line.
                         if (status == Statuses.Paused) pauseResume.Reset(); // To let it continue to pause;
-                        changeFilePosition = false; // reset		
                     }
 
                     var line = ReadLine(sr);
