@@ -117,6 +117,26 @@ public class TrackBarTests
     }
 
     [Fact]
+    public void MinSetToMaxPinsTheValuesThere()
+    {
+        var bar = new RapidDecimalTrackBar { Min = 100 };
+        Assert.Equal((100m, 100m), (bar.Max, bar.Value));
+        var range = new RapidRangeTrackBar { Min = 100 };
+        Assert.Equal((100m, 100m), (range.ValueLower, range.ValueUpper));
+        Assert.Equal(100m, new RapidTrackBar { Min = 100 }.Value);
+    }
+
+    [Fact]
+    public void RapidRangeTrackBar_LimitsPastTheValuesPullThemIn()
+    {
+        var bar = new RapidRangeTrackBar();
+        bar.SetValues(150, 100, 30, 60);
+        Assert.Equal((100m, 150m, 100m, 100m), (bar.Min, bar.Max, bar.ValueLower, bar.ValueUpper));
+        var lowered = new RapidRangeTrackBar { Max = 20 };
+        Assert.Equal((20m, 20m), (lowered.ValueLower, lowered.ValueUpper));
+    }
+
+    [Fact]
     public void TrackBarWin_WorksThroughITrackBar()
     {
         ITrackBar bar = new TrackBarWin();

@@ -49,8 +49,8 @@ namespace RapidGui.Controls
         }
 
         /// <summary>
-        /// Setting Min or Max alone does not swap reversed bounds or clamp the value. SetValues
-        /// does both.
+        /// Setting Min or Max alone does not swap reversed bounds, but clamps the value into them.
+        /// SetValues does both.
         /// </summary>
         public decimal Min
         {
@@ -289,10 +289,10 @@ namespace RapidGui.Controls
 
             // Ticks follow range over step, capped at TrackBarTicks and at least 1. Range 50 gives
             // step 0.1 and 500 ticks, so scale is 0.1; range 1,000,000 gives step 1 with ticks
-            // capped at 100000, so scale is 10.
+            // capped at 100000, so scale is 10. Equal bounds take a scale of 1.
             int trackBarTicks = (int) (maxMinusMin / _valueSteps);
             int scale = trackBarTicks.Clamp(1, _trackBarTicks);
-            _trackBarScale = (maxMinusMin / scale);
+            _trackBarScale = maxMinusMin == 0 ? 1 : (maxMinusMin / scale);
             // Track bar positions are the absolute value divided by the scale, not an offset from
             // Min. With Min 20, Max 70 and scale 0.1, the bar runs from 200 to 700.
             _theTrackBar.SetValues((int)(_min / _trackBarScale), (int)(_max / _trackBarScale), (int)(_value / _trackBarScale));
@@ -301,7 +301,8 @@ namespace RapidGui.Controls
             _theTrackBar.SmallChange    = _changeSmall;
             // The number box bounds must be set before its value below, because NumericUpDown
             // throws when Value falls outside Minimum..Maximum. The handler is detached, so that
-            // a box clamped to a new bound does not take that as the value.
+            // a box clamped to a new bound does not take that as the value; it is clamped here.
+            _value = _value.Clamp(_min, _max);
             numericUpDownValue.ValueChanged -= NumericUpDownValueValueChanged;
             numericUpDownValue.Minimum  = _min;
             numericUpDownValue.Maximum  = _max;

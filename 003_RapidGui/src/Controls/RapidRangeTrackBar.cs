@@ -230,14 +230,14 @@ namespace RapidGui.Controls
 
 		public void SetValues(decimal aMin, decimal aMax, decimal aValueLower, decimal aValueUpper)
 		{
-			// Equal limits would give a zero width and a zero scale, so the division in Reset
-			// would throw. Example: 5..5 becomes 5..5.0001, which is one tick of 0.0001.
+			// Equal limits are widened to one tick, so the bar keeps a width. Example: 5..5
+			// becomes 5..5.0001, which is one tick of 0.0001.
 			if (aMin == aMax) aMax += 0.0001M;
 			var lower = Math.Min(aMin, aMax);
 			aMax = Math.Max(aMin, aMax);
 			aMin = lower;
-			aValueLower = Math.Max(aMin, aValueLower);
-			aValueUpper = Math.Min(aMax, aValueUpper);
+			aValueLower = aValueLower.Clamp(aMin, aMax);
+			aValueUpper = aValueUpper.Clamp(aMin, aMax);
 			_min = aMin;
 			_max = aMax;
 			_valueLower = aValueLower;
@@ -286,7 +286,8 @@ namespace RapidGui.Controls
 			var tickCount = (int)(diff / _valueSteps);
 			var clampedTrackBarTicks = tickCount.Clamp(1, _trackBarTicks);
 
-			_trackBarScale = diff / clampedTrackBarTicks;
+			// Equal limits, set through Min or Max, take a scale of 1 rather than 0.
+			_trackBarScale = diff == 0 ? 1 : diff / clampedTrackBarTicks;
 			// Tick positions are absolute (value / scale), so the track bar minimum is not zero
 			// when _min is not. Example: 28.5 at scale 0.1 is tick 285.
 			_theTrackBar.SetValues((int)(_min / _trackBarScale), (int)(_max / _trackBarScale), (int)(_valueLower / _trackBarScale), (int)(_valueUpper / _trackBarScale));
@@ -295,7 +296,10 @@ namespace RapidGui.Controls
 
 			// The box limits must be set before SetNumericUpDownValue, because NumericUpDown
 			// throws when Value is outside Minimum..Maximum. The handlers are detached, so that a
-			// box clamped to a new limit does not write the values back in between.
+			// box clamped to a new limit does not write the values back in between; the values
+			// are clamped here.
+			_valueLower = _valueLower.Clamp(_min, _max);
+			_valueUpper = _valueUpper.Clamp(_min, _max);
 			numericUpDownValueLower.ValueChanged -= NumericUpDownValueLower_ValueChanged;
 			numericUpDownValueUpper.ValueChanged -= NumericUpDownValueUpper_ValueChanged;
 			numericUpDownValueLower.Minimum = _min;

@@ -135,10 +135,10 @@ namespace RapidGui.Controls
 		private void Reset()
 		{
 			var range = max - min;
-			// Min and Max must differ and TrackBarTicks must be non-zero, or this decimal division
-			// throws. Example: the default 0..100 over 200 ticks gives 0.5 per tick and ticks
-			// 0..200.
-			trackBarScale = range / trackBarTicks;
+			// TrackBarTicks must be non-zero, or this decimal division throws; equal Min and Max
+			// take a scale of 1. Example: the default 0..100 over 200 ticks gives 0.5 per tick and
+			// ticks 0..200.
+			trackBarScale = range == 0 ? 1 : range / trackBarTicks;
 			theTrackBar.Minimum = (int)(min / trackBarScale);
 			theTrackBar.Maximum = (int)(max / trackBarScale);
 			theTrackBar.TickFrequency = 5;
