@@ -134,6 +134,9 @@ namespace RapidGui.Forms
             if (aResult == null) return;
 
             dstImageControl.Image = aResult.Image;
+            // The earlier result's overlays go; the mouse marker stays.
+            dstImageControl.ClearOverlays();
+            dstImageControl.AddOverlays(dstMouseMarker);
             if (aResult.Overlays != null)
                 dstImageControl.AddOverlays(aResult.Overlays);
             dstImageControl.FitZoom();
