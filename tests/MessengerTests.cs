@@ -111,6 +111,27 @@ namespace Tests
         }
 
         [Fact]
+        public void TraceLineFromAnotherThreadIsAddedOnTheControlsThread()
+        {
+            using (var control = new MinimalMessageControl())
+            {
+                control.CreateControl();
+                var field = typeof(MinimalMessageControl).GetField("DisplayLineBuffer", BindingFlags.NonPublic | BindingFlags.Instance);
+                Func<bool> shown = () => ((Array)field.GetValue(control)).Cast<object>().Any(l => l.GetType().GetField("Str").GetValue(l) as string == "traced");
+                var writer = new Thread(() => control.TraceListener.WriteLine("traced"));
+                writer.Start();
+                Assert.True(writer.Join(5000));
+                Assert.False(shown());
+                for (int i = 0; i < 50 && !shown(); i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(20);
+                }
+                Assert.True(shown());
+            }
+        }
+
+        [Fact]
         public void RapidLoggerWritesOneTimedLinePerMessage()
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".log");

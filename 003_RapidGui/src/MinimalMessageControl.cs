@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Text;
 using System.Windows.Forms;
+using CodeToast;
 using EvlaLin;
 using Timer = System.Windows.Forms.Timer;
 
@@ -317,8 +318,8 @@ namespace RapidGui
         }
 
         /// <summary>
-        /// Calls Append directly, not through BeginInvoke, so it runs on whichever thread does the
-        /// tracing.
+        /// Tracing may run on any thread, so a call from another thread is queued onto the
+        /// control's thread with BeginInvoke, as messenger messages are.
         /// </summary>
         private class ConsoleTraceListener : TraceListener
         {
@@ -330,12 +331,12 @@ namespace RapidGui
 
             public override void Write(string message)
             {
-                _console.Append(message, RapidMessenger.EventTypes.TraceListenerWrite);
+                Async.UI(() => _console.Append(message, RapidMessenger.EventTypes.TraceListenerWrite), _console, true);
             }
 
             public override void WriteLine(string message)
             {
-                _console.AppendLine(message, RapidMessenger.EventTypes.TraceListenerWriteLine);
+                Async.UI(() => _console.AppendLine(message, RapidMessenger.EventTypes.TraceListenerWriteLine), _console, true);
             }
         }
     }
