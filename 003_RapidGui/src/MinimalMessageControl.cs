@@ -114,7 +114,7 @@ namespace RapidGui
             DisplayLineBuffer = new DisplayLine[cstrMax];
             DoubleBuffered = true;
             // The subscription is on a singleton, so the messenger holds a reference to this
-            // control; nothing shown here unsubscribes.
+            // control until Dispose unsubscribes it.
             RapidMessenger.Instance.MessageEvents += InstanceMessageEvents;
             _updateTimer = new Timer
             {
@@ -122,6 +122,16 @@ namespace RapidGui
             };
             _updateTimer.Tick += UpdateTimer_Tick;
             _updateTimer.Enabled = true;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                RapidMessenger.Instance.MessageEvents -= InstanceMessageEvents;
+                _updateTimer.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         private void UpdateTimer_Tick(object sender, EventArgs e)
