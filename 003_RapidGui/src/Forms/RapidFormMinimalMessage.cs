@@ -108,7 +108,7 @@ namespace RapidGui.Forms
         /// <returns>RapidFormMinimalMessage.</returns>
         public static RapidFormMinimalMessage GetInstance()
         {
-            // Each call starts a new thread that runs its own form.
+            // A call while no form is open starts a new thread that runs its own form.
             return StartThreadedMessageForm();
         }
 
@@ -127,6 +127,8 @@ namespace RapidGui.Forms
         /// </summary>
         private static RapidFormMinimalMessage StartThreadedMessageForm()
         {
+            // An open form is handed back, so a second thread does not overwrite the instance.
+            if (instance != null && !instance.IsDisposed) return instance;
             threadMessageForm = new Thread(RunThreadedMessageForm);
             threadMessageForm.Start();
 
