@@ -22,9 +22,7 @@ namespace RapidGui.HelperClasses
         {
             float sizeOfLabelCurr = aLabel.Font.Size;
             while (aLabel.ClientRectangle.Width >
-                    TextRenderer.MeasureText(text,
-                        new System.Drawing.Font(aLabel.Font.FontFamily, aLabel.Font.Size,
-                            aLabel.Font.Style)).Width)
+                    TextRenderer.MeasureText(text, aLabel.Font).Width)
             {
                 sizeOfLabelCurr = aLabel.Font.Size;
                 aLabel.Font = new System.Drawing.Font(aLabel.Font.FontFamily, aLabel.Font.Size + 0.5f, aLabel.Font.Style);
@@ -41,9 +39,7 @@ namespace RapidGui.HelperClasses
         {
             float sizeOfLabelCurr = aLabel.Font.Size;
             while (aLabel.ClientRectangle.Width >
-                    TextRenderer.MeasureText(text,
-                        new System.Drawing.Font(aLabel.Font.FontFamily, aLabel.Font.Size,
-                            aLabel.Font.Style)).Width)
+                    TextRenderer.MeasureText(text, aLabel.Font).Width)
             {
                 sizeOfLabelCurr = aLabel.Font.Size;
                 aLabel.Font = new System.Drawing.Font(aLabel.Font.FontFamily, aLabel.Font.Size + 0.5f, aLabel.Font.Style);
