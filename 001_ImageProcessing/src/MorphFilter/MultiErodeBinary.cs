@@ -153,14 +153,16 @@ namespace ImageProcessing.MorphFilter
             dstImage.UnlockBits(dstData);
             srcImg.UnlockBits(srcData);
 
-            // The parity picks whichever scratch bitmap received the last pass. With zero passes
-            // dstImage is returned untouched and nothing from the source is copied.
+            // The parity picks whichever scratch bitmap received the last pass; the other one is
+            // disposed.
             if (numberOfTimes % 2 == 0)
             {
+                tempImg.Dispose();
                 return dstImage;
             }
             else
             {
+                dstImage.Dispose();
                 return tempImg;
             }
         }
