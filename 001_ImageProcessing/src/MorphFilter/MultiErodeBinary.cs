@@ -45,6 +45,8 @@ namespace ImageProcessing.MorphFilter
         /// </summary>
         public override unsafe Bitmap Apply(Bitmap srcImg)
         {
+            // With zero passes nothing is eroded, so a copy of the source is returned.
+            if (numberOfTimes == 0) return srcImg.Clone(true);
             int width = srcImg.Width;
             int height = srcImg.Height;
 
