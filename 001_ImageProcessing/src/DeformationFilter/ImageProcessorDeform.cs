@@ -119,8 +119,8 @@ namespace ImageProcessing.DeformationFilter
             // The filter only gets 24bpp RGB input, so other formats go through a converted copy.
             if (aBitmap.PixelFormat != PixelFormat.Format24bppRgb)
             {
-                var newBitmap = ImageTools.Clone(aBitmap, PixelFormat.Format24bppRgb);
-                filteredImage = theFilter.Apply(newBitmap);
+                using (var newBitmap = ImageTools.Clone(aBitmap, PixelFormat.Format24bppRgb))
+                    filteredImage = theFilter.Apply(newBitmap);
             }
             else
             {
