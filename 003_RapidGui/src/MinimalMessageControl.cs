@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Text;
 using System.Windows.Forms;
+using CodeToast;
 using EvlaLin;
 using Timer = System.Windows.Forms.Timer;
 
@@ -113,7 +114,7 @@ namespace RapidGui
             DisplayLineBuffer = new DisplayLine[cstrMax];
             DoubleBuffered = true;
             // The subscription is on a singleton, so the messenger holds a reference to this
-            // control; nothing shown here unsubscribes.
+            // control until Dispose unsubscribes it.
             RapidMessenger.Instance.MessageEvents += InstanceMessageEvents;
             _updateTimer = new Timer
             {
@@ -121,6 +122,16 @@ namespace RapidGui
             };
             _updateTimer.Tick += UpdateTimer_Tick;
             _updateTimer.Enabled = true;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                RapidMessenger.Instance.MessageEvents -= InstanceMessageEvents;
+                _updateTimer.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         private void UpdateTimer_Tick(object sender, EventArgs e)
@@ -317,8 +328,8 @@ namespace RapidGui
         }
 
         /// <summary>
-        /// Calls Append directly, not through BeginInvoke, so it runs on whichever thread does the
-        /// tracing.
+        /// Tracing may run on any thread, so a call from another thread is queued onto the
+        /// control's thread with BeginInvoke, as messenger messages are.
         /// </summary>
         private class ConsoleTraceListener : TraceListener
         {
@@ -330,12 +341,12 @@ namespace RapidGui
 
             public override void Write(string message)
             {
-                _console.Append(message, RapidMessenger.EventTypes.TraceListenerWrite);
+                Async.UI(() => _console.Append(message, RapidMessenger.EventTypes.TraceListenerWrite), _console, true);
             }
 
             public override void WriteLine(string message)
             {
-                _console.AppendLine(message, RapidMessenger.EventTypes.TraceListenerWriteLine);
+                Async.UI(() => _console.AppendLine(message, RapidMessenger.EventTypes.TraceListenerWriteLine), _console, true);
             }
         }
     }

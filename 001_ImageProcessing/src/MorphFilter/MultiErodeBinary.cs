@@ -45,6 +45,8 @@ namespace ImageProcessing.MorphFilter
         /// </summary>
         public override unsafe Bitmap Apply(Bitmap srcImg)
         {
+            // With zero passes nothing is eroded, so a copy of the source is returned.
+            if (numberOfTimes == 0) return srcImg.Clone(true);
             int width = srcImg.Width;
             int height = srcImg.Height;
 
@@ -153,14 +155,16 @@ namespace ImageProcessing.MorphFilter
             dstImage.UnlockBits(dstData);
             srcImg.UnlockBits(srcData);
 
-            // The parity picks whichever scratch bitmap received the last pass. With zero passes
-            // dstImage is returned untouched and nothing from the source is copied.
+            // The parity picks whichever scratch bitmap received the last pass; the other one is
+            // disposed.
             if (numberOfTimes % 2 == 0)
             {
+                tempImg.Dispose();
                 return dstImage;
             }
             else
             {
+                dstImage.Dispose();
                 return tempImg;
             }
         }
