@@ -149,11 +149,12 @@ namespace RapidGui
 
         /// <summary>
         /// Messages may arrive on any thread, so the append is marshalled to the UI thread with
-        /// BeginInvoke. BeginInvoke needs the window handle to exist.
+        /// BeginInvoke. BeginInvoke needs the window handle to exist, so a message that comes
+        /// while there is none (e.g. while the console's form closes) is not shown.
         /// </summary>
         private void InstanceMessageEvents(object sender, MessageEventsArgs args)
         {
-            if (IsDisposed) return;
+            if (IsDisposed || !IsHandleCreated) return;
             string txt = args.ToString();
             AddListItem ad = AddText;
             BeginInvoke(ad, txt, args.TheEventType);
