@@ -111,6 +111,17 @@ namespace Tests
         }
 
         [Fact]
+        public void MessagesWhileTheConsoleClosesReachNoClosedWindow()
+        {
+            RapidFormMinimalMessage form = RapidFormMinimalMessage.GetInstance();
+            RapidFormMinimalMessage.SafeClose();
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!form.IsDisposed && watch.ElapsedMilliseconds < 5000)
+                RapidMessenger.Info("closing");
+            Assert.True(form.IsDisposed);
+        }
+
+        [Fact]
         public void TraceLineFromAnotherThreadIsAddedOnTheControlsThread()
         {
             using (var control = new MinimalMessageControl())

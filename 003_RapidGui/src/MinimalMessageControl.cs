@@ -154,10 +154,10 @@ namespace RapidGui
         /// </summary>
         private void InstanceMessageEvents(object sender, MessageEventsArgs args)
         {
-            if (IsDisposed || !IsHandleCreated) return;
+            if (IsDisposed) return;
             string txt = args.ToString();
             AddListItem ad = AddText;
-            BeginInvoke(ad, txt, args.TheEventType);
+            try { BeginInvoke(ad, txt, args.TheEventType); } catch (InvalidOperationException) { }
 
         }
 
