@@ -180,6 +180,24 @@ namespace Tests
         }
 
         [Fact]
+        public void StopReadingWhilePausedEndsTheReadThread()
+        {
+            using (var device = new PtyDevice())
+            {
+                var port = MakePort(device, new List<string>());
+                ConnectAndWaitForReading(port);
+                var thread = (Thread)typeof(RapidSerialPort).GetField("_readThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(port);
+                port.TogglePauseResume();
+                Thread.Sleep(700);   // the loop's last read times out and it waits at the pause
+                port.StopReading();
+                bool ended = thread.Join(1000);
+                port.TogglePauseResume();
+                port.Close();
+                Assert.True(ended);
+            }
+        }
+
+        [Fact]
         public void RemovedDeviceMadeAgainIsReconnectedAndItsNextLineArrives()
         {
             const string link = "/dev/ttyUSB97";

@@ -464,6 +464,8 @@ namespace EvlaLin.IO
                 // the stop request.
                 portToStop.ReadTimeout = 10;
             }
+            // A paused read loop is released, so it can see the stop request and end.
+            _pauseResetEvent.Set();
 
             // Waits longer than the normal 500 ms read timeout, so a ReadLine that started before
             // the timeout was shortened still returns. The thread can then see _continueReading as
@@ -480,6 +482,9 @@ namespace EvlaLin.IO
                 // after 10 ms.
                 port.ReadTimeout = _serialReadTimeOut;
             }
+            // A pause holds again for the read loop that StartReading starts next.
+            if (_theStatus == Status.Paused)
+                _pauseResetEvent.Reset();
             RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.Debug, "Stopped continuous reading on: " + ToString());
         }
 
