@@ -234,6 +234,20 @@ namespace Tests
             }
         }
 
+        /// <summary>A GPS on aDevice: NMEA sentences at its own rate (38400), noise at any other.</summary>
+        private static Thread StartGps(PtyDevice aDevice, Func<bool> aRun)
+        {
+            var sender = new Thread(() =>
+            {
+                byte[] gps = Encoding.ASCII.GetBytes("$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*47\r\n");
+                byte[] noise = { 0x00, 0xFF, 0x80, 0x1B, 0xFE, 0x07 };
+                for (; aRun(); Thread.Sleep(2))
+                    aDevice.Send(aDevice.Speed == 15 ? gps : noise);
+            }) { IsBackground = true };
+            sender.Start();
+            return sender;
+        }
+
         [Fact]
         public void DetectValidBaudRateFindsTheRateWithOnlyGpsCharacters()
         {
@@ -242,21 +256,36 @@ namespace Tests
                 var port = new RapidSerialPort();
                 port.CurrentSerialSettings.PortName = device.Port;
                 bool run = true;
-                // At its own rate (38400) the device sends NMEA sentences; at any other the port sees noise.
-                var sender = new Thread(() =>
-                {
-                    byte[] gps = Encoding.ASCII.GetBytes("$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*47\r\n");
-                    byte[] noise = { 0x00, 0xFF, 0x80, 0x1B, 0xFE, 0x07 };
-                    for (; run; Thread.Sleep(2))
-                        device.Send(device.Speed == 15 ? gps : noise);
-                }) { IsBackground = true };
-                sender.Start();
+                var sender = StartGps(device, () => run);
                 try
                 {
                     Assert.Equal(38400, RapidSerialPort.DetectValidBaudRate(port));
                     Assert.False(port.IsOpen);
                 }
                 finally { run = false; sender.Join(); }
+            }
+        }
+
+        [Fact]
+        public void DetectValidBaudRateOnAReadingPortFindsTheRateAndReadsLinesAgainAtItsOwn()
+        {
+            var lines = new List<string>();
+            using (var device = new PtyDevice())
+            {
+                var port = MakePort(device, lines);
+                port.CurrentSerialSettings.BaudRate = 38400;
+                bool run = true;
+                var sender = StartGps(device, () => run);
+                try
+                {
+                    ConnectAndWaitForReading(port);
+                    Assert.Equal(38400, RapidSerialPort.DetectValidBaudRate(port));
+                    int count;
+                    lock (lines) count = lines.Count;
+                    Assert.True(WaitFor(() => { lock (lines) return lines.Count > count; }));
+                    Assert.Equal(15u, device.Speed);
+                }
+                finally { run = false; sender.Join(); port.Close(); }
             }
         }
 

@@ -1124,43 +1124,42 @@ namespace EvlaLin.IO
             byte[] lookUpChars = ByteArrayHelper.GetLookup(aCharSets);
             bool foundNonChars = false;
             bool portReset = false;
+            // Every path installs this handler, which checks the incoming bytes against the
+            // character set.
+            ProcessSerialData detectionDataArrived = (byte[] data) =>
+            {
+                // Bytes that arrive before the buffer has been discarded for the current rate
+                // are ignored, so leftovers from the previous rate are not counted against it.
+                if (portReset)
+                {
+                    bytesCnt += data.Length;
+                    // Each new chunk overwrites the flag instead of adding to it, so the flag
+                    // reflects the most recent chunk. The polling loop reads it every 10 ms.
+                    foundNonChars = !ByteArrayHelper.DoesByteArrayContainOnly(data, lookUpChars);
+                }
+            };
 
             if (aPort.IsOpen)
             {
                 if (aPort.ReadingMode == ReadingModes.Bytes)
                 {
-                    // This handler does nothing, so for a port already open in Bytes mode neither
-                    // bytesCnt nor foundNonChars is updated. Detection then relies only on the
-                    // _bytesRead counter.
-                    aPort.SetProcessSerialDataDelegate(BaudRateDetectionDataArrived);
+                    aPort.SetProcessSerialDataDelegate(detectionDataArrived);
                 }
                 else
                 {
                     // Line reading must be stopped and the port reopened in Bytes mode, because
                     // the read thread is chosen from ReadingMode when the port opens.
+                    aPort.StopReading();
                     aPort.ClosePort();
                     aPort.ReadingMode = ReadingModes.Bytes;
-                    aPort.SetProcessSerialDataDelegate(BaudRateDetectionDataArrived);
+                    aPort.SetProcessSerialDataDelegate(detectionDataArrived);
                     aPort.OpenPort(Modes.SerialPort);
                 }
             }
             else
             {
                 aPort.ReadingMode = ReadingModes.Bytes;
-                // Only the closed-port path installs a handler that checks the incoming bytes
-                // against the character set.
-                aPort.SetProcessSerialDataDelegate((byte[] data) =>
-                {
-                    // Bytes that arrive before the buffer has been discarded for the current rate
-                    // are ignored, so leftovers from the previous rate are not counted against it.
-                    if (portReset)
-                    {
-                        bytesCnt += data.Length;
-                        // Each new chunk overwrites the flag instead of adding to it, so the flag
-                        // reflects the most recent chunk. The polling loop reads it every 10 ms.
-                        foundNonChars = !ByteArrayHelper.DoesByteArrayContainOnly(data, lookUpChars);
-                    }
-                });
+                aPort.SetProcessSerialDataDelegate(detectionDataArrived);
                 aPort.OpenPort(Modes.SerialPort);
             }
 
@@ -1221,14 +1220,21 @@ namespace EvlaLin.IO
 
             aPort.StopReading();
 
-            // If the caller had the port closed, it is closed again. If it was open, it is left
-            // open in Bytes mode until the reading mode is restored on the next line.
+            // If the caller had the port closed, it is closed again. If it was open, it reads
+            // again in the caller's reading mode and at the caller's baud rate, without the bytes
+            // received at the last tested rate.
             if (!wasOpen)
                 aPort.ClosePort();
 
             aPort.ReadingMode = readingMode;
             aPort.SetProcessSerialDataDelegate(f);
             aPort.SetProcessSerialStringDataDelegate(d);
+            if (wasOpen)
+            {
+                port.BaudRate = aPort.BaudRate;
+                aPort.DiscardInBuffer();
+                aPort.StartReading();
+            }
 
             RapidMessenger.Debug("bytesRead: " + detectedBytes.ToStringList());
             RapidMessenger.Debug("bytesCnt: " + bytesCnt);
