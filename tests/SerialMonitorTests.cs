@@ -46,6 +46,30 @@ namespace Tests
                 }
             }
         }
+
+        [Fact]
+        public void MonitorMadeOnAThreadWithoutContextListsAPortThatComes()
+        {
+            const string link = "/dev/ttyUSB97";
+            SerialPortsMonitor.Close();
+            var maker = new Thread(() => SerialPortsMonitor.GetInstance());
+            maker.Start();
+            maker.Join();
+            using (var device = new PtyDevice())
+            {
+                try
+                {
+                    Assert.Equal(0, PtyDevice.symlink(device.Port, link));
+                    Assert.True(SpinWait.SpinUntil(() => SerialPortsMonitor.PortNames.Contains(link), 6000));
+                }
+                finally
+                {
+                    PtyDevice.unlink(link);
+                    // The next monitor starts without this name, so a test that links it again is told.
+                    SerialPortsMonitor.Close();
+                }
+            }
+        }
     }
 
     [Collection("WinForms")]

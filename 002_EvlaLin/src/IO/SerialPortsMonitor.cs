@@ -39,7 +39,7 @@ public class SerialPortsMonitor
 
     /// <summary>
     /// Context that watcher callbacks are marshalled onto; captured from the thread that first
-    /// touches the monitor.
+    /// touches the monitor, or the default context, which runs them on the watcher's thread.
     /// </summary>
     private SynchronizationContext ctx;
     private SerialPortsMonitorEventHandler serialPortsMonitorEvents;
@@ -52,9 +52,9 @@ public class SerialPortsMonitor
 
     private SerialPortsMonitor()
     {
-        // On a thread with no context this is null, and every later WMI event would fail in
-        // ctx.Send unless Ctx is set first.
-        ctx = SynchronizationContext.Current;
+        // On a thread with no context the default one is taken, so WMI events are handled on the
+        // watcher's thread unless Ctx is set.
+        ctx = SynchronizationContext.Current ?? new SynchronizationContext();
 
         // Subscribed before the initial fill so the ComPortAdded events raised below are logged.
         SerialPortsMonitorEvents += SerialPortsMonitor_SerialPortsMonitorEvents;
