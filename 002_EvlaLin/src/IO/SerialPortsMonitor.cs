@@ -410,12 +410,12 @@ public class SerialPortsMonitor
         using (var searcher = new ManagementObjectSearcher(
             "SELECT * FROM Win32_PnPEntity WHERE ConfigManagerErrorCode = 0"))
         {
-            // Groups.Count is always 2 for this pattern even on a failed match, so ports without a
-            // COM or /dev caption yield empty strings.
+            // Only successful matches are kept, so devices without a COM or /dev caption are
+            // left out.
             return searcher.Get()
                 .OfType<ManagementBaseObject>()
                 .Select(port => Regex.Match(port["Caption"].ToString(), @"\((COM\d*|/dev/[^)]*)\)"))
-                .Where(match => match.Groups.Count >= 2)
+                .Where(match => match.Success)
                 .Select(match => match.Groups[1].Value).ToArray();
         }
     }
