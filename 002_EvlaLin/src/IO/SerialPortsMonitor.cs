@@ -389,17 +389,18 @@ public class SerialPortsMonitor
         var deviceQuery = "select * from Win32_SerialPort";
 
         // Use the string with the searcher class 
-        var searcher = new ManagementObjectSearcher(deviceQuery);
-
-        // Obtain the search results 
-        var devices = searcher.Get();
-
-        // Cycle through the search results for the 
-        // local machine to find all present devices of 
-        // device class Serial Port. 
-        foreach (ManagementObject device in devices)
+        using (var searcher = new ManagementObjectSearcher(deviceQuery))
         {
-            ports.Add(device["DeviceID"].ToString());
+            // Obtain the search results 
+            var devices = searcher.Get();
+
+            // Cycle through the search results for the 
+            // local machine to find all present devices of 
+            // device class Serial Port. 
+            foreach (ManagementObject device in devices)
+            {
+                ports.Add(device["DeviceID"].ToString());
+            }
         }
 
         return ports.ToArray();
