@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -105,6 +106,25 @@ namespace Tests
                 }
                 finally { PtyDevice.unlink(link); }
             }
+        }
+
+        [Fact]
+        public void SendFileSendsAFileThatIsOpenElsewhere()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "FILE");
+            using (var device = new PtyDevice())
+            using (var control = new UserControlSerialPort())
+            using (new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.Read))
+            {
+                control.TheSerialPort.CurrentSerialSettings.PortName = device.Port;
+                SerialPortTests.ConnectAndWaitForReading(control.TheSerialPort);
+                string sent;
+                try { control.SendFileToSerial(path); sent = device.Receive(4); }
+                finally { control.TheSerialPort.Close(); }
+                Assert.Equal("FILE", sent);
+            }
+            File.Delete(path);
         }
     }
 }

@@ -322,7 +322,7 @@ namespace EvlaLin.IO
             // at least 1 ms has passed after the write, so the send is paced to roughly one byte
             // per millisecond or slower. A 2000-byte file takes at least about 2 seconds. This
             // method does not check that the port is open. Only the menu handler does.
-            using (var binaryReader = new BinaryReader(File.Open(fileName, FileMode.Open)))
+            using (var binaryReader = new BinaryReader(File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             {
                 int bufsize = 10;
                 byte[] buf = new byte[bufsize];
