@@ -59,6 +59,7 @@ namespace EvlaLin.IO
             labelLinesRx.Visible = _showLineRxCount;
             labelTrafic.Visible = _showRxTxTraffic;
             labelReconnects.Visible = _showReconnects;
+            StatusTimerStartStop();
 
             _toolTip1.SetToolTip(labelLinesRx, "String lines read");
             _toolTip1.SetToolTip(labelTrafic, "Traffic in bytes");
@@ -560,6 +561,8 @@ namespace EvlaLin.IO
             {
                 components.Dispose();
             }
+            if (disposing)
+                _statusTimer?.Dispose();
             base.Dispose(disposing);
         }
 
