@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -46,6 +47,30 @@ namespace Tests
                 }
             }
         }
+
+        [Fact]
+        public void MonitorMadeOnAThreadWithoutContextListsAPortThatComes()
+        {
+            const string link = "/dev/ttyUSB97";
+            SerialPortsMonitor.Close();
+            var maker = new Thread(() => SerialPortsMonitor.GetInstance());
+            maker.Start();
+            maker.Join();
+            using (var device = new PtyDevice())
+            {
+                try
+                {
+                    Assert.Equal(0, PtyDevice.symlink(device.Port, link));
+                    Assert.True(SpinWait.SpinUntil(() => SerialPortsMonitor.PortNames.Contains(link), 6000));
+                }
+                finally
+                {
+                    PtyDevice.unlink(link);
+                    // The next monitor starts without this name, so a test that links it again is told.
+                    SerialPortsMonitor.Close();
+                }
+            }
+        }
     }
 
     [Collection("WinForms")]
@@ -81,6 +106,25 @@ namespace Tests
                 }
                 finally { PtyDevice.unlink(link); }
             }
+        }
+
+        [Fact]
+        public void SendFileSendsAFileThatIsOpenElsewhere()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "FILE");
+            using (var device = new PtyDevice())
+            using (var control = new UserControlSerialPort())
+            using (new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.Read))
+            {
+                control.TheSerialPort.CurrentSerialSettings.PortName = device.Port;
+                SerialPortTests.ConnectAndWaitForReading(control.TheSerialPort);
+                string sent;
+                try { control.SendFileToSerial(path); sent = device.Receive(4); }
+                finally { control.TheSerialPort.Close(); }
+                Assert.Equal("FILE", sent);
+            }
+            File.Delete(path);
         }
     }
 }

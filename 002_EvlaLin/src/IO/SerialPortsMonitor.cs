@@ -39,7 +39,7 @@ public class SerialPortsMonitor
 
     /// <summary>
     /// Context that watcher callbacks are marshalled onto; captured from the thread that first
-    /// touches the monitor.
+    /// touches the monitor, or the default context, which runs them on the watcher's thread.
     /// </summary>
     private SynchronizationContext ctx;
     private SerialPortsMonitorEventHandler serialPortsMonitorEvents;
@@ -52,9 +52,9 @@ public class SerialPortsMonitor
 
     private SerialPortsMonitor()
     {
-        // On a thread with no context this is null, and every later WMI event would fail in
-        // ctx.Send unless Ctx is set first.
-        ctx = SynchronizationContext.Current;
+        // On a thread with no context the default one is taken, so WMI events are handled on the
+        // watcher's thread unless Ctx is set.
+        ctx = SynchronizationContext.Current ?? new SynchronizationContext();
 
         // Subscribed before the initial fill so the ComPortAdded events raised below are logged.
         SerialPortsMonitorEvents += SerialPortsMonitor_SerialPortsMonitorEvents;
@@ -389,17 +389,18 @@ public class SerialPortsMonitor
         var deviceQuery = "select * from Win32_SerialPort";
 
         // Use the string with the searcher class 
-        var searcher = new ManagementObjectSearcher(deviceQuery);
-
-        // Obtain the search results 
-        var devices = searcher.Get();
-
-        // Cycle through the search results for the 
-        // local machine to find all present devices of 
-        // device class Serial Port. 
-        foreach (ManagementObject device in devices)
+        using (var searcher = new ManagementObjectSearcher(deviceQuery))
         {
-            ports.Add(device["DeviceID"].ToString());
+            // Obtain the search results 
+            var devices = searcher.Get();
+
+            // Cycle through the search results for the 
+            // local machine to find all present devices of 
+            // device class Serial Port. 
+            foreach (ManagementObject device in devices)
+            {
+                ports.Add(device["DeviceID"].ToString());
+            }
         }
 
         return ports.ToArray();
@@ -410,12 +411,12 @@ public class SerialPortsMonitor
         using (var searcher = new ManagementObjectSearcher(
             "SELECT * FROM Win32_PnPEntity WHERE ConfigManagerErrorCode = 0"))
         {
-            // Groups.Count is always 2 for this pattern even on a failed match, so ports without a
-            // COM or /dev caption yield empty strings.
+            // Only successful matches are kept, so devices without a COM or /dev caption are
+            // left out.
             return searcher.Get()
                 .OfType<ManagementBaseObject>()
                 .Select(port => Regex.Match(port["Caption"].ToString(), @"\((COM\d*|/dev/[^)]*)\)"))
-                .Where(match => match.Groups.Count >= 2)
+                .Where(match => match.Success)
                 .Select(match => match.Groups[1].Value).ToArray();
         }
     }
