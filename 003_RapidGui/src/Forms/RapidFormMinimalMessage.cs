@@ -88,8 +88,9 @@ namespace RapidGui.Forms
         private void InstanceMessageEvents(object sender, MessageEventsArgs args)
         {
             // Messages can arrive on any thread, so the label update is marshalled onto the thread
-            // that owns the status strip.
-            Async.UI(new Dlg(this.UpdateStatusLabels), this.statusStrip1, true);
+            // that owns the status strip. One that comes while the form closes finds no handle
+            // and is dropped.
+            try { Async.UI(new Dlg(this.UpdateStatusLabels), this.statusStrip1, true); } catch (System.InvalidOperationException) { }
         }
 
         private void UpdateStatusLabels()
