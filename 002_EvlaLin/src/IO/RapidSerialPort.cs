@@ -1243,9 +1243,5 @@ namespace EvlaLin.IO
 
             return detectedBaudRate;
         }
-
-        private static void BaudRateDetectionDataArrived(byte[] serialdata)
-        {
-        }
     }
 }
