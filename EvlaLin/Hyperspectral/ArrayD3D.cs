@@ -118,7 +118,7 @@ namespace EvlaLin.Hyperspectral
                 int l1 = array3D._length;
 
                 int wh = w * h;
-                int yJump = yStart + yLength;
+                int yEnd = yStart + yLength;
                 arrayD = new ArrayD(w, z1);
                 unsafe
                 {
@@ -132,7 +132,7 @@ namespace EvlaLin.Hyperspectral
                             // plane are read. For width 4, height 3, yStart 1, z = 2, it starts at
                             // 1 * 4 + 4 * 3 * 2 = 28.
                             pWX = p + (yStart * w) + w * h * z;
-                            for (int y = yStart; y < yJump; y++)
+                            for (int y = yStart; y < yEnd; y++)
                             {
                                 // Each y row of the same plane is added onto the same output row
                                 // z.
@@ -289,7 +289,7 @@ namespace EvlaLin.Hyperspectral
                 int h = array3D._height;
                 int z1 = array3D._depth;
                 int l1 = array3D._length;
-                int yJump = yStart + yLength;
+                int yEnd = yStart + yLength;
 
                 int wy = w * h;
                 arrayD = new ArrayD(w, z1);
@@ -306,7 +306,7 @@ namespace EvlaLin.Hyperspectral
                             // Re-seeks the source to row yStart of plane z, because the rows
                             // outside the range are skipped.
                             pWX = p + (yStart * w) + (w * h * z);
-                            for (int y = yStart; y < yJump; y++)
+                            for (int y = yStart; y < yEnd; y++)
                             {
                                 pF = pS + (z * w);
                                 pAv = pA + z * w;
@@ -614,7 +614,7 @@ namespace EvlaLin.Hyperspectral
                 int wz = w * z;
                 // The source jump after each row: width * (height - 1) skips the other rows to
                 // reach row y of the next plane.
-                int wh = w * (h - 1);
+                int zJump = w * (h - 1);
                 arrayD = new ArrayD(w, z);
                 unsafe
                 {
@@ -629,7 +629,7 @@ namespace EvlaLin.Hyperspectral
 
                             for (int x = 0; x < w; x++, pF++, pWX++)
                                 *pF = *pWX;
-                            pWX += wh;
+                            pWX += zJump;
                         }
 
                     }
@@ -713,7 +713,7 @@ namespace EvlaLin.Hyperspectral
         /// Divides every z plane element-wise by the same width x height array. A zero divisor
         /// gives infinity or NaN, not an exception.
         /// </summary>
-        public static void XyDivArrayD(ArrayD3D array3D, ArrayD arrayF)
+        public static void XyDivArrayD(ArrayD3D array3D, ArrayD arrayD)
         {
             if ((object)array3D != null && array3D._width > 0 && array3D._height > 0)
             {
@@ -725,7 +725,7 @@ namespace EvlaLin.Hyperspectral
                 int wh = w * h;
                 unsafe
                 {
-                    fixed (double* p1p = array3D.Data, p2p = arrayF.Data)
+                    fixed (double* p1p = array3D.Data, p2p = arrayD.Data)
                     {
                         double* p1 = p1p;
                         for (int zz = 0; zz < z; zz++)
@@ -745,7 +745,7 @@ namespace EvlaLin.Hyperspectral
         /// <summary>
         /// Multiplies every z plane element-wise by the same width x height array.
         /// </summary>
-        public static void XyMultArrayD(ArrayD3D array3D, ArrayD arrayF)
+        public static void XyMultArrayD(ArrayD3D array3D, ArrayD arrayD)
         {
             if ((object)array3D != null && array3D._width > 0 && array3D._height > 0)
             {
@@ -757,7 +757,7 @@ namespace EvlaLin.Hyperspectral
                 int wh = w * h;
                 unsafe
                 {
-                    fixed (double* p1p = array3D.Data, p2p = arrayF.Data)
+                    fixed (double* p1p = array3D.Data, p2p = arrayD.Data)
                     {
                         double* p1 = p1p;
                         for (int zz = 0; zz < z; zz++)
@@ -775,7 +775,7 @@ namespace EvlaLin.Hyperspectral
         /// <summary>
         /// Subtracts the same width x height array from every z plane.
         /// </summary>
-        public static void XySubArrayD(ArrayD3D array3D, ArrayD arrayF)
+        public static void XySubArrayD(ArrayD3D array3D, ArrayD arrayD)
         {
             if ((object)array3D != null && array3D._width > 0 && array3D._height > 0)
             {
@@ -787,7 +787,7 @@ namespace EvlaLin.Hyperspectral
                 int wh = w * h;
                 unsafe
                 {
-                    fixed (double* p1p = array3D.Data, p2p = arrayF.Data)
+                    fixed (double* p1p = array3D.Data, p2p = arrayD.Data)
                     {
                         double* p1 = p1p;
                         for (int zz = 0; zz < z; zz++)
@@ -807,7 +807,7 @@ namespace EvlaLin.Hyperspectral
         /// Divides every y row element-wise by a width x depth array, whose row z applies to plane
         /// z, for example the result of ToXzAverageArrayD.
         /// </summary>
-        public static void XzDivArrayD(ArrayD3D array3D, ArrayD arrayF)
+        public static void XzDivArrayD(ArrayD3D array3D, ArrayD arrayD)
         {
             if ((object)array3D != null && array3D._width > 0 && array3D._height > 0)
             {
@@ -818,10 +818,10 @@ namespace EvlaLin.Hyperspectral
 
                 int wz = w * z;
 
-                int wh = w * (h - 1);
+                int zJump = w * (h - 1);
                 unsafe
                 {
-                    fixed (double* p1p = array3D.Data, p2p = arrayF.Data)
+                    fixed (double* p1p = array3D.Data, p2p = arrayD.Data)
                     {
 
                         for (int y = 0; y < h; y++)
@@ -838,7 +838,7 @@ namespace EvlaLin.Hyperspectral
                                     *p1 = *p1 / *p2;
                                 // Skips the other height - 1 rows to reach row y of the next
                                 // plane.
-                                p1 += wh;
+                                p1 += zJump;
                             }
                         }
 
@@ -849,7 +849,7 @@ namespace EvlaLin.Hyperspectral
         /// <summary>
         /// Multiplies every y row element-wise by the width x depth array, using row z for plane z.
         /// </summary>
-        public static void XzMultArrayD(ArrayD3D array3D, ArrayD arrayF)
+        public static void XzMultArrayD(ArrayD3D array3D, ArrayD arrayD)
         {
             if ((object)array3D != null && array3D._width > 0 && array3D._height > 0)
             {
@@ -860,10 +860,10 @@ namespace EvlaLin.Hyperspectral
 
                 int wz = w * z;
 
-                int wh = w * (h - 1);
+                int zJump = w * (h - 1);
                 unsafe
                 {
-                    fixed (double* p1p = array3D.Data, p2p = arrayF.Data)
+                    fixed (double* p1p = array3D.Data, p2p = arrayD.Data)
                     {
 
                         for (int y = 0; y < h; y++)
@@ -876,7 +876,7 @@ namespace EvlaLin.Hyperspectral
 
                                 for (int x = 0; x < w; x++, p2++, p1++)
                                     *p1 = *p1 * *p2;
-                                p1 += wh;
+                                p1 += zJump;
                             }
                         }
 
@@ -887,7 +887,7 @@ namespace EvlaLin.Hyperspectral
         /// <summary>
         /// Subtracts the width x depth array from every y row, using row z for plane z.
         /// </summary>
-        public static void XzSubArrayD(ArrayD3D array3D, ArrayD arrayF)
+        public static void XzSubArrayD(ArrayD3D array3D, ArrayD arrayD)
         {
             if ((object)array3D != null && array3D._width > 0 && array3D._height > 0)
             {
@@ -898,10 +898,10 @@ namespace EvlaLin.Hyperspectral
 
                 int wz = w * z;
 
-                int wh = w * (h - 1);
+                int zJump = w * (h - 1);
                 unsafe
                 {
-                    fixed (double* p1p = array3D.Data, p2p = arrayF.Data)
+                    fixed (double* p1p = array3D.Data, p2p = arrayD.Data)
                     {
 
                         for (int y = 0; y < h; y++)
@@ -914,7 +914,7 @@ namespace EvlaLin.Hyperspectral
 
                                 for (int x = 0; x < w; x++, p2++, p1++)
                                     *p1 = *p1 - *p2;
-                                p1 += wh;
+                                p1 += zJump;
                             }
                         }
 
@@ -926,7 +926,7 @@ namespace EvlaLin.Hyperspectral
         /// <summary>
         /// Adds the width x depth array to every y row, using row z for plane z.
         /// </summary>
-        public static void XzAddArrayD(ArrayD3D array3D, ArrayD arrayF)
+        public static void XzAddArrayD(ArrayD3D array3D, ArrayD arrayD)
         {
             if ((object)array3D != null && array3D._width > 0 && array3D._height > 0)
             {
@@ -937,10 +937,10 @@ namespace EvlaLin.Hyperspectral
 
                 int wz = w * z;
 
-                int wh = w * (h - 1);
+                int zJump = w * (h - 1);
                 unsafe
                 {
-                    fixed (double* p1p = array3D.Data, p2p = arrayF.Data)
+                    fixed (double* p1p = array3D.Data, p2p = arrayD.Data)
                     {
 
                         for (int y = 0; y < h; y++)
@@ -953,7 +953,7 @@ namespace EvlaLin.Hyperspectral
 
                                 for (int x = 0; x < w; x++, p2++, p1++)
                                     *p1 = *p1 + *p2;
-                                p1 += wh;
+                                p1 += zJump;
                             }
                         }
 
@@ -974,7 +974,7 @@ namespace EvlaLin.Hyperspectral
             int l1 = array3D._length;
 
             int wz = w * z;
-            int wh = w * (h - 1);
+            int zJump = w * (h - 1);
             VectorD averageVector = new VectorD(h);
 
             // The mask count is taken once; when no mask value is positive, the division at the
@@ -999,7 +999,7 @@ namespace EvlaLin.Hyperspectral
                                 if (*pm1 > 0)
                                     *pWXY = *pWXY + *pz1;
                             }
-                            pz1 += wh;
+                            pz1 += zJump;
                         }
                     }
                 }
@@ -1019,7 +1019,7 @@ namespace EvlaLin.Hyperspectral
             int l1 = array3D._length;
 
             int wz = w * z;
-            int wh = w * (h - 1);
+            int zJump = w * (h - 1);
             VectorD averageVector = new VectorD(h);
 
             int totalMask = (int)Math.Round((mask > 0f).Sum());
@@ -1042,7 +1042,7 @@ namespace EvlaLin.Hyperspectral
                                     if (*pm1 > 0f)
                                         *pWXY = *pWXY + *pz1;
                                 }
-                                pz1 += wh;
+                                pz1 += zJump;
                             }
                         }
                     }
@@ -1110,7 +1110,7 @@ namespace EvlaLin.Hyperspectral
         /// <summary>
         /// Clones the data, so the copy and the source can be changed independently.
         /// </summary>
-        public ArrayD3D(ArrayD3D anArrayF3D) : this(anArrayF3D.Width, anArrayF3D.Height, anArrayF3D.Depth, (double[])anArrayF3D.Data.Clone())
+        public ArrayD3D(ArrayD3D anArrayD3D) : this(anArrayD3D.Width, anArrayD3D.Height, anArrayD3D.Depth, (double[])anArrayD3D.Data.Clone())
         {
         }
 
@@ -1183,14 +1183,14 @@ namespace EvlaLin.Hyperspectral
         public static ArrayD3D ReadFromDoubleFile(string filePath, int width, int height, int bufferSize = 4194304)
         {
             ArrayD3D array3D = null;
-            double[] bytes = ByteArrayHelper.FileToDoubleArray(filePath, bufferSize);
-            if (bytes != null)
+            double[] data = ByteArrayHelper.FileToDoubleArray(filePath, bufferSize);
+            if (data != null)
             {
-                int depth = bytes.Length / (width * height);
-                int leftOver = bytes.Length % (width * height);
+                int depth = data.Length / (width * height);
+                int leftOver = data.Length % (width * height);
                 if (leftOver > 0)
-                    RapidMessenger.Warning(string.Format("DataArray3D<ushort> FileToDoubleArray({0},{1},{2}) data.Length: {3} leftOver: {4}", filePath, width, height, bytes.Length, leftOver));
-                array3D = new ArrayD3D(width, height, depth, bytes);
+                    RapidMessenger.Warning(string.Format("DataArray3D<ushort> FileToDoubleArray({0},{1},{2}) data.Length: {3} leftOver: {4}", filePath, width, height, data.Length, leftOver));
+                array3D = new ArrayD3D(width, height, depth, data);
             }
             return array3D;
         }
@@ -1201,14 +1201,14 @@ namespace EvlaLin.Hyperspectral
         public static ArrayD3D ReadFromUint16File(string filePath, int width, int height, int bufferSize = 4194304)
         {
             ArrayD3D array3D = null;
-            ushort[] bytes = ByteArrayHelper.FileToUint16Array(filePath, bufferSize);
-            if (bytes != null)
+            ushort[] data = ByteArrayHelper.FileToUint16Array(filePath, bufferSize);
+            if (data != null)
             {
-                int depth = bytes.Length / (width * height);
-                int leftOver = bytes.Length % (width * height);
+                int depth = data.Length / (width * height);
+                int leftOver = data.Length % (width * height);
                 if (leftOver > 0)
-                    RapidMessenger.Warning(String.Format("DataArray3D<ushort> ReadFromUint16File({0},{1},{2}) data.Length: {3} leftOver: {4}", filePath, width, height, bytes.Length, leftOver));
-                array3D = new ArrayD3D(width, height, depth, bytes);
+                    RapidMessenger.Warning(String.Format("DataArray3D<ushort> ReadFromUint16File({0},{1},{2}) data.Length: {3} leftOver: {4}", filePath, width, height, data.Length, leftOver));
+                array3D = new ArrayD3D(width, height, depth, data);
             }
             return array3D;
         }
@@ -1219,26 +1219,26 @@ namespace EvlaLin.Hyperspectral
         /// </summary>
         public static unsafe ArrayD3D operator +(ArrayD3D a, ArrayD3D b)
         {
-            ArrayD3D arrayF = new ArrayD3D(a._width, a._height, a._depth);
-            int xy = a.Length;
+            ArrayD3D arrayD = new ArrayD3D(a._width, a._height, a._depth);
+            int xyz = a.Length;
 
-            fixed (double* pf = arrayF.Data, pa = a.Data, pb = b.Data)
+            fixed (double* pf = arrayD.Data, pa = a.Data, pb = b.Data)
             {
                 double* pfy = pf;
                 double* pay = pa;
                 double* pby = pb;
 
-                for (int x = 0; x < xy; x++, pfy++, pay++, pby++)
+                for (int x = 0; x < xyz; x++, pfy++, pay++, pby++)
                     *pfy = *pay + *pby;
             }
 
-            return arrayF;
+            return arrayD;
         }
         public static unsafe ArrayD3D operator -(ArrayD3D a, ArrayD3D b)
         {
-            ArrayD3D arrayF = new ArrayD3D(a._width, a._height, a._depth);
+            ArrayD3D arrayD = new ArrayD3D(a._width, a._height, a._depth);
             int xyz = a.Length;
-            fixed (double* pf = arrayF.Data)
+            fixed (double* pf = arrayD.Data)
             {
                 fixed (double* pa = a.Data)
                 {
@@ -1253,13 +1253,13 @@ namespace EvlaLin.Hyperspectral
                 }
             }
 
-            return arrayF;
+            return arrayD;
         }
         public static unsafe ArrayD3D operator *(ArrayD3D a, ArrayD3D b)
         {
-            ArrayD3D arrayF = new ArrayD3D(a._width, a._height, a._depth);
+            ArrayD3D arrayD = new ArrayD3D(a._width, a._height, a._depth);
             int xyz = a.Length;
-            fixed (double* pf = arrayF.Data)
+            fixed (double* pf = arrayD.Data)
             {
                 fixed (double* pa = a.Data)
                 {
@@ -1274,13 +1274,13 @@ namespace EvlaLin.Hyperspectral
                 }
             }
 
-            return arrayF;
+            return arrayD;
         }
         public static unsafe ArrayD3D operator /(ArrayD3D a, ArrayD3D b)
         {
-            ArrayD3D arrayF = new ArrayD3D(a._width, a._height, a._depth);
+            ArrayD3D arrayD = new ArrayD3D(a._width, a._height, a._depth);
             int xyz = a.Length;
-            fixed (double* pf = arrayF.Data)
+            fixed (double* pf = arrayD.Data)
             {
                 fixed (double* pa = a.Data)
                 {
@@ -1295,14 +1295,14 @@ namespace EvlaLin.Hyperspectral
                 }
             }
 
-            return arrayF;
+            return arrayD;
         }
 
         public static unsafe ArrayD3D operator +(ArrayD3D a, double b)
         {
-            ArrayD3D arrayF = new ArrayD3D(a._width, a._height, a._depth);
+            ArrayD3D arrayD = new ArrayD3D(a._width, a._height, a._depth);
             int xyz = a.Length;
-            fixed (double* pf = arrayF.Data)
+            fixed (double* pf = arrayD.Data)
             {
                 fixed (double* pa = a.Data)
                 {
@@ -1314,13 +1314,13 @@ namespace EvlaLin.Hyperspectral
                 }
             }
 
-            return arrayF;
+            return arrayD;
         }
         public static unsafe ArrayD3D operator -(ArrayD3D a, double b)
         {
-            ArrayD3D arrayF = new ArrayD3D(a._width, a._height, a._depth);
+            ArrayD3D arrayD = new ArrayD3D(a._width, a._height, a._depth);
             int xyz = a.Length;
-            fixed (double* pf = arrayF.Data)
+            fixed (double* pf = arrayD.Data)
             {
                 fixed (double* pa = a.Data)
                 {
@@ -1332,13 +1332,13 @@ namespace EvlaLin.Hyperspectral
                 }
             }
 
-            return arrayF;
+            return arrayD;
         }
         public static unsafe ArrayD3D operator *(ArrayD3D a, double b)
         {
-            ArrayD3D arrayF = new ArrayD3D(a._width, a._height, a._depth);
+            ArrayD3D arrayD = new ArrayD3D(a._width, a._height, a._depth);
             int xyz = a.Length;
-            fixed (double* pf = arrayF.Data, pa = a.Data)
+            fixed (double* pf = arrayD.Data, pa = a.Data)
             {
                 double* pfy = pf;
                 double* pay = pa;
@@ -1347,13 +1347,13 @@ namespace EvlaLin.Hyperspectral
                     *pfy = *pay * b;
             }
 
-            return arrayF;
+            return arrayD;
         }
         public static unsafe ArrayD3D operator /(ArrayD3D a, double b)
         {
-            ArrayD3D arrayF = new ArrayD3D(a._width, a._height, a._depth);
+            ArrayD3D arrayD = new ArrayD3D(a._width, a._height, a._depth);
             int xyz = a.Length;
-            fixed (double* pf = arrayF.Data)
+            fixed (double* pf = arrayD.Data)
             {
                 fixed (double* pa = a.Data)
                 {
@@ -1365,14 +1365,14 @@ namespace EvlaLin.Hyperspectral
                 }
             }
 
-            return arrayF;
+            return arrayD;
         }
 
         public static unsafe ArrayD3D operator -(ArrayD3D a)
         {
-            ArrayD3D arrayF = new ArrayD3D(a._width, a._height, a._depth);
+            ArrayD3D arrayD = new ArrayD3D(a._width, a._height, a._depth);
             int xyz = a.Length;
-            fixed (double* pf = arrayF.Data)
+            fixed (double* pf = arrayD.Data)
             {
                 fixed (double* pa = a.Data)
                 {
@@ -1384,7 +1384,7 @@ namespace EvlaLin.Hyperspectral
                 }
             }
 
-            return arrayF;
+            return arrayD;
         }
         /// <summary>
         /// Comparison operators return a mask of 1.0 where the test holds and 0.0 elsewhere,
@@ -1392,9 +1392,9 @@ namespace EvlaLin.Hyperspectral
         /// </summary>
         public static unsafe ArrayD3D operator <(ArrayD3D a, double b)
         {
-            ArrayD3D arrayF = new ArrayD3D(a._width, a._height, a._depth);
+            ArrayD3D arrayD = new ArrayD3D(a._width, a._height, a._depth);
             int xyz = a.Length;
-            fixed (double* pf = arrayF.Data)
+            fixed (double* pf = arrayD.Data)
             {
                 fixed (double* pa = a.Data)
                 {
@@ -1407,13 +1407,13 @@ namespace EvlaLin.Hyperspectral
                 }
             }
 
-            return arrayF;
+            return arrayD;
         }
         public static unsafe ArrayD3D operator >(ArrayD3D a, double b)
         {
-            ArrayD3D arrayF = new ArrayD3D(a._width, a._height, a._depth);
+            ArrayD3D arrayD = new ArrayD3D(a._width, a._height, a._depth);
             int xyz = a.Length;
-            fixed (double* pf = arrayF.Data)
+            fixed (double* pf = arrayD.Data)
             {
                 fixed (double* pa = a.Data)
                 {
@@ -1426,7 +1426,7 @@ namespace EvlaLin.Hyperspectral
                 }
             }
 
-            return arrayF;
+            return arrayD;
         }
         public static unsafe ArrayD3D operator >(ArrayD3D a, ArrayD3D b)
         {
@@ -1505,9 +1505,9 @@ namespace EvlaLin.Hyperspectral
         }
         public static unsafe ArrayD3D operator ==(ArrayD3D a, double b)
         {
-            ArrayD3D arrayF = new ArrayD3D(a._width, a._height, a._depth);
+            ArrayD3D arrayD = new ArrayD3D(a._width, a._height, a._depth);
             int xyz = a.Length;
-            fixed (double* pf = arrayF.Data)
+            fixed (double* pf = arrayD.Data)
             {
                 fixed (double* pa = a.Data)
                 {
@@ -1520,13 +1520,13 @@ namespace EvlaLin.Hyperspectral
                 }
             }
 
-            return arrayF;
+            return arrayD;
         }
         public static unsafe ArrayD3D operator !=(ArrayD3D a, double b)
         {
-            ArrayD3D arrayF = new ArrayD3D(a._width, a._height, a._depth);
+            ArrayD3D arrayD = new ArrayD3D(a._width, a._height, a._depth);
             int xyz = a.Length;
-            fixed (double* pf = arrayF.Data)
+            fixed (double* pf = arrayD.Data)
             {
                 fixed (double* pa = a.Data)
                 {
@@ -1539,7 +1539,7 @@ namespace EvlaLin.Hyperspectral
                 }
             }
 
-            return arrayF;
+            return arrayD;
         }
         public static unsafe ArrayD3D operator !=(ArrayD3D a, ArrayD3D b)
         {
@@ -1597,11 +1597,11 @@ namespace EvlaLin.Hyperspectral
         /// </summary>
         public override bool Equals(object obj)
         {
-            ArrayD3D arrayF = obj as ArrayD3D;
-            if ((object)arrayF == null)
+            ArrayD3D arrayD = obj as ArrayD3D;
+            if ((object)arrayD == null)
                 return false;
 
-            return Compare(this, arrayF);
+            return Compare(this, arrayD);
         }
     }
 }

@@ -360,7 +360,7 @@ namespace EvlaLin.Hyperspectral
         /// </summary>
         public static unsafe ArrayF ToZyArrayF(ArrayF3D array3D, int x)
         {
-            ArrayF transectAvgZ = null;
+            ArrayF transectZy = null;
             if ((object)array3D != null && array3D._width > 0 && array3D._height > 0)
             {
                 int width = array3D._width;
@@ -370,8 +370,8 @@ namespace EvlaLin.Hyperspectral
                 int zWidth = width * depth;
                 // Distance between the same (x, y) in neighbouring planes, used to step along z.
                 int zJump = width * height;
-                transectAvgZ = new ArrayF(depth, height);
-                fixed (float* arrayPtr3d = array3D.Data, arrayPtrTransect = transectAvgZ.Data)
+                transectZy = new ArrayF(depth, height);
+                fixed (float* arrayPtr3d = array3D.Data, arrayPtrTransect = transectZy.Data)
                 {
                     float* arr3d = arrayPtr3d + x;
                     float* arrTransect = arrayPtrTransect;
@@ -387,7 +387,7 @@ namespace EvlaLin.Hyperspectral
                     }
                 }
             }
-            return transectAvgZ;
+            return transectZy;
         }
 
         /// <summary>
@@ -396,7 +396,7 @@ namespace EvlaLin.Hyperspectral
         /// </summary>
         public static unsafe ArrayF ToZxArrayF(ArrayF3D array3D, int y)
         {
-            ArrayF transectAvgZ = null;
+            ArrayF transectZx = null;
             if ((object)array3D != null && array3D._width > 0 && array3D._height > 0)
             {
                 int width = array3D._width;
@@ -405,8 +405,8 @@ namespace EvlaLin.Hyperspectral
                 int length = array3D._length;
                 int zWidth = width * depth;
                 int zJump = width * height;
-                transectAvgZ = new ArrayF(depth, width);
-                fixed (float* arrayPtr3d = array3D.Data, arrayPtrTransect = transectAvgZ.Data)
+                transectZx = new ArrayF(depth, width);
+                fixed (float* arrayPtr3d = array3D.Data, arrayPtrTransect = transectZx.Data)
                 {
                     float* arr3d = arrayPtr3d + (width * y);
                     float* arrTransect = arrayPtrTransect;
@@ -420,7 +420,7 @@ namespace EvlaLin.Hyperspectral
                     }
                 }
             }
-            return transectAvgZ;
+            return transectZx;
         }
 
         /// <summary>
@@ -433,12 +433,12 @@ namespace EvlaLin.Hyperspectral
             Bitmap bitmap = null;
             if ((object)array3D != null)
             {
-                ArrayF arrB = ToZxArrayF(array3D, yR);
+                ArrayF arrR = ToZxArrayF(array3D, yR);
                 ArrayF arrG = ToZxArrayF(array3D, yG);
-                ArrayF arrR = ToZxArrayF(array3D, yB);
-                byte[] arrBByte = ArrayF.GetBytesScaled(arrB);
-                byte[] arrGByte = ArrayF.GetBytesScaled(arrG);
+                ArrayF arrB = ToZxArrayF(array3D, yB);
                 byte[] arrRByte = ArrayF.GetBytesScaled(arrR);
+                byte[] arrGByte = ArrayF.GetBytesScaled(arrG);
+                byte[] arrBByte = ArrayF.GetBytesScaled(arrB);
 
                 int newW = array3D.Depth;
                 int newH = array3D.Width;
@@ -453,21 +453,21 @@ namespace EvlaLin.Hyperspectral
                     // stride is 16 and each row carries 1 padding byte to skip.
                     int strideDiff = bitmapStride - newW * 3;
 
-                    fixed (byte* srcBptr = arrBByte, srcGptr = arrGByte, srcRptr = arrRByte)
+                    fixed (byte* srcRptr = arrRByte, srcGptr = arrGByte, srcBptr = arrBByte)
                     {
-                        byte* srcBp = srcBptr;
-                        byte* srcGp = srcGptr;
                         byte* srcRp = srcRptr;
+                        byte* srcGp = srcGptr;
+                        byte* srcBp = srcBptr;
                         // Format24bppRgb stores each pixel in memory as blue, green, red, so
                         // offset 0 is blue and offset 2 is red.
                         byte* trgPtr = (byte*)bmd.Scan0.ToPointer();
                         for (int y = 0; y < newH; y++)
                         {
-                            for (int x = 0; x < newW; x++, trgPtr += 3, srcBp++, srcGp++, srcRp++)
+                            for (int x = 0; x < newW; x++, trgPtr += 3, srcRp++, srcGp++, srcBp++)
                             {
-                                *(trgPtr + 2) = *srcBp;
+                                *(trgPtr + 2) = *srcRp;
                                 *(trgPtr + 1) = *srcGp;
-                                *(trgPtr + 0) = *srcRp;
+                                *(trgPtr + 0) = *srcBp;
                             }
                             trgPtr += strideDiff;
                         }

@@ -377,9 +377,7 @@ namespace EvlaLin.MathAndStats
       public static ArrayF Clone(ArrayF anArrayF)
       {
          float[] data = VectorTools.CopyArray(anArrayF._data);
-         ArrayF arrayFClone = new ArrayF(anArrayF._width, anArrayF._height, data);
-
-         return arrayFClone;
+         return new ArrayF(anArrayF._width, anArrayF._height, data);
       }
 
       /// <summary>
@@ -498,16 +496,16 @@ namespace EvlaLin.MathAndStats
          }
       }
 
-      public unsafe void SetColumn(double[] anVectorF, int aColumnIndex)
+      public unsafe void SetColumn(double[] anVectorD, int aColumnIndex)
       {
          fixed (float* pArray = Data)
-         fixed (double* pFloats = anVectorF)
+         fixed (double* pDoubles = anVectorD)
          {
 
             float* pColumn = pArray + aColumnIndex;
-            double* pFloat = pFloats;
-            for (int jj = 0; jj < _height; jj++, pFloat++, pColumn += _width)
-               (*pColumn) = (float)(*pFloat);
+            double* pDouble = pDoubles;
+            for (int jj = 0; jj < _height; jj++, pDouble++, pColumn += _width)
+               (*pColumn) = (float)(*pDouble);
          }
       }
 
@@ -661,8 +659,7 @@ namespace EvlaLin.MathAndStats
       /// </summary>
       public float Average()
       {
-         float mean = Sum()/_length;
-         return mean;
+         return Sum()/_length;
       }
 
       public unsafe VectorF GetRow(int aRowIndex)
@@ -1228,8 +1225,7 @@ namespace EvlaLin.MathAndStats
          GetMinMax(_data,out min,out max);
 
          // MinMax is a mutable holder with public fields.
-         MinMax result = new MinMax() { Min = min, Max = max };
-         return result;
+         return new MinMax() { Min = min, Max = max };
       }
 
       public class MinMax
@@ -1239,8 +1235,7 @@ namespace EvlaLin.MathAndStats
 
          public override string ToString()
          {
-            string retString = "Min: " + Min + " Max: " + Max;
-            return retString;
+            return "Min: " + Min + " Max: " + Max;
          }
       }
 
