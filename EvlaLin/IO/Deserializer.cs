@@ -18,8 +18,7 @@ namespace EvlaLin.IO
             {
                 XmlReader reader = XmlReader.Create(new StringReader(xml));
                 XmlSerializer serializer = new XmlSerializer(typeof(T));
-                T report = (T)serializer.Deserialize(reader);
-                return report;
+                return (T)serializer.Deserialize(reader);
             }
             else
                 return default(T);

@@ -277,10 +277,8 @@ namespace EvlaLin.IO
         {
             if (_showLogSerialErrorReceived)
             {
-                RapidMessenger messenger = RapidMessenger.Instance;
-                RapidMessenger.EventTypes eventTypes = RapidMessenger.EventTypes.Warning;
                 string[] msg = {"Serial port: ", ToString(), " problem: ", e.EventType.ToString(), " ",e?.ToString()};
-                messenger.RaiseMessage(eventTypes, string.Concat(msg));
+                RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.Warning, string.Concat(msg));
             }
         }
 
@@ -1166,7 +1164,7 @@ namespace EvlaLin.IO
             long tikStart;
             // The value is in DateTime ticks of 100 ns, so 10,000,000 ticks gives each baud rate
             // up to 1 second.
-            long detectionTimeOut = 10000000;
+            long detectionTimeOut = TimeSpan.TicksPerSecond;
             List<long> detectedBytes = new List<long>();
             int detectedBaudRate = -1;
             // Only valid in serial mode, where the port object is a RapidComPort; in file playback

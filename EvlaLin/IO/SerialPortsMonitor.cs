@@ -423,13 +423,12 @@ public class SerialPortsMonitor
 
     private static ConnectionOptions PrepareOptions()
     {
-        var oConn = new ConnectionOptions
+        return new ConnectionOptions
         {
             Impersonation = ImpersonationLevel.Impersonate,
             Authentication = AuthenticationLevel.Default,
             EnablePrivileges = true
         };
-        return oConn;
     }
 
     private static ManagementScope PrepareScope(string machineName,
