@@ -188,32 +188,32 @@ namespace EvlaLin.DataLabel
         public void SetObjects(IEnumerable<IDataLabelObject> anObjects)
         {
             InvokeDataLabelManagerEvent(new DataLabelManagerEventArgs(DataLabelManagerEventArgs.EventTypes.ManagerObjectsSetStarted));
-            foreach (IDataLabelObject dominoObject in anObjects)
+            foreach (IDataLabelObject dataLabelObject in anObjects)
             {
-                string hash = dominoObject.GetDataHash();
+                string hash = dataLabelObject.GetDataHash();
                 // Saved labels are applied before the duplicate check, so a duplicate record still
                 // receives its saved labels.
-                AssignSavedLabels(hash, dominoObject);
+                AssignSavedLabels(hash, dataLabelObject);
                 if (theHashObjects.ContainsKey(hash))
                 {
-                    RapidMessenger.Warning("SetObjects: already in list: " + dominoObject?.ToString());
+                    RapidMessenger.Warning("SetObjects: already in list: " + dataLabelObject?.ToString());
                 }
                 else
                 {
-                    theHashObjects.Add(hash, dominoObject);
-                    lock (objectsLock) theObjects.Add(dominoObject);
+                    theHashObjects.Add(hash, dataLabelObject);
+                    lock (objectsLock) theObjects.Add(dataLabelObject);
 
                     // The default label is added only to newly listed records that end up with no
                     // label at all.
-                    if (dominoObject.DataLabelList.DataLabels.Count == 0 && defaultUnassignedLabel != null)
-                        dominoObject.DataLabelList.AddLabel(defaultUnassignedLabel);
+                    if (dataLabelObject.DataLabelList.DataLabels.Count == 0 && defaultUnassignedLabel != null)
+                        dataLabelObject.DataLabelList.AddLabel(defaultUnassignedLabel);
                 }
-                foreach (var item in dominoObject.DataLabelList.DataLabels)
+                foreach (var item in dataLabelObject.DataLabelList.DataLabels)
                 {
                     // Back-links are made only for label ids still present in the manager.
                     if (theIdDataLabel.ContainsKey(item.Key))
                     {
-                        item.Value.AddObject(dominoObject);
+                        item.Value.AddObject(dataLabelObject);
                     }
                 }
             }
@@ -357,8 +357,7 @@ namespace EvlaLin.DataLabel
         /// </summary>
         private void RecursivelyAddChildren(DataLabelXml aLabel, DataLabelXmlStructure aDataLabelXmlStructure)
         {
-            DataLabel dataLabel = new DataLabel(aLabel);
-            AddLabel(dataLabel);
+            AddLabel(new DataLabel(aLabel));
             foreach (int childIdx in aLabel.Children)
             {
                 RecursivelyAddChildren(aDataLabelXmlStructure.GetDataLabelsIdxList()[childIdx], aDataLabelXmlStructure);
@@ -389,10 +388,10 @@ namespace EvlaLin.DataLabel
             lock (objectsLock)
             {
                 theFilteredObjects.Clear();
-                foreach (IDataLabelObject dominoObject in theObjects)
+                foreach (IDataLabelObject dataLabelObject in theObjects)
                 {
-                    dominoObject.UpdateSelected();
-                    if (dominoObject.Selected) theFilteredObjects.Add(dominoObject);
+                    dataLabelObject.UpdateSelected();
+                    if (dataLabelObject.Selected) theFilteredObjects.Add(dataLabelObject);
                 }
             }
             // Clamp pulls the index back into the filtered range so the current record survives a

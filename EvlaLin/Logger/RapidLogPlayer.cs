@@ -91,8 +91,7 @@ namespace EvlaLin.Logger
             fileName = Path.GetFileName(filePath);
 
 
-            var fileInfo = new FileInfo(filePath);
-            fileSize = fileInfo.Length;
+            fileSize = new FileInfo(filePath).Length;
         }
 
         public long FileSize

@@ -141,24 +141,18 @@ namespace EvlaLin.Logger {
         /// milliseconds.
         /// </summary>
         static private string CreateMessage(System.DateTime aDateTime, string inMessage) {
-            string message = "";
-            message = "[" + GetTimeStampString(aDateTime) + "] " + inMessage;
-            return message;
+            return "[" + GetTimeStampString(aDateTime) + "] " + inMessage;
         }
 
         static private string CreateMessage(string inMessage) {
-            string message = "";
-            message = "[" + GetTimeStampString() + "] " + inMessage;
-            return message;
+            return "[" + GetTimeStampString() + "] " + inMessage;
         }
 
         protected static string GetTimeStampString() {
-            string timeString = DateTime.Now.ToString(DATE_TIME_FORMAT);
-            return timeString;
+            return DateTime.Now.ToString(DATE_TIME_FORMAT);
         }
         protected static string GetTimeStampString(DateTime aDateTime) {
-            string timeString = aDateTime.ToString(DATE_TIME_FORMAT);
-            return timeString;
+            return aDateTime.ToString(DATE_TIME_FORMAT);
         }
         public void Flush() {
             if(logger != null)

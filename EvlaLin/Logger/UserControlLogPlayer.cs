@@ -13,8 +13,7 @@ namespace EvlaLin.Logger {
         private RapidLogPlayer.StringLineDel stringLineDel;
         /// <summary>
         /// One track bar step is 1000 bytes of file. For example, position 25,500 shows as 25, and
-        /// moving to 25 seeks to 25,000. The literal 1000 in Start, GotFileSize and
-        /// StatusTimer_Tick must stay equal to this value.
+        /// moving to 25 seeks to 25,000.
         /// </summary>
         private const int trackStep = 1000;
 
@@ -51,7 +50,7 @@ namespace EvlaLin.Logger {
                     checkBoxRealTime.Checked = theLogPlayer.RealTime;
                     // The range is in thousands of bytes, rounded down. A 4,500 byte file gives a
                     // maximum of 4, and the last 500 bytes share that final step.
-                    trackBarFile.SetRange(0, (int)(theLogPlayer.FileSize / 1000));
+                    trackBarFile.SetRange(0, (int)(theLogPlayer.FileSize / trackStep));
                     labelFileInfo.Text = theLogPlayer.FileName + " " + RapidNiceUnits.GetNiceByteString(theLogPlayer.FileSize);
                     buttonToolTip.ToolTipTitle = "File Path";
                     buttonToolTip.SetToolTip(labelFileInfo, theLogPlayer.FilePath);
@@ -86,7 +85,7 @@ namespace EvlaLin.Logger {
                 labelFileStatus.Text = per.ToString("F1") + "% "
                     + theLogPlayer.FilePosition + "/" + theLogPlayer.FileSize;
                 // TrackBar throws if Value falls outside the range set in Start or GotFileSize.
-                trackBarFile.Value = (int)(theLogPlayer.FilePosition / 1000);
+                trackBarFile.Value = (int)(theLogPlayer.FilePosition / trackStep);
                 labelDateTime.Text = theLogPlayer.CurrentDateTime.ToString("yyyy.MM.dd HH:mm:ss:fff");
             }
         }
@@ -124,7 +123,7 @@ namespace EvlaLin.Logger {
         }
 
         void GotFileSize() {
-            trackBarFile.Maximum = (int)(theLogPlayer.FileSize / 1000);
+            trackBarFile.Maximum = (int)(theLogPlayer.FileSize / trackStep);
             labelFileInfo.Text = theLogPlayer.FileName + " " + RapidNiceUnits.GetNiceByteString(theLogPlayer.FileSize);
         }
 

@@ -47,12 +47,11 @@ namespace EvlaLin.Parameter
 
 		public ParameterSaveList ToParameterSaveList()
 		{
-			ParameterSaveList parameterSaveList = new ParameterSaveList
+			return new ParameterSaveList
 			{
 				Name = name,
 				Parameters = ParameterHelper.ParameterListToParameterSaveList(this)
 			};
-			return parameterSaveList;
 		}
 
 		public void SetValueFromParameterSaveList(ParameterSaveList aParameterSaveList)
@@ -77,11 +76,11 @@ namespace EvlaLin.Parameter
 		public RapidParameter GetParameterByName(string aPropertyName)
 		{
 			RapidParameter rp = null;
-			foreach (RapidParameter cameraParameter in parameters)
+			foreach (RapidParameter parameter in parameters)
 			{
-				if (cameraParameter.ParameterName == aPropertyName)
+				if (parameter.ParameterName == aPropertyName)
 				{
-					rp = cameraParameter;
+					rp = parameter;
 					break;
 				}
 			}

@@ -68,17 +68,17 @@ namespace EvlaLin.Parameter
 
 			if (theParametersOwner != null)
 			{
-				foreach (RapidParameter cameraParameter in theParametersOwner.ParameterList.Parameters)
+				foreach (RapidParameter parameter in theParametersOwner.ParameterList.Parameters)
 				{
 					// A failure for one parameter is logged and the rest are still built. Label
 					// and control are created before the row is added, so a failure there adds no
 					// row.
 					try
 					{
-						if (cameraParameter.ShowControl)
+						if (parameter.ShowControl)
 						{
-							Label label = GetLabel(cameraParameter);
-							Control theControl = GetControl(cameraParameter);
+							Label label = GetLabel(parameter);
+							Control theControl = GetControl(parameter);
 							tableLayoutPanel1.RowCount = tableLayoutPanel1.RowCount + 1;
 							tableLayoutPanel1.RowStyles.Add(new RowStyle() { Height = 30, SizeType = SizeType.Absolute });
 							tableLayoutPanel1.Controls.Add(label, 0, tableLayoutPanel1.RowCount - 2);
@@ -87,7 +87,7 @@ namespace EvlaLin.Parameter
 					}
 					catch (Exception ex)
 					{
-						RapidMessenger.Exception(String.Format("UserControlParameters.Init: {0}",cameraParameter), ex);
+						RapidMessenger.Exception(String.Format("UserControlParameters.Init: {0}",parameter), ex);
 					}
 
 				}
@@ -221,14 +221,14 @@ namespace EvlaLin.Parameter
 				toolTipParameters.Show(rapidParameter.ToStringNice(), control);
 		}
 
-		private Label GetLabel(RapidParameter aCameraParameter)
+		private Label GetLabel(RapidParameter aParameter)
 		{
-			Label label = new Label() { Dock = DockStyle.Fill, Text = aCameraParameter.DisplayName, TextAlign = ContentAlignment.MiddleCenter };
-			if (!String.IsNullOrEmpty(aCameraParameter.Units))
-				label.Text += " [" + aCameraParameter.Units + "]";
+			Label label = new Label() { Dock = DockStyle.Fill, Text = aParameter.DisplayName, TextAlign = ContentAlignment.MiddleCenter };
+			if (!String.IsNullOrEmpty(aParameter.Units))
+				label.Text += " [" + aParameter.Units + "]";
 			if (label != null)
 			{
-				label.Tag = aCameraParameter;
+				label.Tag = aParameter;
 				label.MouseEnter += TempControl_MouseEnter;
 				label.MouseLeave += TempControl_MouseLeave;
 			}
