@@ -135,17 +135,17 @@ namespace EvlaLin.Charts
         /// <summary>
         /// Convert an array of ticks into an array of times, valid for display in a chart. NOT Utc Ticks!
         /// </summary>
-        /// <param name="theUtcTicks">Ticks to convert into times.</param>
+        /// <param name="theTicks">Ticks to convert into times.</param>
         /// <returns></returns>
-        public static double[] TicksToChartTimes(long[] theUtcTicks)
+        public static double[] TicksToChartTimes(long[] theTicks)
         {
-            double[] times = new double[theUtcTicks.Length];
+            double[] times = new double[theTicks.Length];
 
-            for (int i = 0; i < theUtcTicks.Length; i++)
+            for (int i = 0; i < theTicks.Length; i++)
             {   // turn ticks into datetime objects
                 // No time zone shift happens here, because the ticks keep an unspecified kind.
                 // Passing UTC ticks would show them offset from local time.
-                times[i] = new DateTime(theUtcTicks[i]).ToOADate();
+                times[i] = new DateTime(theTicks[i]).ToOADate();
             }
             return times;
         }
@@ -692,14 +692,12 @@ namespace EvlaLin.Charts
         /// </summary>
         private static void chart_AxisViewChanged(object sender, ViewEventArgs e)
         {
-            Chart chr = (Chart)sender;
-            AutoChangeTimeAxisScale(chr);
+            AutoChangeTimeAxisScale((Chart)sender);
         }
 
         private static void chart_Customize(object sender, EventArgs e)
         {
-            Chart chr = (Chart)sender;
-            AutoChangeTimeAxisScale(chr);
+            AutoChangeTimeAxisScale((Chart)sender);
         }
 
         /// <summary>

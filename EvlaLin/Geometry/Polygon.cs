@@ -55,8 +55,7 @@ namespace EvlaLin.Geometry
             // Any non-empty intersection counts as overlap, so the result depends on what the
             // clipper returns for shapes that only touch.
             List<Polygon> result = ClipperWrapper.IntersectPolygons(polyA, polyB);
-            bool intersects = result.Count > 0;
-            return intersects;
+            return result.Count > 0;
         }
 
         /// <summary>
@@ -67,8 +66,7 @@ namespace EvlaLin.Geometry
             // Containment is read as "nothing of B remains after subtracting A", so a B that only
             // touches A's boundary from inside still counts as contained.
             List<Polygon> result = ClipperWrapper.DifferencePolygons(polyB, polyA);
-            bool does = result.Count == 0;
-            return does;
+            return result.Count == 0;
         }
 
         public static RectangleF GetBoundingBox(Polygon aPolygon)
@@ -387,9 +385,7 @@ namespace EvlaLin.Geometry
             beginSorter.Reverse();
             sortedPoints.AddRange(beginSorter);
 
-            Polygon sortedPolygon = new Polygon(sortedPoints.ToArray());
-
-            return sortedPolygon;
+            return new Polygon(sortedPoints.ToArray());
         }
 
         /// <summary>
@@ -592,8 +588,7 @@ namespace EvlaLin.Geometry
         public static bool DoPolygonsIntersect(PolygonD polyA, PolygonD polyB)
         {
             List<PolygonD> result = ClipperWrapper.IntersectPolygons(polyA, polyB);
-            bool intersects = result.Count > 0;
-            return intersects;
+            return result.Count > 0;
         }
 
         /// <summary>
@@ -602,8 +597,7 @@ namespace EvlaLin.Geometry
         public static bool DoesPolygonsContain(PolygonD polyA, PolygonD polyB)
         {
             List<PolygonD> result = ClipperWrapper.DifferencePolygons(polyB, polyA);
-            bool does = result.Count == 0;
-            return does;
+            return result.Count == 0;
         }
 
         public static RectangleF GetBoundingBox(PolygonD aPolygon)
@@ -668,11 +662,11 @@ namespace EvlaLin.Geometry
                     temp = newPoint;
                     p = oldPoint;
                 }
-                // This is the same crossing test as the single-precision version, with the
-                // operands widened to double.
+                // This is the same crossing test as the single-precision version, in double
+                // precision.
                 if ((newPoint.X < aPoint.X) == (aPoint.X <= oldPoint.X)
-                && ((double)aPoint.Y - (double)temp.Y) * (double)(p.X - temp.X)
-                 < ((double)p.Y - (double)temp.Y) * (double)(aPoint.X - temp.X))
+                && (aPoint.Y - temp.Y) * (p.X - temp.X)
+                 < (p.Y - temp.Y) * (aPoint.X - temp.X))
                 {
                     inPolygon = !inPolygon;
                 }
@@ -691,8 +685,7 @@ namespace EvlaLin.Geometry
             double radius = circum / (2 * System.Math.PI);
             double circle = System.Math.PI * radius * radius;
 
-            double result = area / circle;
-            return result;
+            return area / circle;
         }
 
         public static Vector3d[] GetClosed3dPath(PolygonD aPolygon, double aHeight)
@@ -933,9 +926,7 @@ namespace EvlaLin.Geometry
             beginSorter.Reverse();
             sortedPoints.AddRange(beginSorter);
 
-            PolygonD sortedPolygon = new PolygonD(sortedPoints.ToArray());
-
-            return sortedPolygon;
+            return new PolygonD(sortedPoints.ToArray());
         }
 
         /// <summary>

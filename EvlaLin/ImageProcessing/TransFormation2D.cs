@@ -56,11 +56,9 @@ namespace EvlaLin.ImageProcessing
 			get {
 				if ( needsUpdating )
 					UpdateTransformation();
-				var resultMatrix = new Matrix(theTransform.M11, theTransform.M12,
-				                              theTransform.M21, theTransform.M22,
-				                              theTransform.M31, theTransform.M32);
-				
-				return resultMatrix;
+				return new Matrix(theTransform.M11, theTransform.M12,
+				                  theTransform.M21, theTransform.M22,
+				                  theTransform.M31, theTransform.M32);
 			}
 		}
 
@@ -102,7 +100,7 @@ namespace EvlaLin.ImageProcessing
 		public TransFormation2D Clone()
 		{
 			// Goes through the setters, so the copy builds its own matrix on first use.
-			TransFormation2D newTransform = new TransFormation2D()
+			return new TransFormation2D()
 			{
 				OffsetX = OffsetX,
 				OffsetY = OffsetY,
@@ -111,7 +109,6 @@ namespace EvlaLin.ImageProcessing
 				FlipX = FlipX,
 				FlipY = FlipY
 			};
-			return newTransform;
 		}
 		
 		/// <summary>

@@ -101,9 +101,7 @@ namespace EvlaLin.ImageProcessing.Processors
 		/// <returns>String representation of the processor.</returns>
 		public override string ToString()
 		{
-			string str = name;
-
-			return str;
+			return name;
 		}
 
 		/// <summary>

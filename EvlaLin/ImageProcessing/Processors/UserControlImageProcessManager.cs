@@ -132,7 +132,7 @@ namespace EvlaLin.ImageProcessing.Processors
 			tableLayoutPanel1.Controls.Remove(tableLayoutPanel1.GetControlFromPosition(0, 3));
 			if (theImageProcessorManager.CurrentImageProcessor.ParameterList.Parameters.Count > 0)
 			{
-				EvlaLin.Parameter.UserControlParameters ucp = new EvlaLin.Parameter.UserControlParameters((EvlaLin.Parameter.IParametersOwner)theImageProcessorManager.CurrentImageProcessor);
+				EvlaLin.Parameter.UserControlParameters ucp = new EvlaLin.Parameter.UserControlParameters(theImageProcessorManager.CurrentImageProcessor);
 				ucp.Dock = DockStyle.Fill;
 				tableLayoutPanel1.Controls.Add(ucp, 0, 3);
 				tableLayoutPanel1.SetColumnSpan(ucp, 2);

@@ -22,9 +22,7 @@ namespace EvlaLin.ImageProcessing.RapidColor
                 brightness = 0.1f;
             }
 
-            var hslColor = ColorHelper.FromHsl(color.A, color.GetHue(), color.GetSaturation(), brightness);
-
-            return hslColor;
+            return ColorHelper.FromHsl(color.A, color.GetHue(), color.GetSaturation(), brightness);
         }
 
         /// <summary>
@@ -45,9 +43,7 @@ namespace EvlaLin.ImageProcessing.RapidColor
                 saturation = 0.1f;
             }
 
-            var hslColor = ColorHelper.FromHsl(color.A, color.GetHue(), saturation, color.GetBrightness());
-
-            return hslColor;
+            return ColorHelper.FromHsl(color.A, color.GetHue(), saturation, color.GetBrightness());
         }
 
         /// <summary>
@@ -68,9 +64,7 @@ namespace EvlaLin.ImageProcessing.RapidColor
                 hue += 360f;
             } 
             
-            var hslColor = ColorHelper.FromHsl(color.A, hue, color.GetSaturation(), color.GetBrightness());
-
-            return hslColor;
+            return ColorHelper.FromHsl(color.A, hue, color.GetSaturation(), color.GetBrightness());
         }
 
         /// <summary>
@@ -91,9 +85,7 @@ namespace EvlaLin.ImageProcessing.RapidColor
                 brightness = 0f;
             }
 
-            var hslColor = ColorHelper.FromHsl(color.A, color.GetHue(), color.GetSaturation(), brightness);
-
-            return hslColor;
+            return ColorHelper.FromHsl(color.A, color.GetHue(), color.GetSaturation(), brightness);
         }
 
         public static Color SetTransparency(this Color color, int alpha)

@@ -55,15 +55,13 @@ namespace EvlaLin.ImageProcessing.RapidColor
             else if (L < 510) B = 0.96 * Math.Sin(Math.PI * (L - 377) / 133);
             else B = 0;
             // The channel values lie between 0 and 1 and are scaled to bytes by truncation.
-            var rgb = new Rgb((byte)(R*255), (byte)(G*255), (byte)(B*255));
-            return rgb;
+            return new Rgb((byte)(R*255), (byte)(G*255), (byte)(B*255));
         }
 
         public static Color WaveLengthToColor(double aWavelength)
         {
             var rgb = WaveLengthToRgb(aWavelength);
-            var color = Color.FromArgb(rgb[0], rgb[1], rgb[2]);
-            return color;
+            return Color.FromArgb(rgb[0], rgb[1], rgb[2]);
         }
 
         /// <summary>

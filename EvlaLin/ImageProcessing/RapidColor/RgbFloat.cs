@@ -67,8 +67,7 @@ namespace EvlaLin.ImageProcessing.RapidColor
             fVal = (Blue - minVal) / range * 255.0f;
             var b = (byte)Math.Round(fVal.Clamp(0.0f, 255.0f));
 
-            var color = Color.FromArgb(r, g, b);
-            return color;
+            return Color.FromArgb(r, g, b);
         }
 
         public override string ToString()
@@ -92,16 +91,16 @@ namespace EvlaLin.ImageProcessing.RapidColor
         /// </summary>
         public static RgbFloat GetCalFactors(RgbFloat colVals, float percentReflectance)
         {
-            var redCalFactor = new RgbFloat();
+            var calFactors = new RgbFloat();
             var gammaReflectance = 0xFF;
             var maxGammaReflectance = (float) Math.Pow(percentReflectance, 1.0/2.2) * gammaReflectance;
 
             var calFactor = maxGammaReflectance;
-            redCalFactor.Red = calFactor/colVals.Red;
-            redCalFactor.Green = calFactor/colVals.Green;
-            redCalFactor.Blue = calFactor/colVals.Blue;
+            calFactors.Red = calFactor/colVals.Red;
+            calFactors.Green = calFactor/colVals.Green;
+            calFactors.Blue = calFactor/colVals.Blue;
 
-            return redCalFactor;
+            return calFactors;
         }
     }
 }
