@@ -126,8 +126,7 @@ namespace EvlaLin
             //if this is empty use environment directly
             if (string.IsNullOrEmpty(st))
             {
-                var s = Environment.CommandLine.Replace("\"", "");
-                return s;
+                return Environment.CommandLine.Replace("\"", "");
             }
 
             st = Path.GetFileNameWithoutExtension(st);

@@ -19,15 +19,14 @@ namespace EvlaLin.OpenTkHelpers
             return result;
         }
 
-        public static Matrix4 ToMatrix4(this Matrix4d translation)
+        public static Matrix4 ToMatrix4(this Matrix4d aMatrix)
         {
             // Each double row is narrowed to float, so values lose precision beyond about seven
             // significant digits.
-            var result = new Matrix4((Vector4) translation.Row0,
-                (Vector4) translation.Row1,
-                (Vector4) translation.Row2,
-                (Vector4) translation.Row3);
-            return result;
+            return new Matrix4((Vector4) aMatrix.Row0,
+                (Vector4) aMatrix.Row1,
+                (Vector4) aMatrix.Row2,
+                (Vector4) aMatrix.Row3);
         }
 
         public static string ToString(this Vector3d aVec3D, string aFormat)
@@ -187,7 +186,7 @@ namespace EvlaLin.OpenTkHelpers
             return new Vector3((float)vec3d.X, (float)vec3d.Y, (float)vec3d.Z);
         }
 
-        public static Vector3d ToVector3(this Vector3 vec3)
+        public static Vector3d ToVector3d(this Vector3 vec3)
         {
             return new Vector3d(vec3.X, vec3.Y, vec3.Z);
         }

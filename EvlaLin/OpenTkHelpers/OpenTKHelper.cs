@@ -207,8 +207,7 @@ namespace EvlaLin.OpenTkHelpers
         {
             // If bottomRight lies left of or above topLeft, the width or height comes out
             // negative.
-            RectangleF rec = new RectangleF(topLeft.X, topLeft.Y, bottomRight.X - topLeft.X, bottomRight.Y - topLeft.Y);
-            return rec;
+            return new RectangleF(topLeft.X, topLeft.Y, bottomRight.X - topLeft.X, bottomRight.Y - topLeft.Y);
         }
 
         #region Matrix and Vector
