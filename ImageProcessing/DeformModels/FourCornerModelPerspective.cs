@@ -149,9 +149,7 @@ namespace ImageProcessing.DeformModels
 
             // This is a perspective divide. For example, (4, 6, 2) gives (2, 3). A w of zero gives
             // infinity or NaN.
-            Vector2d xyz = new Vector2d { X = xyzCalc[0, 0] / xyzCalc[0, 2], Y = xyzCalc[0, 1] / xyzCalc[0, 2] };
-
-            return xyz;
+            return new Vector2d { X = xyzCalc[0, 0] / xyzCalc[0, 2], Y = xyzCalc[0, 1] / xyzCalc[0, 2] };
         }
 
 

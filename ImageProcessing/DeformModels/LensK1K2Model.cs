@@ -26,8 +26,7 @@ namespace ImageProcessing.DeformModels
         public static LensK1K2ModelParamters GetDalsaLensModelParamters()
         {
             // These values match the defaults of the k1, k2 and k3 fields in LensK1K2Model.
-            var lensModelParamters = new LensK1K2ModelParamters { K1 = -0.209, K2 = 0.1206, K3 = 0.1982 };
-            return lensModelParamters;
+            return new LensK1K2ModelParamters { K1 = -0.209, K2 = 0.1206, K3 = 0.1982 };
         }
     }
 
@@ -162,10 +161,7 @@ namespace ImageProcessing.DeformModels
             // For example, r2 = 0.1 with the default values gives c ≈ 1 − 0.0209 + 0.0012 + 0.0002
             // ≈ 0.9805.
             double c = 1 + k1 * r2 + k2 * r4 + k3 * r6;
-            var vCalc = lensCenter + vStart * c * fx;
-
-
-            return vCalc;
+            return lensCenter + vStart * c * fx;
 
         }
 

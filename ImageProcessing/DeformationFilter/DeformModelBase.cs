@@ -113,9 +113,7 @@ namespace ImageProcessing.DeformationFilter
 
                     // This is the Euclidean distance in pixels, e.g. dest (10,4) mapped to (13,8)
                     // gives posSrc (13.5,8.5) and an intensity of about 5.70.
-                    double currIntensity = (posSrc - posDest).Length;
-                    
-                    intensity[i] = (float)currIntensity;
+                    intensity[i] = (float)(posSrc - posDest).Length;
                 }
             }
             return intensity;
