@@ -230,8 +230,7 @@ namespace RapidGui.Controls
 
 		protected override void OnPaint(PaintEventArgs e)
 		{
-			var graphics = e.Graphics;
-			DrawGraphics(graphics);
+			DrawGraphics(e.Graphics);
 		}
 
 		protected override void OnResize(EventArgs e)
@@ -242,9 +241,7 @@ namespace RapidGui.Controls
 
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
-			var button = e.Button;
-
-			if (_rapidImageControlContextMenu != null && button == MouseButtons.Right)
+			if (_rapidImageControlContextMenu != null && e.Button == MouseButtons.Right)
 			{
 				// The grid-export item and its separator are rebuilt on every right click. They
 				// are added only while a value grid is present, and removing the old pair first

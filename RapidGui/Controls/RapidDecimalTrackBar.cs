@@ -234,18 +234,18 @@ namespace RapidGui.Controls
         /// Equal bounds are widened by 0.0001, reversed bounds are swapped and the value is clamped
         /// into them. No change event is raised here.
         /// </summary>
-        public void SetValues(decimal aMin, decimal aMax, decimal aValueUpper)
+        public void SetValues(decimal aMin, decimal aMax, decimal aValue)
         {
             //Check for valid input
             if (aMin == aMax) aMax += 0.0001m;
             decimal lower = Math.Min(aMin, aMax);
             aMax        = Math.Max(aMin, aMax);
             aMin        = lower;
-            aValueUpper = Math.Max(aMin, Math.Min(aMax, aValueUpper));
+            aValue = Math.Max(aMin, Math.Min(aMax, aValue));
  
             _min = aMin;
             _max = aMax;
-            _value = aValueUpper;
+            _value = aValue;
             Reset();
         }
 
@@ -291,8 +291,8 @@ namespace RapidGui.Controls
             // step 0.1 and 500 ticks, so scale is 0.1; range 1,000,000 gives step 1 with ticks
             // capped at 100000, so scale is 10. Equal bounds take a scale of 1.
             int trackBarTicks = (int) (maxMinusMin / _valueSteps);
-            int scale = trackBarTicks.Clamp(1, _trackBarTicks);
-            _trackBarScale = maxMinusMin == 0 ? 1 : (maxMinusMin / scale);
+            int clampedTrackBarTicks = trackBarTicks.Clamp(1, _trackBarTicks);
+            _trackBarScale = maxMinusMin == 0 ? 1 : (maxMinusMin / clampedTrackBarTicks);
             // Track bar positions are the absolute value divided by the scale, not an offset from
             // Min. With Min 20, Max 70 and scale 0.1, the bar runs from 200 to 700.
             _theTrackBar.SetValues((int)(_min / _trackBarScale), (int)(_max / _trackBarScale), (int)(_value / _trackBarScale));

@@ -321,7 +321,7 @@ namespace RapidGui.Controls
 		{
 			// Lower is kept between _min and _valueUpper so the pair never crosses, and the box is
 			// rewritten in case clamping changed it.
-			_valueLower = ((decimal)numericUpDownValueLower.Value).Clamp(_min, _valueUpper);
+			_valueLower = numericUpDownValueLower.Value.Clamp(_min, _valueUpper);
 			SetNumericUpDownValue();
 			SetTrackBarValue();
 			InvokeValueChangedEvent(new ValueRangeEvent() { ValueLower = _valueLower, ValueUpper = _valueUpper });
@@ -329,7 +329,7 @@ namespace RapidGui.Controls
 
 		private void NumericUpDownValueUpper_ValueChanged(object sender, EventArgs e)
 		{
-			_valueUpper = ((decimal)numericUpDownValueUpper.Value).Clamp(_valueLower, _max);
+			_valueUpper = numericUpDownValueUpper.Value.Clamp(_valueLower, _max);
 			SetNumericUpDownValue();
 			SetTrackBarValue();
 			InvokeValueChangedEvent(new ValueRangeEvent() { ValueLower = _valueLower, ValueUpper = _valueUpper });

@@ -312,8 +312,7 @@ namespace RapidGui.Controls
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
-            var p = e.Button;
-            if (rapidImageControlContextMenu != null && p == MouseButtons.Right)
+            if (rapidImageControlContextMenu != null && e.Button == MouseButtons.Right)
                 rapidImageControlContextMenu.Show(MousePosition);
             base.OnMouseDown(e);
         }

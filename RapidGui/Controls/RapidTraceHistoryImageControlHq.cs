@@ -373,11 +373,11 @@ namespace RapidGui.Controls
             fixed (int* px1 = aInts)
             fixed (float* px2 = _currentTraceFloats)
             {
-                int* ptrUsh = px1;
+                int* ptrInts = px1;
                 float* ptrFloats = px2;
-                for (int i = 0; i < _traceLength; i++, ptrUsh++, ptrFloats++)
+                for (int i = 0; i < _traceLength; i++, ptrInts++, ptrFloats++)
                 {
-                    *ptrFloats = *ptrUsh * aScale;
+                    *ptrFloats = *ptrInts * aScale;
                 }
             }
         }
@@ -386,11 +386,11 @@ namespace RapidGui.Controls
             fixed (int* px1 = aInts)
             fixed (float* px2 = _currentTraceFloats)
             {
-                int* ptrUsh = px1;
+                int* ptrInts = px1;
                 float* ptrFloats = px2;
-                for (int i = 0; i < _traceLength; i++, ptrUsh++, ptrFloats++)
+                for (int i = 0; i < _traceLength; i++, ptrInts++, ptrFloats++)
                 {
-                    *ptrFloats = *ptrUsh;
+                    *ptrFloats = *ptrInts;
                 }
             }
         }
@@ -400,11 +400,11 @@ namespace RapidGui.Controls
             fixed (float* px1 = aFloats)
             fixed (float* px2 = _currentTraceFloats)
             {
-                float* ptrUsh = px1;
+                float* ptrInFloats = px1;
                 float* ptrFloats = px2;
-                for (int i = 0; i < _traceLength; i++, ptrUsh++, ptrFloats++)
+                for (int i = 0; i < _traceLength; i++, ptrInFloats++, ptrFloats++)
                 {
-                    *ptrFloats = *ptrUsh;
+                    *ptrFloats = *ptrInFloats;
                 }
             }
         }
@@ -663,9 +663,7 @@ namespace RapidGui.Controls
         /// <param name="e"></param>
         protected override void OnMouseDown(MouseEventArgs e)
         {
-            var mouseButton = e.Button;
-
-            if (_rapidImageControlContextMenu != null && mouseButton == MouseButtons.Right)
+            if (_rapidImageControlContextMenu != null && e.Button == MouseButtons.Right)
                 _rapidImageControlContextMenu.Show(MousePosition);
 
             base.OnMouseDown(e);
@@ -766,7 +764,7 @@ namespace RapidGui.Controls
                 && _currentMouseImageLocation.X < _imageF.Width && _currentMouseImageLocation.Y < _imageF.Height)
             {
                 pInfo = new PixelInfo(_currentMouseImageLocation, Color.Black,
-                    (float) _imageF[_currentMouseImageLocation.X, _currentMouseImageLocation.Y]);
+                    _imageF[_currentMouseImageLocation.X, _currentMouseImageLocation.Y]);
             }
             InvokeMouseMoveEvent(new MouseMoveEventArgs {ThePixelInfo = pInfo});
         }
