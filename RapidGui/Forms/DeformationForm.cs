@@ -155,12 +155,12 @@ namespace RapidGui.Forms
             // Moves without pixel info leave both markers where they were.
             if (args == null || args.ThePixelInfo == null) return;
 
-            ((OverlayCircle) dstCircle).Location = args.ThePixelInfo.Location;
+            dstCircle.Location = args.ThePixelInfo.Location;
             // The destination position is mapped back to the source with Trans. The cast holds
             // because every processor added in Init is an ImageProcessorDeform.
             dstImageControl.Refresh();
 
-            ((OverlayCircle) srcCircle).Location =
+            srcCircle.Location =
                 ((ImageProcessorDeform)theImageProcessorManager.CurrentImageProcessor)
                 .Trans(args.ThePixelInfo.Location);
             srcImageControl.Refresh();
@@ -170,12 +170,12 @@ namespace RapidGui.Forms
         {
             if (args == null || args.ThePixelInfo == null) return;
 
-            ((OverlayCircle) srcCircle).Location = args.ThePixelInfo.Location;
+            srcCircle.Location = args.ThePixelInfo.Location;
             // The source position is mapped to the destination with InvTrans, which is the reverse
             // direction of the destination handler.
             srcImageControl.Refresh();
 
-            ((OverlayCircle) dstCircle).Location =
+            dstCircle.Location =
                 ((ImageProcessorDeform) theImageProcessorManager.CurrentImageProcessor)
                 .InvTrans(args.ThePixelInfo.Location);
             dstImageControl.Refresh();

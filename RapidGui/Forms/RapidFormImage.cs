@@ -187,11 +187,9 @@ namespace RapidGui.Forms
             }
 
             // The file association details for .jpg and .txt are only logged at Debug level.
-            var term = ProcessHelper.GetAssociationDetails(".jpg");
-            RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.Debug, term.ToString());
+            RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.Debug, ProcessHelper.GetAssociationDetails(".jpg").ToString());
 
-            var term2 = ProcessHelper.GetAssociationDetails(".txt");
-            RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.Debug, term2.ToString());
+            RapidMessenger.Instance.RaiseMessage(RapidMessenger.EventTypes.Debug, ProcessHelper.GetAssociationDetails(".txt").ToString());
 
             // The status labels are created here rather than in the designer. The image info label
             // comes first and the pixel info label second.

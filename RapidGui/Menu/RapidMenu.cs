@@ -32,8 +32,7 @@ namespace RapidGui.Menu
             // appear in only one strip at a time.
             for (int i = 0; i < _menuItemList.Count; i++)
             {
-                var itm = _menuItemList[i];
-                ret.Items.Add(itm);
+                ret.Items.Add(_menuItemList[i]);
             }
             return ret;
         }

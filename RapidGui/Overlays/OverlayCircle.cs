@@ -42,8 +42,8 @@ namespace RapidGui.Overlays {
             if (_fixedSize) {
                 // Converts the screen radius to world units for the current zoom, e.g. radius 1 at
                 // zoom 4 gives 0.25, keeping the circle one screen unit.
-                var scaledThickness = (float)aTransFormation2D.InvScaleDistance(_radius);
-                _ellipseRec = new RectangleF(-scaledThickness, -scaledThickness, scaledThickness * 2, scaledThickness * 2);
+                var scaledRadius = (float)aTransFormation2D.InvScaleDistance(_radius);
+                _ellipseRec = new RectangleF(-scaledRadius, -scaledRadius, scaledRadius * 2, scaledRadius * 2);
                 // The fill is painted after the outline and can cover its inner half.
                 aGraphics.DrawEllipse(thePen, _ellipseRec);
                 if (_fillBrush != null) aGraphics.FillEllipse(_fillBrush, _ellipseRec);

@@ -115,8 +115,7 @@ namespace RapidGui.Overlays
             {
                 c.Add(aPolygon[0].ToPointF()); // Close the polygon - not really needed, however ..
             }
-            OverlayPolygon res = new OverlayPolygon(c.ToArray());
-            return res;
+            return new OverlayPolygon(c.ToArray());
         }
 
         public static OverlayPolygon FromPolygon(Vector2[] aPolygon, bool dontClose = false)
@@ -130,8 +129,7 @@ namespace RapidGui.Overlays
             {
                 c.Add(aPolygon[0].ToPointF()); // Close the polygon - not really needed, however ..
             }
-            OverlayPolygon res = new OverlayPolygon(c.ToArray());
-            return res;
+            return new OverlayPolygon(c.ToArray());
         }
 
     }
